@@ -1,0 +1,21 @@
+namespace Animation.Splash;
+using System;
+using System.Globalization;
+
+public sealed class PercentChangeConverter : ConverterBase<PercentChangeConverter>
+{
+    public override object? Convert(object? value, Type targetType, object? parameter, CultureInfo cultureInfo)
+    {
+        // The bound value must be a boxed float. Any other boxed type throws InvalidCastException
+        // here.
+        var doubleValue = (float) value!;
+        var sign = doubleValue >= 0 ? "+" : "-";
+        // The value is a fraction, so 0.123 becomes 12 and displays as "+12 %". The invariant
+        // culture keeps the digits free of culture-specific formatting.
+        var number = Math.Round(doubleValue * 100).ToString(NumberFormatInfo.InvariantInfo);
+        var result = sign + number + " %";
+        return result;
+    }
+
+    public override object ConvertBack(object? value, Type targetType, object? parameter, CultureInfo cultureInfo) => throw new NotSupportedException();
+}

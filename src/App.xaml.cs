@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows;
+
+public sealed partial class App : Application
+{
+    protected override async void OnStartup(StartupEventArgs e)
+    {
+        base.OnStartup(e);
+        // The disposable from this call stays in scope until the settings and main window have
+        // loaded or failed.
+        using (ek.amh(this, new Animation.Splash.dje_z7GK52HNZLCNMPZFXJWBPG2EAZK5A_ejd
+        {
+            Content = new Animation.Splash.SplashWindow(),
+            Width = 39d,
+            Height = 39d
+        }))
+        {
+            try
+            {
+                net.obrenor.ParaLine.Parametrage parametrage = await net.obrenor.ParaLine.Parametrage.csChargeAsync_p();
+                var window = new net.obrenor.ParaLine.MainWindow(parametrage);
+                await window.ChargeLogoAsync();
+                MainWindow = window;
+                MainWindow.Show();
+            }
+            catch (IOException ex)
+            {
+                MessageBox.Show(StringTable.wa(103528808) + ex.Message);
+                Process.Start(GetExecutableDirectory());
+            }
+            catch (KeyNotFoundException)
+            {
+            }
+        }
+    }
+
+    public static string GetExecutableDirectory()
+    {
+        // Joins the directory of the running assembly with a name taken from the string table.
+        return PathUtils.bpn(PathUtils.bpl(Assembly.GetExecutingAssembly().Location), StringTable.wa(103528876));
+    }
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+
+public sealed partial class FileStreamWrapper : AsyncStreamBase2
+{
+    /// <summary>
+    /// IOExceptions raised by the inner stream are wrapped so callers and the retry helpers see one
+    /// exception type.
+    /// </summary>
+    private readonly ExceptionWrapStream<IOException> streamWriter;
+
+
+    private FileStreamWrapper(Stream stream) => streamWriter = new ExceptionWrapStream<IOException>(stream);
+
+
+    public override Stream AsStream() => streamWriter;
+
+    protected override async Task<long> SeekCoreAsync(long offset, SeekOrigin
+         origin)
+    {
+        // Moves the synchronous seek off the caller's thread before it runs.
+        await ThreadPoolAwaitables.YieldAlways;
+        streamWriter.Seek(offset, origin);
+        return streamWriter.Position;
+    }
+
+    /// <summary>
+    /// FileMode.Create truncates an existing file; only this factory can request delete-on-close.
+    /// </summary>
+    public static
+        Task<FileStreamWrapper> CreateAsync
+        (string
+            path, bool
+            deleteOnClose, CancellationToken cancellationToken)
+    {
+        return
+            NewFileStreamExAsync(
+                path,
+                FileMode.Create,
+                deleteOnClose,
+                cancellationToken
+            );
+    }
+
+
+    public static Task<FileStreamWrapper> OpenAsync(string
+     path, CancellationToken cancellation) => NewFileStreamExAsync(path,
+        FileMode.Open, false, cancellation);
+
+
+    public static Task<FileStreamWrapper>
+        CreateNewAsync(string path, CancellationToken cancellation) =>
+        NewFileStreamExAsync(path, FileMode.CreateNew, false,
+            cancellation);
+
+    protected override Task WriteSegmentCoreAsync(ArraySegment<byte> WriteArraySegment, CancellationToken token)
+    {
+        // Disk errors are retried for up to 9300 through the retry helper; other exceptions are
+        // not retried.
+        return
+    TaskExtensions.RetryResult<IOException>(
+        streamWriter.WriteAsync(WriteArraySegment.Array, WriteArraySegment.Offset, WriteArraySegment.Count, token),
+                             9300, token);
+
+    }
+
+    protected override Task FlushCoreAsync(CancellationToken tokenFlushAsync) =>
+     TaskExtensions.RetryResult<IOException>(
+         streamWriter.FlushAsync(tokenFlushAsync),
+                             9300, tokenFlushAsync);
+
+    public override async Task FlushAsync2(CancellationToken cancellation = default)
+    {
+        await TaskExtensions.AwaitResultWithCancellation(base.FlushAsync2(cancellation), cancellation);
+        // The base flush completes first so buffered data reaches the file before the stream is
+        // disposed, and disposal is retried on IOException.
+        await TaskExtensions.RunWithRetries<IOException>(DisposeStream, 9300, cancellation);
+    }
+
+
+    private void DisposeStream() => streamWriter.Dispose();
+
+
+    private sealed class FileOpenRequest
+    {
+        public CancellationToken Token;
+        public bool DeleteOnClose;
+        public string Path;
+        public FileMode Mode;
+
+        internal async Task<FileStreamWrapper> CreateStreamAsync()
+        {
+            // Opening the file and creating folders are blocking calls, so they run on the thread
+            // pool; cancellation is checked only before the open.
+            await ThreadPoolAwaitables.YieldAlways;
+            Token.ThrowIfCancellationRequested();
+            FileOptions options = FileOptions.None;
+            options |= FileOptions.Asynchronous;
+            if (DeleteOnClose)
+                options |= FileOptions.DeleteOnClose;
+            try
+            {
+                Directory.CreateDirectory(PathUtils.GetParentDirectory(Path));
+                // The file is opened for writing only, while other readers may still open it.
+                FileStream stream = new FileStream(Path, Mode, FileAccess.Write, FileShare.Read, 95232, options);
+                if (DeleteOnClose)
+                    File.SetAttributes(Path, File.GetAttributes(Path) | FileAttributes.Temporary);
+                return new FileStreamWrapper(stream);
+            }
+            catch (IOException)
+            {
+                throw;
+            }
+            catch (Exception exception)
+            {
+                throw new IOException(string.Empty, exception);
+            }
+        }
+    }
+}

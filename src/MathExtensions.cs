@@ -1,0 +1,198 @@
+using System;
+using System.Numerics;
+using System.Runtime.CompilerServices;
+ 
+public static class MathExtensions
+{
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static double LogBase(double @base, double number) => Math.Log(number) / Math.Log(@base);
+ 
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static double Abs(double number) => number > 0 ? number : -number;
+ 
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static int Min(int number, int max) => number < max ? number : max;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static uint Min(uint number, uint max) => number < max ? number : max;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static long Min(long number, long max) => number < max ? number : max;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static float Min(float number, float max) => number < max ? number : max;
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static double Min(double number, double max) => number < max ? number : max;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static byte Min(byte number, byte max) => number < max ? number : max;
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static double Max(double number, double min) => number > min ? number : min;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static float Max(float number, float min) => number > min ? number : min;
+        
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static int Max(int number, int min) => number > min ? number : min;
+        
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static long Max(long number, long min) => number > min ? number : min;
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static uint Max(uint number, uint min) => number > min ? number : min;
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static byte Max(byte number, byte min) => number > min ? number : min;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static ushort Max(ushort number, ushort min) => number > min ? number : min;
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static sbyte Max(sbyte number, sbyte min) => number > min ? number : min;
+    
+    /// <summary>
+    /// The remainder is derived from the quotient to avoid a second division; a zero divisor
+    /// throws.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static ulong DivRem(ulong left, ulong right, out ulong mod)
+    {
+        var quot = left / right;
+        mod = left - (right * quot);
+        return quot;
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static int DivRem(int left, int right, out int mod)
+    {
+        var div = left/right;
+        mod = left - (right*div);
+        return div;
+    }
+
+    /// <summary>
+    /// Rounds to nearest with exact halves rounded down: 7/2 gives 3 (mod 1, 2 &lt;= 2), 8/3 gives
+    /// 3 (mod 2, 4 &gt; 3).
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static uint DivideRounded(uint left, uint right)
+    {
+        var quot = left / right;
+        var mod = left - quot * right;
+        // Doubling the remainder can overflow for remainders at or above 2^31, which changes the
+        // comparison.
+        if ((mod << 1) <= right) return quot;
+        return quot + 1;
+    }
+    
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static ulong DivideRounded(ulong left, ulong right)
+    {
+        var quot = left / right;
+        var mod = left - (quot * right);
+        if ((mod << 1) <= right) return quot;
+        return quot + 1;
+    }
+    
+    /// <returns>Index of first of the smallest elements in the input argument (minimum), 0 if the array is empty. </returns>
+    public static unsafe int IndexOfMin(int[] a)
+    {
+        if (a.Length == 0) return 0;
+        fixed (int* aa = a)
+        {
+            int min = *aa;
+            var lowest = (long)aa;
+            var o = lowest + (long)a.Length * sizeof(int);
+            var ptr = lowest;
+            lowest += sizeof(int);
+            while (lowest < o)
+            {
+                var ap = *(int*)lowest;
+                // Strict less-than keeps the earliest index among equal minima.
+                if (ap < min)       
+                {                     
+                    ptr = lowest;
+                    min = ap;
+                }
+                lowest += sizeof(int);
+            }
+            
+            // The byte offset divided by sizeof(int) (shift by 2) gives the element index.
+            return (int)((ptr - (long)aa) >> 2);
+        }
+    }
+    
+    /// <returns>Index of first of the largest elements in the input argument (maximum). </returns>
+    public static unsafe int IndexOfMax(in Segment<float> a)
+    {
+        fixed (float* aa = &a.RefCurrent())
+        {
+            var b = new NativeBuffer<float>(aa, a.Count());
+            return IndexOfMax(in b);
+        }
+    }
+    
+    /// <summary>
+    /// Reads the first element unconditionally, so the buffer must not be empty.
+    /// </summary>
+    public static unsafe int IndexOfMax(in NativeBuffer<float> b)
+    {
+        var ptr = b.Start;
+        var min = ptr;
+        var index = *ptr;
+        while (++ptr < b.End)
+        {
+            var d = *ptr;
+            // Written as a negated greater-than so NaN never replaces the current maximum, and
+            // ties keep the earlier index.
+            if (!(d > index)) continue;
+            index = d;
+            min = ptr;
+        }
+        return (int)(min - b.Start);
+    }
+
+    public static unsafe int IndexOfMax(in Segment<double> a)
+    {
+        fixed (double* aa = &a.RefCurrent())
+        {
+            var b = new NativeBuffer<double>(aa, a.Count());
+            return IndexOfMax(in b);
+        }
+    }
+    
+    public static unsafe int IndexOfMax(in NativeBuffer<double> b)
+    {
+        var ptr = b.Start;
+        var min = ptr;
+        var index = *ptr;
+        while (++ptr < b.End)
+        {
+            var d = *ptr;
+            if (!(d > index)) continue;
+            index = d;
+            min = ptr;
+        }
+        return (int)(min - b.Start);
+    }
+    
+    /// <summary>
+    /// Skips equal values so the first of the smallest is returned; the buffer must not be empty.
+    /// </summary>
+    public static unsafe int IndexOfMin(in NativeBuffer<uint> b)
+    {
+        var ptr = b.Start;
+        var min = ptr;
+        var index = *ptr;
+        while (++ptr < b.End)
+        {
+            var d = *ptr;
+            if (d >= index) continue;
+            index = d;
+            min = ptr;
+        }
+        return (int)(min - b.Start);
+    }
+}

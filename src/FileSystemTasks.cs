@@ -63,7 +63,7 @@ public static class FileSystemTasks {
    /// Cancellation is checked only before the query; a failure becomes E without a cancellation
    /// check.
    /// </summary>
-   private static async Task<bool> DirectoryExistsAsync<E>(string path, CancellationToken token)
+   internal static async Task<bool> DirectoryExistsAsync<E>(string path, CancellationToken token)
    where E : Exception, new() {
       await ThreadPoolAwaitables.GetPriorityYield(token);
       try {
@@ -73,7 +73,7 @@ public static class FileSystemTasks {
       }
    }
 
-   private static async Task<string[]> GetSubdirectoriesAsync<E>(string path, CancellationToken token)
+   internal static async Task<string[]> GetSubdirectoriesAsync<E>(string path, CancellationToken token)
    where E : Exception, new() {
       await ThreadPoolAwaitables.GetPriorityYield(token);
       try {
@@ -98,7 +98,7 @@ public static class FileSystemTasks {
       }
    }
 
-   private static async Task<FileInfo[]> GetFileInfosAsync<E>(string path, CancellationToken token)
+   internal static async Task<FileInfo[]> GetFileInfosAsync<E>(string path, CancellationToken token)
    where E : Exception, new() {
       await ThreadPoolAwaitables.GetPriorityYield(token);
       try {

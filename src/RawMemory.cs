@@ -37,7 +37,7 @@ public int CopyFrom(in Segment<T> source)
 	Segment<T> segment = source;
 	// The segment stays pinned only inside this statement, so the copy has to finish here.
 	fixed (T* ptr = &source.RefCurrent())
-		return CopyFrom(new NativeBuffer<T>(ptr, segment.Count));
+		return CopyFrom(new NativeBuffer<T>(ptr, segment.Count()));
 }
 
 
@@ -108,11 +108,11 @@ public void FillRandom()
 	// more random value.
 	var        uintEnd = (uint*)((byte*)Start+(ByteLength()>>2)*4);
 	uintPtr = (uint*)Start;
-	while (uintPtr < uintEnd) *uintPtr++ = random.NextUInt32();
+	while (uintPtr < uintEnd) *uintPtr++ = random.NextUInt();
 	var bytePtr = (byte *)uintPtr;
 	if (bytePtr < (byte*)End)
 	{
-		var value = random.NextUInt32();
+		var value = random.NextUInt();
 		var rawBits = (byte *)&value;
 		do
 			*bytePtr++ = *rawBits++;
@@ -274,7 +274,7 @@ public void Release()
 {
 }
 
-public struct NativeBufferEnumerator: IDisposableCursor, IDisposable
+public partial struct NativeBufferEnumerator: IDisposableCursor, IDisposable
 {
 	public T* Position;
 	public readonly T* Limit;

@@ -54,7 +54,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
   }
   
   public unsafe void WriteFrom<Ex>(NativeBuffer<T0> bs) where Ex:System.Exception,new() {
-    var len=bs.Count();
+    var len=bs.Count;
     Segment<T0> qs=Take<Ex>(len);
     fixed(T0 *pt=&qs.RefCurrent())
     {
@@ -81,7 +81,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
   }
   
   public unsafe void Pull(NativeBuffer<T0> bgx) {
-    var _sz=bgx.Count();
+    var _sz=bgx.Count;
     Segment<T0> obj=Reserve(_sz);
 
     fixed(T0 *pt=&obj.RefCurrent())

@@ -22,7 +22,7 @@ public static class WeightedIndexExtensions
         double sumFreq = list.Aggregate(0d, sum);
         sum1 = EqualityComparer.Start;
 
-        for (int LoopTester = 0, MaximumArraySize = EqualityComparer.Count() - 1;
+        for (int LoopTester = 0, MaximumArraySize = EqualityComparer.Count - 1;
             ;)
         {
             sumFreq -= *sum1++;

@@ -10,7 +10,7 @@ namespace net.obrenor.ParaLine
 	/// <para>Informations de configuration du paralineur.</para>
 	/// </summary>
 	[XmlRoot("settings")]
-	public class Parametrage
+	public partial class Parametrage
 	{
 
 		/// <summary>

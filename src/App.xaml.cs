@@ -29,7 +29,7 @@ public sealed partial class App : Application
             catch (IOException ex)
             {
                 MessageBox.Show(StringTable.wa(103528808) + ex.Message);
-                Process.Start(GetExecutableDirectory());
+                Process.Start(new ProcessStartInfo(GetExecutableDirectory()) { UseShellExecute = true });
             }
             catch (KeyNotFoundException)
             {

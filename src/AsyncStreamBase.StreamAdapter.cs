@@ -34,6 +34,12 @@ public abstract partial class AsyncStreamBase
 			return this.m_stream.ReadBufferAsync(buffer, offset, count, cancellationToken);
 		}
 
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			// Blocks the caller until the read completes; like BeginRead, it cannot be cancelled.
+			return TaskExtensions.GetResultBlocking(this.m_stream.ReadBufferAsync(buffer, offset, count, default));
+		}
+
 		public override IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
 		{
 			// Reads started this way cannot be cancelled, because the default token is passed.
@@ -97,6 +103,17 @@ public abstract partial class AsyncStreamBase
 			public bool IsCompleted => this.m_isCompleted;
 
 			private void SetIsCompleted(bool value) => this.m_isCompleted = value;
+
+			public int GetResult()
+			{
+				// Waits for the read; a failure recorded by the constructor's lambda is thrown here.
+				this.WaitEvent.WaitOne();
+				if (this.m_exception != null)
+				{
+					throw this.m_exception;
+				}
+				return TaskExtensions.GetResultBlocking(this.m_task);
+			}
 
 			private readonly object m_state;
 			private readonly Task<int> m_task;

@@ -75,6 +75,39 @@ public abstract partial class AsyncStreamBase
 		// that thread could overwrite the same array first.
 		return oneByte.Array[0];
 	}
+
+	/// <summary>
+	/// Reads once into the segment through <see cref="AsStream"/>; the position counts the bytes read.
+	/// </summary>
+	/// <returns>Returns a <see cref="Task"/> containing the number of bytes read, zero at the end of the stream.</returns>
+	public virtual async Task<int> ReadSegmentAsync(ArraySegment<byte> segment, CancellationToken cancellationToken)
+	{
+		int count = await TaskExtensions.ToConfiguredAwaitable(this.AsStream().ReadAsync(segment.Array, segment.Offset, segment.Count, cancellationToken));
+		this.SetPosition(this.GetPosition() + count);
+		return count;
+	}
+
+	public async Task<ArraySegment<byte>> ReadOnceAsync(ArraySegment<byte> segment, CancellationToken cancellationToken)
+	{
+		// A single read may fill only the start of the segment, and nothing at the end of the stream.
+		return new ArraySegment<byte>(segment.Array, segment.Offset, await TaskExtensions.ToConfiguredAwaitable(this.ReadSegmentAsync(segment, cancellationToken)));
+	}
+
+	/// <summary>
+	/// Fills the whole segment from the stream: ReadBlockAsync and ReadByteAsync read through it.
+	/// </summary>
+	/// <exception cref="EndOfStreamException">The stream ends before the segment is full.</exception>
+	public async Task WriteSegmentAsync(ArraySegment<byte> segment, CancellationToken cancellationToken)
+	{
+		for (int filled = 0, count; filled < segment.Count; filled += count)
+		{
+			count = await TaskExtensions.ToConfiguredAwaitable(this.ReadSegmentAsync(new ArraySegment<byte>(segment.Array, segment.Offset + filled, segment.Count - filled), cancellationToken));
+			if (count == 0)
+			{
+				throw new EndOfStreamException();
+			}
+		}
+	}
 	#endregion
 
 	public virtual Stream AsStream()

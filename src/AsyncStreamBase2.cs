@@ -234,6 +234,14 @@ public abstract partial class AsyncStreamBase2
             {
                 _isCompleted = completed;
             }
+
+            public void WaitForFlush()
+            {
+                // Blocks until the write has completed; an IOException it recorded is thrown here.
+                completionEvent.WaitOne();
+                if (_died != null)
+                    throw _died;
+            }
         }
         #endregion  // flushing
 

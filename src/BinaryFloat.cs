@@ -47,9 +47,9 @@ public struct BinaryFloat
 
 	public SignKind Sign;
 
-	public static PowerOfTwoGrowth LogTable;
+	public static PowerOfTwoGrowth LogTable = new PowerOfTwoGrowth();
 
-	public static PowerOfTwoCalculator ExpTable;
+	public static PowerOfTwoCalculator ExpTable = new PowerOfTwoCalculator();
 
 	public static readonly BinaryFloat Pi;
 

@@ -2,7 +2,7 @@
 /// Text, link and title record. Every field starts empty. Merge copies each non-empty value from
 /// another record, so an incoming null or empty field keeps the current one.
 /// </summary>
-public sealed partial class CommandLineTool
+public sealed class CommandLineTool
 {
     private string text = string.Empty;
     private string url = string.Empty;

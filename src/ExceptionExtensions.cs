@@ -50,7 +50,8 @@ BindingFlags.NonPublic | BindingFlags.Instance);
 fi.SetValue(e , fi.GetValue(orig));
 fi = typeof(System.Exception).GetField("_dynamicMethods" , 
 BindingFlags.NonPublic | BindingFlags.Instance);
-fi.SetValue(e , fi.GetValue(orig));
+// .NET 10 has no such field.
+fi?.SetValue(e , fi.GetValue(orig));
 fi = typeof(System.Exception).GetField("_HResult" , 
 BindingFlags.NonPublic | BindingFlags.Instance);
 fi.SetValue(e , fi.GetValue(orig));

@@ -50,4 +50,63 @@ public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 
         get { return innerStream.WriteTimeout; }
         set { innerStream.WriteTimeout = value; }
     }
+
+    /// <summary>
+    /// Bytes read and written through this stream.
+    /// </summary>
+    public ulong od
+    {
+        get { return byteCount; }
+    }
+
+    public override void Flush()
+    {
+        try { innerStream.Flush(); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+    }
+
+    public override int Read(byte[] buffer, int offset, int count)
+    {
+        try
+        {
+            int read = innerStream.Read(buffer, offset, count);
+            byteCount += (ulong)read;
+            return read;
+        }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+    }
+
+    public override long Seek(long offset, System.IO.SeekOrigin origin)
+    {
+        try { return innerStream.Seek(offset, origin); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+    }
+
+    public override void SetLength(long value)
+    {
+        try { innerStream.SetLength(value); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+    }
+
+    public override void Write(byte[] buffer, int offset, int count)
+    {
+        try
+        {
+            innerStream.Write(buffer, offset, count);
+            byteCount += (ulong)count;
+        }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        // Disposing the wrapper closes the inner stream, as FileStreamWrapper and FileBackedStream expect.
+        try
+        {
+            if (disposing)
+                innerStream.Dispose();
+        }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        base.Dispose(disposing);
+    }
 }

@@ -17,6 +17,12 @@ public sealed class FileBackedStream : AsyncStreamBase
         this.stream = new ExceptionWrapStream<System.IO.IOException>(source);
     }
 
+    /// <summary>
+    /// Opens the file for reading on the thread pool; failures come out as IOException.
+    /// </summary>
+    public static Task<FileBackedStream> OpenAsync(string path, CancellationToken cancellation) =>
+        new FileOpener { FilePath = path, Token = cancellation }.OpenAsync();
+
     public override System.IO.Stream AsStream()
     {
         return this.stream;

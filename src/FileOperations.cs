@@ -53,6 +53,22 @@ public static partial class FileOperations
 		}
 	}
 
+	static async Task ProcessFileAsync<T>(string path, string content, CancellationToken ct) where T: Exception, new()
+	{
+		// The text is written after yielding to the thread pool, not on the caller's thread.
+		await ThreadPoolAwaitables.GetPriorityYield(ct);
+		try
+		{
+			File.WriteAllText(path, content);
+			ct.ThrowIfCancellationRequested();
+		}
+		catch (Exception e)
+		{
+			ct.ThrowIfCancellationRequested();
+			throw ExceptionExtensions.Rethrow<T>(e);
+		}
+	}
+
 	public static Task ProcessFileWithTimeout<T>(string path, string content, CancellationToken ct) where T: Exception, new()
 	{
 		var cts = new CancellationTokenSource();

@@ -56,6 +56,9 @@ public sealed partial class FileStreamWrapper : AsyncStreamBase2
         NewFileStreamExAsync(path, FileMode.CreateNew, false,
             cancellation);
 
+    private static Task<FileStreamWrapper> NewFileStreamExAsync(string path, FileMode mode, bool deleteOnClose, CancellationToken cancellationToken) =>
+        new FileOpenRequest { Path = path, Mode = mode, DeleteOnClose = deleteOnClose, Token = cancellationToken }.CreateStreamAsync();
+
     protected override Task WriteSegmentCoreAsync(ArraySegment<byte> WriteArraySegment, CancellationToken token)
     {
         // Disk errors are retried for up to 9300 through the retry helper; other exceptions are

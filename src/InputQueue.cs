@@ -139,6 +139,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
             }
             cancellation = null;
             pending.Clear();
+            pendingPaths.Clear();
             queuedCount = 0;
             queuedBytes = 0L;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 /// <summary>
@@ -7,11 +8,12 @@ using System.Text;
 /// in several radixes.
 /// </summary>
 public static class RadixCodec {
-    private static readonly char[] Base57Alphabet;
-    public static readonly char[] Base62Alphabet;
-    private static readonly char[] Base64Alphabet;
-    private static sbyte[] Base64Lookup;
-    private static readonly char[] Base36Alphabet;
+    private static readonly char[] Base57Alphabet = "23456789ABCDEFGHJKLMNPQRSTUVWXYZabcdefghijkmnopqrstuvwxyz".ToCharArray();
+    public static readonly char[] Base62Alphabet = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz".ToCharArray();
+    private static readonly char[] Base64Alphabet = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789+/".ToCharArray();
+    // Indexed by the characters up to 'z' that ParseBase64 looks up; -1 marks one outside the alphabet.
+    private static sbyte[] Base64Lookup = Enumerable.Range(0, 'z' + 1).Select(c => (sbyte)Array.IndexOf(Base64Alphabet, (char)c)).ToArray();
+    private static readonly char[] Base36Alphabet = "0123456789abcdefghijklmnopqrstuvwxyz".ToCharArray();
 
     public static uint ReverseByteOrder(this uint value)
     {
@@ -310,15 +312,15 @@ public static class RadixCodec {
     }
 
     /// <summary>
-    /// Accepts only characters below 'z' that map to a non-negative lookup entry. Any other
-    /// character, including 'z' itself, throws FormatException. An empty string returns 0.
+    /// Accepts only characters up to 'z' that map to a non-negative lookup entry. Any other
+    /// character throws FormatException. An empty string returns 0.
     /// </summary>
     public static uint ParseBase64(string text)
     {
         uint num = 0u;
         foreach (char c in text)
         {
-            if (c < 'z')
+            if (c <= 'z')
             {
                 // 4227858432 is the top 6 bits. If any are set, the next shift by 6 would overflow
                 // 32 bits.

@@ -89,6 +89,14 @@ public sealed partial class RandomSource : IBinaryOperator<ulong>, IBinaryOperat
     }
 
     /// <summary>
+    /// min and max are ignored. The result is a new generator seeded from the next 64 bits.
+    /// </summary>
+    public RandomSource Aggregate(RandomSource min, RandomSource max)
+    {
+        return new RandomSource((ulong)NextUInt() << 32 | NextUInt());
+    }
+
+    /// <summary>
     /// Shifts the state down one word (x←y←z←w) and returns the new w as the output.
     /// </summary>
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]

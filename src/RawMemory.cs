@@ -20,6 +20,11 @@ public NativeBuffer(T* start, T* end)
 	this.End = end;
 }
 
+[CompilerServices.MethodImpl(CompilerServices.MethodImplOptions.AggressiveInlining)]
+public NativeBuffer(T* start, int count): this(start, start + count)
+{
+}
+
 
 /// <summary>
 /// The destination must have room for source.Count elements, because the copy length comes only
@@ -89,7 +94,7 @@ public void Fill(byte value)
 	
 		var  wordEnd   = (ulong*)((byte*)Start+wordCount*8);
 		do
-			*wordData++ ^= mask;
+			*wordData++ = mask;
 		while (wordData<wordEnd);
 	}
 
@@ -97,7 +102,7 @@ public void Fill(byte value)
 	// tail writes nothing.
 	var bytePtr2 = (byte*)wordData-1;
 	while (++bytePtr2 < (byte*)End)
-		*bytePtr2  = (byte)(*bytePtr2 ^ value);
+		*bytePtr2  = value;
 }
 
 public void FillRandom()
@@ -149,6 +154,18 @@ public readonly int Count
 	// The element count is truncated to int.
 	get => (int)LongCount();
 }
+
+int IIndexedCollection<T>.Count() => Count;
+
+public readonly long LongCount() => ByteLength() / sizeof(T);
+
+public T ItemAt(int index) => Start[index];
+
+public void SetItemAt(int index, T item) => Start[index] = item;
+
+public ref T RefItemAt(int index) => ref Start[index];
+
+public ref T RefCurrent() => ref *Start;
 
 public readonly long ByteLength()
 {
@@ -236,7 +253,7 @@ public void CopyWithStride(NativeBuffer<T> source, int stride)
 	long alias        = (long)source.Start + remains;
 	while(duplicate<=last)
 	{
-		System.Buffer.MemoryCopy((void*)duplicate,(void*)alias,toDataBlock,toDataBlock);
+		System.Buffer.MemoryCopy((void*)alias,(void*)duplicate,toDataBlock,toDataBlock);
 		duplicate +=toDataBlock;
 		alias -= toDataBlock;
 	}
@@ -274,7 +291,7 @@ public void Release()
 {
 }
 
-public partial struct NativeBufferEnumerator: IDisposableCursor, IDisposable
+public struct NativeBufferEnumerator: IDisposableCursor, IDisposable
 {
 	public T* Position;
 	public readonly T* Limit;
@@ -288,18 +305,22 @@ public partial struct NativeBufferEnumerator: IDisposableCursor, IDisposable
 	
 	
 	/// <summary>
-	/// This only tests whether Position is before Limit; it does not move Position.
+	/// Moves Position one item on while it is before Limit; returns false, without moving, once it
+	/// has reached Limit.
 	/// </summary>
-	public bool TryAdvance
+	public bool TryAdvance()
 	{
-		get
-		{
-			var position = this.Position;
-			return position < Limit;
-		}
+		var position = this.Position;
+		if (position >= Limit) return false;
+		this.Position = position + 1;
+		return true;
 	}
 	
 	public void Dispose()
+	{
+	}
+	
+	public void Close()
 	{
 	}
 }

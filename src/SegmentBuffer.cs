@@ -60,7 +60,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     {
       // The destination size is given as long.MaxValue, so the only bound is the earlier Take,
       // which throws Ex when too few items remain.
-      System.Buffer.MemoryCopy(pt, bs.Start, long.MaxValue, (long)(len * TypeSize<T0>.Size));
+      System.Buffer.MemoryCopy(bs.Start, pt, long.MaxValue, (long)(len * TypeSize<T0>.Size));
     }
     return ;}
     

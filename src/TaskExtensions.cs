@@ -421,6 +421,15 @@ public static partial class TaskExtensions
         return e.GetAwaiter().GetResult();
     }
 
+    /// <summary>Rethrows how a task that raced its limit ended.</summary>
+    /// <remarks>A passed limit and any failure but a cancellation come out as E.</remarks>
+    private static void ThrowIfFailed<E>(Task e, bool @as) where E : System.Exception, new()
+    {
+        if (@as) throw new E();
+        try { e.GetResultSync(); }
+        catch (Exception ex) when (!(ex is OperationCanceledException)) { throw ex.Rethrow<E>(); }
+    }
+
     [StructLayout(LayoutKind.Auto)]
     private partial struct RetryMachine<T0> : IAsyncStateMachine where T0 : System.Exception, new()
     {
@@ -429,6 +438,34 @@ public static partial class TaskExtensions
         public int Attempts;
         public Task Task;
         private ConfiguredTaskAwaitable<Task>.ConfiguredTaskAwaiter awaiter;
+
+        void IAsyncStateMachine.MoveNext()
+        {
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The task races its limit in milliseconds.
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts)).ConfigureAwait(false).GetAwaiter();
+                    if (!this.awaiter.IsCompleted)
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult() != this.Task);
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult();
+        }
 
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
@@ -535,6 +572,43 @@ public static partial class TaskExtensions
         private Task task;
         private ConfiguredTaskAwaitable<Task>.ConfiguredTaskAwaiter awaiter;
 
+        void IAsyncStateMachine.MoveNext()
+        {
+            try
+            {
+                // The limit in milliseconds starts with the first run; the token cuts it short.
+                if (this.State != 0) this.task = Task.Delay(this.Attempts, this.CancellationToken);
+                for (;;)
+                {
+                    if (this.State != 0)
+                    {
+                        // Each run goes to the pool and races what is left of the limit.
+                        this.awaiter = Task.WhenAny(Task.Run(this.Action, this.CancellationToken), this.task).ConfigureAwait(false).GetAwaiter();
+                        if (!this.awaiter.IsCompleted)
+                        {
+                            this.State = 0;
+                            this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                            return;
+                        }
+                    }
+                    this.State = -1;
+                    Task run = this.awaiter.GetResult();
+                    this.CancellationToken.ThrowIfCancellationRequested();
+                    // A failed run is run again until the limit passes.
+                    try { ThrowIfFailed<T0>(run, run == this.task); break; }
+                    catch (T0) when (!this.task.IsCompleted) { }
+                }
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult();
+        }
+
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
         {
@@ -549,6 +623,35 @@ public static partial class TaskExtensions
         public AsyncTaskMethodBuilder<T0> Builder;
         public Task<T0>[] Tasks;
         private ConfiguredTaskAwaitable<Task<T0>>.ConfiguredTaskAwaiter awaiter;
+
+        void IAsyncStateMachine.MoveNext()
+        {
+            T0 result;
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The first of the tasks to end gives the result.
+                    this.awaiter = Task.WhenAny(this.Tasks).ConfigureAwait(false).GetAwaiter();
+                    if (!this.awaiter.IsCompleted)
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                result = this.awaiter.GetResult().GetResultSync();
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult(result);
+        }
 
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
@@ -587,6 +690,42 @@ public static partial class TaskExtensions
         private RetryOperation<T0, T1> operation;
         private ConfiguredResultAwaitable<Task> awaiter;
 
+        void IAsyncStateMachine.MoveNext()
+        {
+            T0 result;
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The caller's token is forwarded to the source that the task observes.
+                    this.operation = new RetryOperation<T0, T1> { CancellationToken = this.CancellationToken, CancellationSource = this.CancellationSource };
+                    this.operation.Execute();
+                    // The task races its limit in milliseconds, which the token cuts short.
+                    this.awaiter = System.Threading.Tasks.Task.WhenAny(this.Task, System.Threading.Tasks.Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    if (!this.awaiter.IsDone())
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                Task winner = this.awaiter.GetResult4();
+                // Past the limit, the source cancels the work that was handed over.
+                if (winner != this.Task) this.CancellationSource.Cancel();
+                ThrowIfFailed<T1>(this.Task, winner != this.Task);
+                result = this.Task.Result;
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult(result);
+        }
+
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
         {
@@ -605,6 +744,40 @@ public static partial class TaskExtensions
         public Task Task;
         private RetryCancelOperation<T0> operation;
         private ConfiguredResultAwaitable<Task> awaiter;
+
+        void IAsyncStateMachine.MoveNext()
+        {
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The caller's token is forwarded to the source that the task observes.
+                    this.operation = new RetryCancelOperation<T0> { CancellationToken = this.CancellationToken, CancellationSource = this.CancellationSource };
+                    this.operation.Execute();
+                    // The task races its limit in milliseconds, which the token cuts short.
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    if (!this.awaiter.IsDone())
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                Task winner = this.awaiter.GetResult4();
+                // Past the limit, the source cancels the work that was handed over.
+                if (winner != this.Task) this.CancellationSource.Cancel();
+                ThrowIfFailed<T0>(this.Task, winner != this.Task);
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult();
+        }
 
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
@@ -691,6 +864,34 @@ public static partial class TaskExtensions
         public CancellationToken CancellationToken;
         private ConfiguredResultAwaitable<Task> awaiter;
 
+        void IAsyncStateMachine.MoveNext()
+        {
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The task races its limit in milliseconds, which the token cuts short.
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    if (!this.awaiter.IsDone())
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult4() != this.Task);
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult();
+        }
+
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
         {
@@ -731,6 +932,38 @@ public static partial class TaskExtensions
         public int Attempts;
         public CancellationToken CancellationToken;
         private ConfiguredTaskAwaitable<Task>.ConfiguredTaskAwaiter awaiter;
+
+        void IAsyncStateMachine.MoveNext()
+        {
+            T0 result;
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The task races its limit in milliseconds, which the token cuts short.
+                    this.awaiter = System.Threading.Tasks.Task.WhenAny(this.Task, System.Threading.Tasks.Task.Delay(this.Attempts, this.CancellationToken)).ConfigureAwait(false).GetAwaiter();
+                    if (!this.awaiter.IsCompleted)
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                Task winner = this.awaiter.GetResult();
+                this.CancellationToken.ThrowIfCancellationRequested();
+                ThrowIfFailed<T1>(this.Task, winner != this.Task);
+                result = this.Task.Result;
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult(result);
+        }
 
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
@@ -829,6 +1062,34 @@ public static partial class TaskExtensions
         public Task Task;
         private ConfiguredResultAwaitable<Task> awaiter;
 
+        void IAsyncStateMachine.MoveNext()
+        {
+            try
+            {
+                if (this.State != 0)
+                {
+                    // The task races its limit in milliseconds, which the token cuts short.
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    if (!this.awaiter.IsDone())
+                    {
+                        this.State = 0;
+                        this.Builder.AwaitOnCompleted(ref this.awaiter, ref this);
+                        return;
+                    }
+                }
+                this.State = -1;
+                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult4() != this.Task);
+            }
+            catch (Exception exception)
+            {
+                this.State = -2;
+                this.Builder.SetException(exception);
+                return;
+            }
+            this.State = -2;
+            this.Builder.SetResult();
+        }
+
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
         {
@@ -924,6 +1185,12 @@ public static partial class TaskExtensions
         private ConfiguredTaskAwaitable<T0>.ConfiguredTaskAwaiter awaiter;
 
         private CancellationToken cancellationToken;
+
+        public ConfiguredResultAwaitable(Task<T0> e, CancellationToken @as)
+        {
+            this.awaiter = ToConfiguredAwaitable(e).GetAwaiter();
+            this.cancellationToken = @as;
+        }
 
         public bool IsDone()
         {

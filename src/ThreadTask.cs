@@ -115,13 +115,14 @@ public class ThreadTask
     }
  
     /// <summary>
-    /// Callbacks run under the lock before Exception is stored and the event set; after this
-    /// OnAnyWaiters is null, so OnCompleted must see IsDone true from then on.
+    /// Callbacks run under the lock after Exception is stored and before the event is set; after
+    /// this OnAnyWaiters is null, so OnCompleted must see IsDone true from then on.
     /// </summary>
     public void SetCompleted(Exception e)
     {
         lock (Semaphore)
         {
+            Exception = e;
             if (OnAnyWaiters != null)
             {
                 var n = OnAnyWaiters.Count();
@@ -133,7 +134,6 @@ public class ThreadTask
                 // overwriting Exception.
                 OnAnyWaiters = null;
             }
-            Exception = e;
             Semaphore.Set();
         }
     }

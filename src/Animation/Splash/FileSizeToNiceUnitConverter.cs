@@ -72,7 +72,7 @@ public sealed class FileSizeToNiceUnitConverter : ConverterBase<FileSizeToNiceUn
         }
         else
         {
-            sizeString = fileSizeNotations[0].Replace("{1:n1}", currentLongValue.ToString());
+            sizeString = fileSizeNotations[0].Replace("{1:n0}", currentLongValue.ToString());
         }
 
         // Negative input gets a "- " prefix. Otherwise, any non-null parameter adds a "± " prefix.

@@ -12,7 +12,7 @@ public sealed class PercentChangeConverter : ConverterBase<PercentChangeConverte
         var sign = doubleValue >= 0 ? "+" : "-";
         // The value is a fraction, so 0.123 becomes 12 and displays as "+12 %". The invariant
         // culture keeps the digits free of culture-specific formatting.
-        var number = Math.Round(doubleValue * 100).ToString(NumberFormatInfo.InvariantInfo);
+        var number = Math.Round(Math.Abs(doubleValue) * 100).ToString(NumberFormatInfo.InvariantInfo);
         var result = sign + number + " %";
         return result;
     }

@@ -8,7 +8,7 @@ using System.Windows.Markup;
 public sealed partial class SourceInfoControl : UserControl, IComponentConnector
 {
     /// <summary>
-    /// The XAML declares no content, so the control shows nothing on its own.
+    /// Shows the title, line and file of the <see cref="ISourceInfo"/> in its DataContext.
     /// </summary>
     public SourceInfoControl() => InitializeComponent();
 

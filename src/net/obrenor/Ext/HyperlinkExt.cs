@@ -11,10 +11,9 @@ namespace net.obrenor.Ext
         #region cProcessStartUri_bProperty
 
         /// <summary>
-        /// Substring(3) drops the leading "Pc", so the registered name is "cProcessStartUri_b",
-        /// matching the Get/Set accessor names XAML looks for.
+        /// Registered as "cProcessStartUri_b", matching the Get/Set accessor names XAML looks for.
         /// </summary>
-        public static readonly DependencyProperty cProcessStartUri_bProperty = DependencyProperty.RegisterAttached("PcProcessStartUri_b".Substring(3),
+        public static readonly DependencyProperty cProcessStartUri_bProperty = DependencyProperty.RegisterAttached("cProcessStartUri_b",
             typeof(bool), typeof(HyperlinkExt),
             new PropertyMetadata(false, (d, e) =>
             {
@@ -48,7 +47,7 @@ namespace net.obrenor.Ext
         {
             // Opens the link in the shell's default handler; marking it handled stops any other
             // navigation.
-            Process.Start(e.Uri.AbsoluteUri);
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
 

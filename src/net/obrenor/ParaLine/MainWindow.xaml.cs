@@ -87,10 +87,15 @@ namespace net.obrenor.ParaLine
                     = ùparams_p.cRepertoireCible_s;
                      
                 _choixRepertoire_ls.ccm(_CustomFolder_dp);
+                _ModeMemeRepertoire_b
+                    = false;
             }
 
             if(ùparams_p.cPresets_a.Length> 1)
             {
+                _presets_lb.ItemsSource
+                    = ùparams_p.cPresets_a;
+
                 Boolean dÉjàIndiquéParDefaut_b= false;
                 foreach(Preset P_p in ùparams_p.cPresets_a)
                 {
@@ -108,9 +113,6 @@ namespace net.obrenor.ParaLine
                 if(! dÉjàIndiquéParDefaut_b)
                     cPreset_pp
                         = ùparams_p.cPresets_a[0];
-                  
-                _presets_lb.ItemsSource
-                    = ùparams_p.cPresets_a;
             }
             else
             {
@@ -456,7 +458,7 @@ namespace net.obrenor.ParaLine
                 = Visibility.Visible;
 
             System.Diagnostics.Process.Start(
-                App.GetExecutableDirectory());
+                new ProcessStartInfo(App.GetExecutableDirectory()) { UseShellExecute= true });
         }
 
         void showSkipped_Click(Object sender, RoutedEventArgs e)
@@ -526,7 +528,7 @@ namespace net.obrenor.ParaLine
             {
                 CommandLineTool Donnée_b= (CommandLineTool) ùData_o;
 
-                if(Donnée_b.cNameAndComment_s.Length> 0)
+                if(Donnée_b.Title.Length> 0)
                 {
                     if(Donnée_b.cUrl_s.Length> 0)
                         return((DataTemplate)  Owner.FindResource("hlwc"));

@@ -1,4 +1,3 @@
-using net.obrenor.EcompCS;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

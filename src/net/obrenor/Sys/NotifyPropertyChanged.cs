@@ -39,5 +39,13 @@ namespace net.obrenor.Sys
 				while (propertyChangedEventHandler != propertyChangedEventHandler2);
 			}
 		}
+
+		/// <summary>
+		/// Calls the subscribers read at this moment.
+		/// </summary>
+		internal void RaisePropertyChanged(string propertyName)
+		{
+			_PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+		}
 	}
 }

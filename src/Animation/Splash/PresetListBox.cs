@@ -1,0 +1,62 @@
+namespace Animation.Splash;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+/// <summary>
+/// A list whose user picks go through <see cref="cSelection_s"/> before the selection changes; the
+/// handler may refuse them. <see cref="ccm"/> selects from code without asking it.
+/// </summary>
+public class PresetListBox : ListBox
+{
+    public static readonly DependencyProperty cSelection_sProperty = DependencyProperty.Register(nameof(cSelection_s), typeof(Selectionneur), typeof(PresetListBox), new PropertyMetadata(new SelectionHandlerBase()));
+
+    public Selectionneur cSelection_s
+    {
+        get => (Selectionneur) GetValue(cSelection_sProperty);
+        set => SetValue(cSelection_sProperty, value);
+    }
+
+    public void ccm(object item) => SelectedItem = item;
+
+    public object cck() => SelectedItem;
+
+    protected override DependencyObject GetContainerForItemOverride() => new Item();
+
+    /// <summary>
+    /// Keys would select without asking cSelection_s, so the list leaves them alone.
+    /// </summary>
+    protected override void OnKeyDown(KeyEventArgs e)
+    {
+    }
+
+    /// <summary>
+    /// A click hands the item to the list's cSelection_s instead of selecting it. Clicks that a
+    /// control inside the item has handled are left alone, as ListBoxItem does.
+    /// </summary>
+    sealed class Item : ListBoxItem
+    {
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e) => Pick(e);
+
+        protected override void OnMouseRightButtonDown(MouseButtonEventArgs e) => Pick(e);
+
+        void Pick(MouseButtonEventArgs e)
+        {
+            if (!e.Handled && ItemsControlFromItemContainer(this) is PresetListBox list)
+            {
+                e.Handled = true;
+                list.cSelection_s.Selectionne(list, list.ItemContainerGenerator.ItemFromContainer(this));
+            }
+        }
+    }
+
+    public interface Selectionneur
+    {
+        void Selectionne(PresetListBox w, object? data);
+    }
+
+    public class SelectionHandlerBase : Selectionneur
+    {
+        public virtual void Selectionne(PresetListBox w, object? data) => w.ccm(data);
+    }
+}

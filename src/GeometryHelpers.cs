@@ -1,0 +1,9 @@
+using System.Windows;
+
+public static class GeometryHelpers
+{
+    /// <summary>
+    /// Euclidean distance between two points.
+    /// </summary>
+    public static double wx(Point a, Point b) => (a - b).Length;
+}

@@ -1,0 +1,88 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace FileMill.Tests;
+
+public sealed class Library2StreamsTests : IDisposable
+{
+    private readonly string root = Directory.CreateTempSubdirectory("filemill-7b-").FullName;
+    private readonly CancellationToken none = CancellationToken.None;
+
+    public void Dispose() => Directory.Delete(root, true);
+
+    public sealed class TaskFailure : Exception { }
+
+    // File tasks (await on GetPriorityYield and AwaitResultWithToken inside them).
+    [Fact]
+    public async Task FileTasks_CreateFolder_WriteFile_SetAttributes_Delete_MoveFolder()
+    {
+        string folder = Path.Combine(root, "a", "b"), moved = Path.Combine(root, "c"), file = Path.Combine(folder, "f.txt");
+        await FileSystemTasks.CreateDirectoryAsync<TaskFailure>(folder, none);
+        Assert.True(Directory.Exists(folder));
+
+        await FileOperations.ProcessFileWithTimeout<TaskFailure>(file, "texte", none);
+        Assert.Equal("texte", File.ReadAllText(file));
+
+        await FileOperations.ApplyFileAttributesAsync<TaskFailure>(file, FileAttributes.ReadOnly, none);
+        Assert.True(File.GetAttributes(file).HasFlag(FileAttributes.ReadOnly));
+
+        // The delete resets the attributes first, so a read-only file goes too.
+        await FileOperations.DeleteFileWithTimeout<TaskFailure>(file, none);
+        Assert.False(File.Exists(file));
+
+        await FileSystemTasks.MoveDirectoryAsync<TaskFailure>(folder, moved, none);
+        Assert.True(Directory.Exists(moved));
+        Assert.False(Directory.Exists(folder));
+    }
+
+    [Fact]
+    public async Task FileTasks_FailureOnMissingPath_ComesOutAsE()
+    {
+        string missing = Path.Combine(root, "missing");
+        await Assert.ThrowsAsync<TaskFailure>(() => FileOperations.DeleteFileWithTimeout<TaskFailure>(missing, none));
+        await Assert.ThrowsAsync<TaskFailure>(() => FileSystemTasks.MoveDirectoryAsync<TaskFailure>(missing, Path.Combine(root, "x"), none));
+        await Assert.ThrowsAsync<TaskFailure>(() => FileOperations.ProcessFileWithTimeout<TaskFailure>(Path.Combine(missing, "f.txt"), "", none));
+    }
+
+    // FileStreamWrapper writes (its open and seek await YieldAlways, its flush AwaitResultWithCancellation),
+    // FileBackedStream reads back.
+    [Fact]
+    public async Task Streams_WriteSeekFlush_ThenReadBack_AndReadPastEnd()
+    {
+        string path = Path.Combine(root, "sub", "data.bin");
+        FileStreamWrapper writer = await FileStreamWrapper.CreateAsync(path, false, none);
+        await writer.WriteAsync3(new byte[] { 1, 2, 3, 4, 5 }, none);
+        await writer.SeekAsync(1, SeekOrigin.Begin);
+        await writer.WriteByteAsync(9, none);
+        Assert.Equal(2, writer.GetPosition());
+        await writer.FlushAsync2(none);
+        Assert.False(writer.AsStream().CanWrite); // the flush also closed the file
+        Assert.Equal(new byte[] { 1, 9, 3, 4, 5 }, File.ReadAllBytes(path));
+
+        FileBackedStream reader = await FileBackedStream.OpenAsync(path, none);
+        Assert.Equal(5, reader.GetLength());
+        Assert.Equal(new byte[] { 1, 9, 3, 4 }, (await reader.ReadBytesAsync(4, none)).ToArray());
+        Assert.Equal(5, await reader.ReadByteAsync(none));
+        Assert.Equal(5, reader.GetPosition());
+        Assert.Equal(5UL, reader.GetPosition2());
+        // At the end a single read returns nothing, while a read of an exact count throws.
+        Assert.Empty(await reader.ReadCountAsync(8, none));
+        await Assert.ThrowsAsync<EndOfStreamException>(() => reader.ReadByteAsync(none));
+        await reader.FlushCoreAsync(none);
+
+        await Assert.ThrowsAnyAsync<IOException>(() => FileBackedStream.OpenAsync(Path.Combine(root, "none.bin"), none));
+        await Assert.ThrowsAnyAsync<IOException>(() => FileStreamWrapper.CreateNewAsync(path, none));
+    }
+
+    [Fact]
+    public void ExceptionWrapStream_CountsBytes_AndTurnsFailuresIntoT0()
+    {
+        var stream = new ExceptionWrapStream<InvalidDataException>(new MemoryStream(new byte[] { 1, 2, 3 }, false));
+        Assert.Equal(2, stream.Read(new byte[4], 0, 2));
+        Assert.Equal(2UL, stream.od);
+        Assert.Throws<InvalidDataException>(() => stream.Write(new byte[1], 0, 1));
+    }
+}

@@ -1,0 +1,115 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using net.obrenor.ParaLine;
+using net.obrenor.Sys;
+using Xunit;
+
+namespace FileMill.Tests
+{
+    public class ProgressTrackerTests
+    {
+        [Fact]
+        public void TotalsDoneBytesAndEstimate()
+        {
+            int changes = 0;
+            Stopwatch outer = Stopwatch.StartNew();
+            ProgressTracker tracker = new ProgressTracker(() => changes++);
+            tracker.ccb(300);
+            tracker.ccb(100);
+            Assert.Equal(400, tracker.cby());
+            Assert.Equal(TimeSpan.Zero, tracker.cca());
+            Thread.Sleep(60);
+            tracker.AddDone(100);
+            TimeSpan estimate = tracker.cca();
+            // 100 of 400 bytes took the elapsed time, so 300 more take three times as long.
+            Assert.InRange(estimate, TimeSpan.FromMilliseconds(3 * 60), 3 * outer.Elapsed);
+            Assert.Equal(100, tracker.cbz());
+            Assert.Equal(3, changes);
+            tracker.AddDone(300);
+            Assert.Equal(TimeSpan.Zero, tracker.cca());
+        }
+    }
+
+    public class PropertyNotifierTests
+    {
+#pragma warning disable CS0067 // raised only through PropertyNotifier
+        sealed class FieldLike
+        {
+            public event PropertyChangedEventHandler PropertyChanged;
+        }
+#pragma warning restore CS0067
+
+        sealed class Notifying : NotifyPropertyChanged
+        {
+        }
+
+        [Fact]
+        public void RaisesForFieldLikeEventsAndNotifyPropertyChanged()
+        {
+            string seen = null;
+            FieldLike fieldLike = new FieldLike();
+            fieldLike.PropertyChanged += (sender, e) => seen = e.PropertyName + (sender == fieldLike);
+            PropertyNotifier.ags(fieldLike, "a");
+            Assert.Equal("aTrue", seen);
+            Notifying notifying = new Notifying();
+            notifying.PropertyChanged += (sender, e) => seen = e.PropertyName + (sender == notifying);
+            PropertyNotifier.agt(notifying, "b");
+            Assert.Equal("bTrue", seen);
+        }
+    }
+
+    [Collection("settings file")]
+    public class FileNamingRuleTests
+    {
+        [Fact]
+        public async Task CreateTargetFromLoadedRules()
+        {
+            string settings = Path.Combine(Path.GetDirectoryName(typeof(Parametrage).Assembly.Location), "103528876");
+            string saved = File.Exists(settings) ? File.ReadAllText(settings) : null;
+            string folder = Path.Combine(Path.GetTempPath(), "FileMillProcessing" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                File.WriteAllText(settings, "<settings><appTitle>t</appTitle><presets><preset name=\"p\" parallelisationLevel=\"1\"><supportedFiles>"
+                    + "<inputFile extension=\".TXT\" command=\"tool -q\" output=\".md\"/>"
+                    + "<inputFile extension=\".log\" output=\"..bak\" overwrite=\"true\" console8bits=\"true\"/>"
+                    + "</supportedFiles></preset></presets></settings>");
+                var rules = (await Parametrage.csChargeAsync_p()).cPresets_a[0]._ActionParExtensionEntrante_a;
+                FileInfo text = new FileInfo(Path.Combine(folder, "a.b.TXT"));
+                File.WriteAllText(text.FullName, "abc");
+                FileInfo log = new FileInfo(Path.Combine(folder, "c.log"));
+                File.WriteAllText(log.FullName, "");
+
+                // Cut suffix: the key's length is cut and "." plus the output extension added.
+                Assert.Equal(".txt", rules[0].Key);
+                TokenTemplate target = rules[0].Value.CreateTarget(text, rules[0].Key.Length, null);
+                Assert.Equal(text.FullName, target.Name);
+                Assert.Equal(3, target.Id);
+                Assert.Equal(Path.Combine(folder, "a.b.md"), target.Label);
+                Assert.Equal(TokenTemplate.FieldKind.Utf8, target.Kind);
+                Assert.False(target.IsEnabled);
+                Assert.Equal("tool -q", target.Render(folder, folder));
+
+                // Dot pattern, inherited command, into a target folder.
+                string output = Path.Combine(folder, "out");
+                target = rules[1].Value.CreateTarget(log, rules[1].Key.Length, output);
+                Assert.Equal(Path.Combine(output, "c.logbak"), target.Label);
+                Assert.Equal(TokenTemplate.FieldKind.Oem8Bits, target.Kind);
+                Assert.True(target.IsEnabled);
+                Assert.Equal("tool -q", target.Render(folder, output));
+            }
+            finally
+            {
+                if (saved != null)
+                    File.WriteAllText(settings, saved);
+                else
+                    File.Delete(settings);
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}

@@ -100,6 +100,24 @@ namespace FileMill.Tests
         }
 
         [Fact]
+        public void ByteOrderConverter_BigAndLittleEndianArrays()
+        {
+            ulong[] values = { 0x0102030405060708, ulong.MaxValue };
+            byte[] big = ByteOrderConverter.GetBytesUInt64Array(values);
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, big.Take(8));
+            ulong[] back = new ulong[3];
+            ByteOrderConverter.ReadUInt64ArrayRange(big, 0, back, 1, 2);
+            Assert.Equal(new[] { 0ul, values[0], values[1] }, back);
+            byte[] little = ByteOrderConverter.GetBytesUInt64LittleEndianArray(values);
+            Assert.Equal(new byte[] { 8, 7, 6, 5, 4, 3, 2, 1 }, little.Take(8));
+            ulong[] backLittle = new ulong[2];
+            ByteOrderConverter.ReadUInt64LittleEndianArray(little, 0, backLittle);
+            Assert.Equal(values, backLittle);
+            Assert.Equal(0xFF000000u, ByteOrderConverter.ReadUInt32(new byte[] { 0xFF, 0, 0, 0 }));
+            Assert.Equal(0x1234, ByteOrderConverter.ReadUInt16LittleEndian(new byte[] { 0x34, 0x12 }));
+        }
+
+        [Fact]
         public void SegmentBuffer_CodecsRoundTrip()
         {
             SegmentBuffer<byte> buffer = new SegmentBuffer<byte>();

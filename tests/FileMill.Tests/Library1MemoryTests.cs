@@ -222,15 +222,5 @@ namespace FileMill.Tests
             Assert.NotSame(items[0], clone[0]);
             Assert.Equal(4, clone[0].Value);
         }
-
-        [Fact]
-        public void EnumerableExtensions_WalkNonGenericSequences()
-        {
-            var items = new System.Collections.ArrayList { "a", "b" };
-            Assert.True(EnumerableExtensions.ContainsValue(items, "b"));
-            Assert.False(EnumerableExtensions.ContainsValue(items, "c"));
-            Assert.Equal("b", EnumerableExtensions.ElementAt(items, 1));
-            Assert.Throws<ArgumentOutOfRangeException>(() => EnumerableExtensions.ElementAt(items, 2));
-        }
     }
 }

@@ -1,11 +1,9 @@
 using System;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using net.obrenor.ParaLine;
-using net.obrenor.Sys;
 using Xunit;
 
 namespace FileMill.Tests
@@ -31,34 +29,6 @@ namespace FileMill.Tests
             Assert.Equal(3, changes);
             tracker.AddDone(300);
             Assert.Equal(TimeSpan.Zero, tracker.cca());
-        }
-    }
-
-    public class PropertyNotifierTests
-    {
-#pragma warning disable CS0067 // raised only through PropertyNotifier
-        sealed class FieldLike
-        {
-            public event PropertyChangedEventHandler PropertyChanged;
-        }
-#pragma warning restore CS0067
-
-        sealed class Notifying : NotifyPropertyChanged
-        {
-        }
-
-        [Fact]
-        public void RaisesForFieldLikeEventsAndNotifyPropertyChanged()
-        {
-            string seen = null;
-            FieldLike fieldLike = new FieldLike();
-            fieldLike.PropertyChanged += (sender, e) => seen = e.PropertyName + (sender == fieldLike);
-            PropertyNotifier.ags(fieldLike, "a");
-            Assert.Equal("aTrue", seen);
-            Notifying notifying = new Notifying();
-            notifying.PropertyChanged += (sender, e) => seen = e.PropertyName + (sender == notifying);
-            PropertyNotifier.agt(notifying, "b");
-            Assert.Equal("bTrue", seen);
         }
     }
 

@@ -112,7 +112,9 @@ public abstract partial class AsyncStreamBase
 				{
 					throw this.m_exception;
 				}
-				return TaskExtensions.GetResultBlocking(this.m_task);
+				// A read that had already failed is wrapped as the constructor's lambda wraps it.
+				try { return TaskExtensions.GetResultBlocking(this.m_task); }
+				catch (Exception exception) when (!(exception is IOException)) { throw new IOException("Read error.", exception); }
 			}
 
 			private readonly object m_state;

@@ -207,7 +207,11 @@ public abstract partial class AsyncStreamBase2
                         }).Invoke();
                 }
                 else
+                {
+                    // A write that had already failed records its IOException as the lambda does.
+                    _died = _task.Exception?.InnerException as IOException;
                     SetCompleted(true);
+                }
             }
 
             public object AsyncState

@@ -594,9 +594,10 @@ public static partial class TaskExtensions
                     this.State = -1;
                     Task run = this.awaiter.GetResult();
                     this.CancellationToken.ThrowIfCancellationRequested();
-                    // A failed run is run again until the limit passes.
-                    try { ThrowIfFailed<T0>(run, run == this.task); break; }
-                    catch (T0) when (!this.task.IsCompleted) { }
+                    // Only a run that failed with T0 is run again, until the limit passes.
+                    if (run.IsFaulted && run.Exception.InnerException is T0 && !this.task.IsCompleted) continue;
+                    ThrowIfFailed<T0>(run, run == this.task);
+                    break;
                 }
             }
             catch (Exception exception)

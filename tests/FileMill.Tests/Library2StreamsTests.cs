@@ -77,6 +77,36 @@ public sealed class Library2StreamsTests : IDisposable
         await Assert.ThrowsAnyAsync<IOException>(() => FileStreamWrapper.CreateNewAsync(path, none));
     }
 
+    sealed class FailingWriter : AsyncStreamBase2
+    {
+        protected override Task FlushCoreAsync(CancellationToken cancellation) => Task.CompletedTask;
+        protected override Task WriteSegmentCoreAsync(ArraySegment<byte> buffer, CancellationToken cancellation) => Task.FromException(new IOException("disk"));
+    }
+
+    sealed class FailingReader : AsyncStreamBase
+    {
+        public override Task<int> ReadSegmentAsync(ArraySegment<byte> segment, CancellationToken cancellationToken) => Task.FromException<int>(new InvalidOperationException());
+    }
+
+    // Both writes and reads here fail before Begin* returns.
+    [Fact]
+    public void WriteAdapter_EndWrite_ThrowsAnIOExceptionThatCameBeforeBeginWrite()
+    {
+        Stream stream = new FailingWriter().AsStream();
+        IAsyncResult result = stream.BeginWrite(new byte[1], 0, 1, null, null);
+        Assert.True(result.CompletedSynchronously);
+        Assert.Equal("disk", Assert.Throws<IOException>(() => stream.EndWrite(result)).Message);
+    }
+
+    [Fact]
+    public void ReadAdapter_EndRead_WrapsANonIOFailureThatCameBeforeBeginRead()
+    {
+        Stream stream = new FailingReader().AsStream();
+        IAsyncResult result = stream.BeginRead(new byte[1], 0, 1, null, null);
+        Assert.True(result.CompletedSynchronously);
+        Assert.IsType<InvalidOperationException>(Assert.Throws<IOException>(() => stream.EndRead(result)).InnerException);
+    }
+
     [Fact]
     public void ExceptionWrapStream_CountsBytes_AndTurnsFailuresIntoT0()
     {

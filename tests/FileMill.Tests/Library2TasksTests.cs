@@ -64,8 +64,16 @@ namespace FileMill.Tests
             int runs = 0;
             await TaskExtensions.RunWithRetries<IOException>(() => { if (++runs < 3) throw new IOException(); }, 9300, default);
             Assert.Equal(3, runs);
-            await Assert.ThrowsAsync<IOException>(() => TaskExtensions.RunWithRetries<IOException>(() => throw new InvalidOperationException(), 50, default));
+            await Assert.ThrowsAsync<IOException>(() => TaskExtensions.RunWithRetries<IOException>(() => throw new IOException(), 50, default));
             await Assert.ThrowsAnyAsync<OperationCanceledException>(() => TaskExtensions.RunWithRetries<IOException>(() => { }, 9300, new CancellationToken(true)));
+        }
+
+        [Fact]
+        public async Task RunWithRetries_OtherFailure_IsNotRunAgain_ComesOutAsE()
+        {
+            int runs = 0;
+            await Assert.ThrowsAsync<IOException>(() => TaskExtensions.RunWithRetries<IOException>(() => { runs++; throw new InvalidOperationException(); }, 9300, default));
+            Assert.Equal(1, runs);
         }
 
         [Fact]

@@ -31,22 +31,29 @@ public class PresetListBox : ListBox
     }
 
     /// <summary>
-    /// A click hands the item to the list's cSelection_s instead of selecting it. Clicks that a
-    /// control inside the item has handled are left alone, as ListBoxItem does.
+    /// A click anywhere in the item, in a control inside it too, hands the item to the list's
+    /// cSelection_s instead of selecting it. The pick is taken on the way down and the click is
+    /// left unhandled, so the inner controls still get it.
     /// </summary>
     sealed class Item : ListBoxItem
     {
-        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e) => Pick(e);
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e) => Pick();
 
-        protected override void OnMouseRightButtonDown(MouseButtonEventArgs e) => Pick(e);
+        protected override void OnPreviewMouseRightButtonDown(MouseButtonEventArgs e) => Pick();
 
-        void Pick(MouseButtonEventArgs e)
+        // ListBoxItem would select on its own here.
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            if (!e.Handled && ItemsControlFromItemContainer(this) is PresetListBox list)
-            {
-                e.Handled = true;
+        }
+
+        protected override void OnMouseRightButtonDown(MouseButtonEventArgs e)
+        {
+        }
+
+        void Pick()
+        {
+            if (ItemsControlFromItemContainer(this) is PresetListBox list)
                 list.cSelection_s.Selectionne(list, list.ItemContainerGenerator.ItemFromContainer(this));
-            }
         }
     }
 

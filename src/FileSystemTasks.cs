@@ -126,11 +126,11 @@ public static class FileSystemTasks {
    where E : Exception, new() {
       await ThreadPoolAwaitables.GetPriorityYield(token);
       try {
-         // Unlike the other core methods, a failure is wrapped as E even when cancellation was
-         // requested.
          Directory.Move(sourceDirName, destDirName);
          token.ThrowIfCancellationRequested();
       } catch (Exception ex) {
+         // As in the other core methods, a cancelled run never reports E.
+         token.ThrowIfCancellationRequested();
          throw ExceptionExtensions.Rethrow<E>(ex);
       }
    }

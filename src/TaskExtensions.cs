@@ -480,16 +480,11 @@ public static partial class TaskExtensions
     /// </summary>
     private sealed class InlineThreadPoolScheduler : TaskScheduler
     {
-        /// <summary>
-        /// The field is typed and built as a ThreadPoolScheduler. Code that passes
-        /// InlineThreadPoolScheduler.Instance therefore gets the never-inline behavior of that
-        /// scheduler, not the override below.
-        /// </summary>
-        public static readonly ThreadPoolScheduler Instance;
+        public static readonly InlineThreadPoolScheduler Instance;
 
         static InlineThreadPoolScheduler()
         {
-            Instance = new ThreadPoolScheduler();
+            Instance = new InlineThreadPoolScheduler();
         }
 
         /// <summary>
@@ -1007,8 +1002,8 @@ public static partial class TaskExtensions
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public void OnCompleted(Action e)
         {
-            // Because of how InlineThreadPoolScheduler.Instance is built, the continuation is
-            // always queued to the pool.
+            // The continuation runs inline when the task completes on a pool thread, else it is
+            // queued to the pool.
             this.task.ContinueWith(new Action<Task>(_ => e()), CancellationToken.None, TaskContinuationOptions.None, InlineThreadPoolScheduler.Instance);
         }
     }

@@ -349,7 +349,8 @@ public static class ThreadPoolAwaitables
 	{
 		public bool IsCompleted()
 		{
-			return false;
+			// Already on a pool thread, the await goes straight on without OnCompleted.
+			return Thread.CurrentThread.IsThreadPoolThread;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -370,15 +371,9 @@ public static class ThreadPoolAwaitables
 
 			runner.Continuation = continuation;
 
-			// Same rule as the cancellation awaiter: inline on pool threads, queued otherwise.
-			if (Thread.CurrentThread.IsThreadPoolThread)
-			{
-				runner.Continuation();
-			}
-			else
-			{
-				ThreadPool.QueueUserWorkItem(runner.Run, false);
-			}
+			// Same rule as the cancellation awaiter: IsCompleted goes on inline on pool threads,
+			// so the continuation is queued here, never run inside this call.
+			ThreadPool.QueueUserWorkItem(runner.Run, false);
 		}
 
 		internal sealed class YieldRunner
@@ -495,7 +490,8 @@ public static class ThreadPoolAwaitables
 
 		public bool IsCompleted()
 		{
-			return false;
+			// Goes on inline only on a pool thread whose id differs from the one given.
+			return Thread.CurrentThread.IsThreadPoolThread && Thread.CurrentThread.ManagedThreadId != threadId;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -516,13 +512,8 @@ public static class ThreadPoolAwaitables
 
 			runner.Continuation = continuation;
 
-			// Continues inline only on a pool thread whose id differs from the one given. Any
-			// other thread, including the given one, queues the continuation instead.
-			if (Thread.CurrentThread.IsThreadPoolThread && Thread.CurrentThread.ManagedThreadId != threadId)
-			{
-				runner.Continuation();
-				return;
-			}
+			// Where IsCompleted is false (any other thread, including the given one), the
+			// continuation is queued, never run inside this call.
 			ThreadPool.QueueUserWorkItem(runner.Run, false);
 		}
 
@@ -597,7 +588,8 @@ public static class ThreadPoolAwaitables
 
 		public bool IsCompleted()
 		{
-			return false;
+			// Already on a pool thread, the await goes on with no extra queueing.
+			return Thread.CurrentThread.IsThreadPoolThread;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -621,16 +613,9 @@ public static class ThreadPoolAwaitables
 
 			runner.Continuation = continuation;
 
-			// Already on a pool thread, so the continuation runs synchronously here with no extra
-			// queueing. Cancellation is checked only later, in GetResult.
-			if (Thread.CurrentThread.IsThreadPoolThread)
-			{
-				runner.Continuation();
-			}
-			else
-			{
-				ThreadPool.QueueUserWorkItem(runner.Run, false);
-			}
+			// A pool thread goes on through IsCompleted, so the continuation is queued here, never
+			// run inside this call. Cancellation is checked only later, in GetResult.
+			ThreadPool.QueueUserWorkItem(runner.Run, false);
 		}
 
 		internal sealed class CancellationRunner

@@ -7,7 +7,7 @@ using System.Threading;
 /// </summary>
 public class ThreadTask
 {
-    private readonly ManualResetEvent Semaphore = new ManualResetEvent(false);
+    private readonly ManualResetEventSlim Semaphore = new ManualResetEventSlim(false);
     private CallbackList<Action<Exception>> OnAnyWaiters = new CallbackList<Action<Exception>>();
     private Exception Exception;
 
@@ -42,15 +42,14 @@ public class ThreadTask
     }
         
     /// <summary>
-    /// With zero or one action the first is run inline; with an empty segment ItemAt(0) is still
-    /// called.
+    /// With one action it is run inline; an empty segment runs nothing.
     /// </summary>
     public static void ParallelInvoke(Segment<Action> on)
     {
         var n = on.Count();
         if (n <= 1)
         {
-            on.ItemAt(0)();
+            if (n == 1) on.ItemAt(0)();
             return;
         }
         // Every action after the first goes to the pool at the caller's priority, so the caller
@@ -116,7 +115,7 @@ public class ThreadTask
  
     /// <summary>
     /// Callbacks run under the lock after Exception is stored and before the event is set; after
-    /// this OnAnyWaiters is null, so OnCompleted must see IsDone true from then on.
+    /// this OnAnyWaiters is null, so OnCompleted must see the event set from then on.
     /// </summary>
     public void SetCompleted(Exception e)
     {
@@ -231,7 +230,8 @@ public class ThreadTask
         Exception ex;
         lock (Semaphore)
         {
-            if (!IsDone())
+            // The event itself, not IsDone, which would rethrow a stored failure here.
+            if (!Semaphore.Wait(0))
             {
                 OnAnyWaiters.Append(on);
                 return this;
@@ -248,7 +248,7 @@ public class ThreadTask
     /// </summary>
     public bool Wait(int msOrNegativeOne)
     {
-        if (!Semaphore.WaitOne(msOrNegativeOne))
+        if (!Semaphore.Wait(msOrNegativeOne))
         {
             return false;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -104,6 +105,11 @@ namespace FileMill.Tests
             task.SetCompleted(failure);
             Assert.Same(failure, seen);
             Assert.Same(failure, Assert.Throws<IOException>(() => task.Wait(-1)));
+            // A callback on a task that has already failed still runs, and WhenAll carries the failure.
+            Exception late = null;
+            task.OnCompleted(e => late = e);
+            Assert.Same(failure, late);
+            Assert.Same(failure, Assert.Throws<IOException>(() => ThreadTask.WhenAll(new[] { task, ThreadTask.CompletedTask }).Wait(-1)));
             bool ran = false;
             ThreadTask.CompletedTask.OnCompleted(e => ran = e == null);
             Assert.True(ran);
@@ -117,6 +123,29 @@ namespace FileMill.Tests
             ThreadTask.ParallelInvoke(new[] { count, count, count });
             Assert.Equal(3, n);
             Assert.Throws<IOException>(() => ThreadTask.ParallelInvoke(new[] { count, () => { Thread.Sleep(20); throw new IOException(); } }));
+        }
+
+        static readonly ThreadLocal<bool> InsideOnCompleted = new ThreadLocal<bool>();
+
+        // On a pool thread: whether the awaiter goes on at once, and whether OnCompleted ran the continuation inside itself.
+        static Task<(bool, bool)> OnPoolThread(Func<bool> isCompleted, INotifyCompletion awaiter) => Task.Run(async () =>
+        {
+            var ran = new TaskCompletionSource<bool>();
+            InsideOnCompleted.Value = true;
+            awaiter.OnCompleted(() => ran.TrySetResult(InsideOnCompleted.Value));
+            InsideOnCompleted.Value = false;
+            return (isCompleted(), await ran.Task);
+        });
+
+        [Fact]
+        public async Task PoolAwaiters_GoOnAtOnceOnAPoolThread_NeverRunTheContinuationInsideOnCompleted()
+        {
+            var yield = ThreadPoolAwaitables.YieldIfPoolThread;
+            var cancellation = ThreadPoolAwaitables.GetCancellationYield(default);
+            var otherThread = ThreadPoolAwaitables.GetThreadIdYield(-1);
+            Assert.Equal((true, false), await OnPoolThread(yield.IsCompleted, yield));
+            Assert.Equal((true, false), await OnPoolThread(cancellation.IsCompleted, cancellation));
+            Assert.Equal((true, false), await OnPoolThread(otherThread.IsCompleted, otherThread));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -26,13 +27,10 @@ public sealed partial class App : Application
                 MainWindow = window;
                 MainWindow.Show();
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is KeyNotFoundException)
             {
                 MessageBox.Show(StringTable.wa(103528808) + ex.Message);
                 Process.Start(new ProcessStartInfo(GetExecutableDirectory()) { UseShellExecute = true });
-            }
-            catch (KeyNotFoundException)
-            {
             }
         }
     }

@@ -302,11 +302,11 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
                 // The error is shown on the dispatcher thread, because WPF windows and message
                 // boxes must be used from the UI thread.
                 owner.dispatcher.BeginInvoke(new Action(reporter.ShowError));
-                return;
             }
             lock (owner.sync)
             {
-                // The worker stays busy if more files are waiting and takes the next one itself.
+                // Also after a failed file, the worker stays busy only if more files are waiting,
+                // and takes the next one itself.
                 // The counters drop by the dequeued file. SetBusy(true) inside the recursive call
                 // changes nothing, because the worker is already busy.
                 SetBusy(owner.pending.Count > 0);

@@ -16,14 +16,15 @@ public static class WindowExtensions {
             Application.Current.MainWindow.Close();
          };
 
-      // Runs for exceptions from any thread; the handler is resumed via the window's dispatcher
-      // before it runs.
-      AppDomain.CurrentDomain.UnhandledException += async (sender, src) => {
-         await DispatcherHelpers.cas(window.Dispatcher);
-         handler(
-            (Exception)src.ExceptionObject);
+      // Runs for exceptions from any thread; the handler runs on the window's dispatcher, and this
+      // thread waits for it, since the process ends when this event returns.
+      AppDomain.CurrentDomain.UnhandledException += (sender, src) =>
+         window.Dispatcher.Invoke(() => handler(
+            (Exception)src.ExceptionObject));
+      // catches UI thread exceptions, which are then handled and don't end the program
+      Application.Current.DispatcherUnhandledException += (sender, src) => {
+         handler(src.Exception);
+         src.Handled = true;
       };
-      // catches UI thread exceptions
-      Application.Current.DispatcherUnhandledException += (sender, src) => handler(src.Exception);
    }
 }

@@ -38,6 +38,11 @@ public static class WriteableBitmapExtensions
 			return src;
 		}
 
+		// The pool thread reads a frozen copy of the source, and the result is handed back on the
+		// caller's context, as in LoadBitmapAsync.
+		var ctx = SynchronizationContext.Current;
+		var frozen = (WriteableBitmap)src.GetAsFrozen();
+
 		var yielder = ThreadPoolAwaitables.YieldAlways.GetAwaiter11();
 		if (!yielder.IsCompleted())
 		{
@@ -45,10 +50,17 @@ public static class WriteableBitmapExtensions
 		}
 		yielder.GetResult();
 
-		var conv = new FormatConvertedBitmap(src, fmt, null, 0);
-		var outp = new WriteableBitmap(conv);
+		var conv = new FormatConvertedBitmap(frozen, fmt, null, 0);
+		var outp = new ev(new WriteableBitmap(conv));
 
-		return outp;
+		var switcher = ctx.GetSwitchAwaiter();
+		if (!switcher.IsOnContext())
+		{
+			await WhenPosted(switcher).ConfigureAwait(false);
+		}
+		switcher.ThrowIfCancelled();
+
+		return outp.aoi();
 	}
 
 	public static async Task<WriteableBitmap> LoadBitmapAsync(Uri uri)

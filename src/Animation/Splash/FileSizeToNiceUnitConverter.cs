@@ -11,6 +11,8 @@ public sealed class FileSizeToNiceUnitConverter : ConverterBase<FileSizeToNiceUn
         "{1:n1} MB",
         "{1:n1} GB",
         "{1:n1} TB",
+        "{1:n1} PB",
+        "{1:n1} EB",
         ];
 
     /// <summary>

@@ -777,9 +777,8 @@ public struct BinaryFloat
 	public static BinaryFloat operator <<(BinaryFloat value, int shift)
 	{
 		short current = value.exponent;
-		short delta = (short)shift;
-		// The shift is truncated to short before the checked add. Only an overflow of the
-		// resulting exponent throws, and the mantissa is unchanged.
+		int delta = shift;
+		// Only an overflow of the resulting exponent throws, and the mantissa is unchanged.
 		checked
 		{
 			value.exponent = (short)(current + delta);
@@ -790,7 +789,7 @@ public struct BinaryFloat
 	public static BinaryFloat operator >>(BinaryFloat value, int shift)
 	{
 		short current = value.exponent;
-		short delta = (short)shift;
+		int delta = shift;
 		checked
 		{
 			value.exponent = (short)(current - delta);
@@ -1080,8 +1079,9 @@ public struct BinaryFloat
 		{
 			bits <<= 1;
 			resultExponent--;
+			bool carry = (long)remainder < 0L;
 			remainder <<= 1;
-			if (remainder >= divisor)
+			if (carry || remainder >= divisor)
 			{
 				bits++;
 				remainder -= divisor;

@@ -81,9 +81,8 @@ public static class MathExtensions
     {
         var quot = left / right;
         var mod = left - quot * right;
-        // Doubling the remainder can overflow for remainders at or above 2^31, which changes the
-        // comparison.
-        if ((mod << 1) <= right) return quot;
+        // mod <= right - mod is mod * 2 <= right without doubling, which could overflow.
+        if (mod <= right - mod) return quot;
         return quot + 1;
     }
     
@@ -92,7 +91,7 @@ public static class MathExtensions
     {
         var quot = left / right;
         var mod = left - (quot * right);
-        if ((mod << 1) <= right) return quot;
+        if (mod <= right - mod) return quot;
         return quot + 1;
     }
     

@@ -178,9 +178,8 @@ public sealed partial class RandomSource : IBinaryOperator<ulong>, IBinaryOperat
 
     public ulong Aggregate(ulong min, ulong max)
     {
-        // The sum of two 32-bit outputs is at most 8589934590, so larger min values are reached
-        // only by folding.
-        ulong value = (ulong)NextUInt() + (ulong)NextUInt();
+        // Two 32-bit outputs make one 64-bit value, so every ulong can be drawn.
+        ulong value = (ulong)NextUInt() << 32 | NextUInt();
         if (value > max)
         {
             ulong range = 1ul + max - min;

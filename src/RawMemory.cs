@@ -225,7 +225,7 @@ public readonly void CopyTo(T* target)
 public readonly void CopyTo(Segment<T> target)
 {
 	fixed(T* ptr = &target.RefCurrent())
-		CopyTo(new NativeBuffer<T>(ptr, Count));
+		CopyTo(new NativeBuffer<T>(ptr, target.Count()));
 }
 
 [CompilerServices.MethodImpl(CompilerServices.MethodImplOptions.AggressiveInlining)]

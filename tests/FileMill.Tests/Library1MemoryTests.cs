@@ -123,6 +123,9 @@ namespace FileMill.Tests
             {
                 var nb = new NativeBuffer<int>(p, 4);
                 Assert.Equal(data, nb.ToManagedBuffer().Items);
+                var target = new Segment<int>(new int[5]) { api = 1, apj = 3 };
+                nb.CopyTo(target);
+                Assert.Equal(new[] { 0, 1, 2, 0, 0 }, target.Items);
                 Assert.Equal(2, nb.CopyFrom(new Segment<int>(new[] { 8, 9 })));
                 Assert.Equal(0, new NativeBuffer<int>(p, 0).ToManagedBuffer().Count());
             }

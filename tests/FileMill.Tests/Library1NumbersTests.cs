@@ -181,6 +181,7 @@ namespace FileMill.Tests
                 }
             }
             Assert.Equal(-3, BinaryFloat.FromDouble(-2.5).ToIntegerRounded());
+            Close(2.0 / 3.0, BinaryFloat.DivideUnsigned(10_000_000_000_000_000_000, 15_000_000_000_000_000_000));
         }
 
         [Fact]
@@ -221,6 +222,15 @@ namespace FileMill.Tests
             RandomSource childA = a.Aggregate(a, a), childB = b.Aggregate(b, b);
             Assert.Equal(childA.NextUInt(), childB.NextUInt());
             Assert.NotSame(a, childA);
+        }
+
+        [Fact]
+        public void RandomSource_UInt64CoversTheFullSpan()
+        {
+            RandomSource random = new RandomSource(7ul);
+            ulong[] draws = Enumerable.Range(0, 64).Select(_ => random.Aggregate(0ul, ulong.MaxValue)).ToArray();
+            Assert.Contains(draws, d => d >= 1ul << 63);
+            Assert.Contains(draws, d => d < 1ul << 63);
         }
 
         [Fact]

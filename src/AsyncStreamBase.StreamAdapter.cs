@@ -22,7 +22,7 @@ public abstract partial class AsyncStreamBase
 
 		protected override void Dispose(bool disposing)
 		{
-			throw new Exception();
+			base.Dispose(disposing);
 		}
 
 		public override long Length => throw new NotSupportedException();
@@ -61,6 +61,7 @@ public abstract partial class AsyncStreamBase
 				if (this.m_completedSynchronously)
 				{
 					this.SetIsCompleted(true);
+					callback?.Invoke(this);
 				}
 				else
 				{
@@ -130,8 +131,11 @@ public abstract partial class AsyncStreamBase
 			// End the read
 			var result = (AsyncReadResult)asyncResult;
 
-			// Read return value
-			return result.GetResult();
+			// Read return value; the wait handle is released once the read has ended
+			using (result.WaitEvent)
+			{
+				return result.GetResult();
+			}
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)

@@ -66,14 +66,17 @@ public abstract partial class AsyncStreamBase
 	public async Task<byte> ReadByteAsync(CancellationToken cancellationToken)
 	{
 		// A default ArraySegment has a null Array, which marks a thread whose buffer has not been
-		// created yet.
-		ArraySegment<byte> oneByte = S_oneByte.Array != null ? S_oneByte : (S_oneByte = new ArraySegment<byte>(new byte[1]));
+		// created yet or is taken by a read.
+		ArraySegment<byte> oneByte = S_oneByte.Array != null ? S_oneByte : new ArraySegment<byte>(new byte[1]);
+		// The buffer is taken from the thread while the read runs, so a read started meanwhile gets its own.
+		S_oneByte = default;
 
 		await TaskExtensions.ToConfiguredAwaitable(this.WriteSegmentAsync(oneByte, cancellationToken));
 
-		// The byte is read after the await, which may resume on another thread, so a later read on
-		// that thread could overwrite the same array first.
-		return oneByte.Array[0];
+		// The byte is taken before the buffer goes back to the thread the read resumed on.
+		byte value = oneByte.Array[0];
+		S_oneByte = oneByte;
+		return value;
 	}
 
 	/// <summary>

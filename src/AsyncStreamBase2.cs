@@ -178,7 +178,7 @@ public abstract partial class AsyncStreamBase2
                 _task = task;
                 _state = state;
                 // A task that is already finished counts as completed synchronously. The wait
-                // handle then starts signalled and no callback is run.
+                // handle then starts signalled and the callback is run at once.
                 _completedSynchronously = _task.IsCompleted;
                 completionEvent = new ManualResetEvent(_completedSynchronously);
 
@@ -194,23 +194,32 @@ public abstract partial class AsyncStreamBase2
                             }
                             catch (IOException e)
                             {
-                                // IOExceptions are recorded rather than thrown so that the
-                                // callback and the event still fire. Other exceptions skip both.
+                                // Failures are recorded rather than thrown so that the
+                                // callback and the event still fire.
                                 _died = e;
                             }
-                            // The order is IsCompleted, then callback, then the event, so a waiter
-                            // woken by the event sees a completed result.
+                            catch (Exception e)
+                            {
+                                // Any other failure is wrapped in an IOException, as reads do.
+                                _died = new IOException("Write error.", e);
+                            }
+                            // The order is IsCompleted, then the event, then the callback, so a waiter
+                            // woken by the event sees a completed result and the callback can call EndWrite.
                             SetCompleted(true);
+                            completionEvent.Set();
                             if (callback != null)
                                 callback(this);
-                            completionEvent.Set();
                         }).Invoke();
                 }
                 else
                 {
-                    // A write that had already failed records its IOException as the lambda does.
-                    _died = _task.Exception?.InnerException as IOException;
+                    // A write that had already failed records its failure as the lambda does.
+                    try { TaskExtensions.GetResultBlocking(_task); }
+                    catch (IOException e) { _died = e; }
+                    catch (Exception e) { _died = new IOException("Write error.", e); }
                     SetCompleted(true);
+                    if (callback != null)
+                        callback(this);
                 }
             }
 
@@ -289,7 +298,7 @@ public abstract partial class AsyncStreamBase2
 
         protected override void Dispose(bool disposing)
         {
-            throw new Exception();
+            base.Dispose(disposing);
         }
 
         public override long Length

@@ -107,6 +107,53 @@ public sealed class Library2StreamsTests : IDisposable
         Assert.IsType<InvalidOperationException>(Assert.Throws<IOException>(() => stream.EndRead(result)).InnerException);
     }
 
+    sealed class Writer(Func<Task> write) : AsyncStreamBase2
+    {
+        protected override Task FlushCoreAsync(CancellationToken cancellation) => Task.CompletedTask;
+        protected override Task WriteSegmentCoreAsync(ArraySegment<byte> buffer, CancellationToken cancellation) => write();
+    }
+
+    sealed class Reader : AsyncStreamBase
+    {
+        public override Task<int> ReadSegmentAsync(ArraySegment<byte> segment, CancellationToken cancellationToken) => Task.FromResult(segment.Count);
+    }
+
+    [Fact]
+    public void Adapters_DisposeAtTheEndOfAUsingBlock_DoesNotThrow()
+    {
+        using (new Reader().AsStream()) { }
+        using (new Writer(() => Task.CompletedTask).AsStream()) { }
+    }
+
+    [Fact]
+    public void Adapters_BeginOnAnOperationThatHasEnded_CallsBackOnce()
+    {
+        var seen = new System.Collections.Generic.List<IAsyncResult>();
+        Stream reader = new Reader().AsStream(), writer = new Writer(() => Task.CompletedTask).AsStream();
+        IAsyncResult read = reader.BeginRead(new byte[2], 0, 2, seen.Add, null);
+        IAsyncResult write = writer.BeginWrite(new byte[2], 0, 2, seen.Add, null);
+        Assert.Equal(new[] { read, write }, seen);
+        Assert.Equal(2, reader.EndRead(read));
+        writer.EndWrite(write);
+    }
+
+    // The callback calls EndWrite, as callback-driven callers do; a non-IO failure comes out wrapped.
+    [Fact]
+    public async Task WriteAdapter_NonIOFailure_CallsBack_AndEndWriteThrowsIt()
+    {
+        var gate = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        var ended = new TaskCompletionSource<Exception>();
+        Stream stream = new Writer(() => gate.Task).AsStream();
+        stream.BeginWrite(new byte[1], 0, 1, r => ended.SetResult(Record.Exception(() => stream.EndWrite(r))), null);
+        gate.SetException(new InvalidOperationException());
+        Exception late = await ended.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.IsType<InvalidOperationException>(Assert.IsType<IOException>(late).InnerException);
+
+        Stream failed = new Writer(() => Task.FromException(new InvalidOperationException())).AsStream();
+        IAsyncResult early = failed.BeginWrite(new byte[1], 0, 1, null, null);
+        Assert.IsType<InvalidOperationException>(Assert.Throws<IOException>(() => failed.EndWrite(early)).InnerException);
+    }
+
     [Fact]
     public void ExceptionWrapStream_CountsBytes_AndTurnsFailuresIntoT0()
     {

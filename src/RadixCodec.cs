@@ -15,7 +15,7 @@ public static class RadixCodec {
     private static sbyte[] Base64Lookup = Enumerable.Range(0, 'z' + 1).Select(c => (sbyte)Array.IndexOf(Base64Alphabet, (char)c)).ToArray();
     private static readonly char[] Base36Alphabet = "0123456789abcdefghijklmnopqrstuvwxyz".ToCharArray();
 
-    public static uint ReverseByteOrder(this uint value)
+    public static uint ReverseBits(this uint value)
     {
         // Reverses the bits within each byte and also swaps the byte order, so the whole 32-bit
         // word is bit-reversed: the top byte's reversed bits land in the low byte.

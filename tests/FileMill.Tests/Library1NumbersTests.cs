@@ -95,7 +95,7 @@ namespace FileMill.Tests
             }
             Assert.Equal(0x0807060504030201ul, UInt64Codec.Reorder(value));
             Assert.Equal(value, UInt64Codec.Reorder(UInt64Codec.Reorder(value)));
-            Assert.Equal(0x80000000u, 1u.ReverseByteOrder());
+            Assert.Equal(0x80000000u, 1u.ReverseBits());
             Assert.Throws<EndOfStreamException>(() => Read(new byte[7], (ref NativeBuffer<byte> b) => UInt64Codec.ReadUInt64<EndOfStreamException>(ref b), out _));
         }
 

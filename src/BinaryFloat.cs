@@ -289,7 +289,7 @@ public struct BinaryFloat
 		uint header = ((uint)(ushort)exponent << 16) + ((uint)(mantissa >> 50) << 2) + (byte)((sbyte)Sign + 1);
 		RadixCodec.WriteUInt32(header, target);
 		target += 4;
-		UInt64Codec.WriteUInt64(UInt64Codec.Reorder(mantissa << 14), ref target);
+		UInt64Codec.WriteUInt64(UInt64Codec.ReverseByteOrder(mantissa << 14), ref target);
 	}
 
 	public unsafe void Serialize(SegmentBuffer<byte> buffer)
@@ -318,7 +318,7 @@ public struct BinaryFloat
 			return default(BinaryFloat);
 		}
 		uint header = RadixCodec.ReadUInt32<IOException>(ref buffer);
-		ulong value = UInt64Codec.Reorder(UInt64Codec.ReadUInt64<IOException>(ref buffer));
+		ulong value = UInt64Codec.ReverseByteOrder(UInt64Codec.ReadUInt64<IOException>(ref buffer));
 		// The low 14 bits must be zero, because the writer shifted the mantissa left by 14 before
 		// writing it.
 		if ((value & 0x3FFF) > 0)

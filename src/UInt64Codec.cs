@@ -34,7 +34,7 @@ public static class UInt64Codec
     /// <summary>
     /// Swaps the byte order. Applied twice it gives the value back.
     /// </summary>
-    public static ulong Reorder(ulong value)
+    public static ulong ReverseByteOrder(ulong value)
     {
         return System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(value);
     }

@@ -81,7 +81,7 @@ namespace FileMill.Tests
         }
 
         [Fact]
-        public void FixedWords_NativeOrderAndReorder()
+        public void FixedWords_NativeOrderAndReverseByteOrder()
         {
             const ulong value = 0x0102030405060708;
             byte[] bytes = Write((ref byte* c) => UInt64Codec.WriteUInt64(value, ref c));
@@ -93,8 +93,8 @@ namespace FileMill.Tests
                 Assert.Equal(value, UInt64Codec.ReadUInt64(start));
                 Assert.Equal(BitConverter.IsLittleEndian ? 0x05060708u : 0x01020304u, RadixCodec.ReadUInt32(start));
             }
-            Assert.Equal(0x0807060504030201ul, UInt64Codec.Reorder(value));
-            Assert.Equal(value, UInt64Codec.Reorder(UInt64Codec.Reorder(value)));
+            Assert.Equal(0x0807060504030201ul, UInt64Codec.ReverseByteOrder(value));
+            Assert.Equal(value, UInt64Codec.ReverseByteOrder(UInt64Codec.ReverseByteOrder(value)));
             Assert.Equal(0x80000000u, 1u.ReverseBits());
             Assert.Throws<EndOfStreamException>(() => Read(new byte[7], (ref NativeBuffer<byte> b) => UInt64Codec.ReadUInt64<EndOfStreamException>(ref b), out _));
         }

@@ -55,30 +55,30 @@ public static class VarintExtensions
     }
 
     /// <summary>
-    /// Despite the name, the value's bits are written as a plain 64-bit value. The cast back on
+    /// The value's bits are written as a plain 64-bit value, not a varint. The cast back on
     /// read restores negatives.
     /// </summary>
-    public static void WriteVarint(this long value, SegmentBuffer<byte> destination)
+    public static void WriteInt64(this long value, SegmentBuffer<byte> destination)
     {
         UInt64Codec.WriteUInt64((ulong)value, destination);
     }
 
-    public static unsafe void WriteVarint(this long value, byte* destination)
+    public static unsafe void WriteInt64(this long value, byte* destination)
     {
         UInt64Codec.WriteUInt64((ulong)value, destination);
     }
 
-    public static long ReadVarint(SegmentBuffer<byte> source)
+    public static long ReadInt64(SegmentBuffer<byte> source)
     {
         return (long)UInt64Codec.ReadUInt64<System.IO.IOException>(source);
     }
 
-    public static long ReadVarint(ref NativeBuffer<byte> source)
+    public static long ReadInt64(ref NativeBuffer<byte> source)
     {
         return (long)UInt64Codec.ReadUInt64<System.IO.IOException>(ref source);
     }
 
-    public static unsafe long ReadVarint(byte* source)
+    public static unsafe long ReadInt64(byte* source)
     {
         return (long)UInt64Codec.ReadUInt64(source);
     }

@@ -123,11 +123,11 @@ namespace FileMill.Tests
             SegmentBuffer<byte> buffer = new SegmentBuffer<byte>();
             UInt64Codec.WriteVarint(300, buffer);
             VarintExtensions.WriteZigZag(-5L, buffer);
-            VarintExtensions.WriteVarint(-2L, buffer);
+            VarintExtensions.WriteInt64(-2L, buffer);
             buffer.Position = 0;
             Assert.Equal(300ul, UInt64Codec.ReadVarint<IOException>(buffer));
             Assert.Equal(-5L, VarintExtensions.ReadZigZag(buffer));
-            Assert.Equal(-2L, VarintExtensions.ReadVarint(buffer));
+            Assert.Equal(-2L, VarintExtensions.ReadInt64(buffer));
             Assert.Equal(20, buffer.Position);
         }
 

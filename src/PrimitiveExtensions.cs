@@ -4,44 +4,44 @@ public static class PrimitiveExtensions
 {
     public static unsafe void WriteVarInt(this ushort n, ref byte* ptr)
     {
-        byte* w = null;
+        byte* target = null;
 
         // Seven bits are stored per byte, least significant group first. A set 0x80 bit marks the
         // last byte, so a ushort takes one to three bytes. For example, 300 (0x12C) becomes 0x2C
         // and then 0x82.
-        var bytes = (byte)(n & 0x7F);
+        var sevenBits = (byte)(n & 0x7F);
         // Values 0 to 127 fit in a single byte, which carries the terminator bit.
         if ((n & 0xFF80) == 0)
         {
-            w = ptr;
-            ptr = w + 1;
-            w[0] = (byte)(bytes | 0x80);
+            target = ptr;
+            ptr = target + 1;
+            target[0] = (byte)(sevenBits | 0x80);
             return;
         }
-        w = ptr;
-        ptr = w + 1;
-        w[0] = bytes;
+        target = ptr;
+        ptr = target + 1;
+        target[0] = sevenBits;
         // From here on n holds only the bits that are not yet written.
         n = (ushort)(n >> 7);
 
-        bytes = (byte)(n & 0x7F);
+        sevenBits = (byte)(n & 0x7F);
         if ((n & 0xFF80) == 0)
         {
-            w = ptr;
-            ptr = w + 1;
-            w[0] = (byte)(bytes | 0x80);
+            target = ptr;
+            ptr = target + 1;
+            target[0] = (byte)(sevenBits | 0x80);
         }
         else
         {
-            w = ptr;
-            ptr = w + 1;
-            w[0] = bytes;
+            target = ptr;
+            ptr = target + 1;
+            target[0] = sevenBits;
 
-            w = ptr;
-            ptr = w + 1;
+            target = ptr;
+            ptr = target + 1;
             // After two 7-bit groups, at most 2 bits of a ushort remain, so this third byte always
             // ends the value.
-            w[0] = (byte)(((byte)(n >> 7)) | 0x80);
+            target[0] = (byte)(((byte)(n >> 7)) | 0x80);
         }
     }
 
@@ -50,11 +50,11 @@ public static class PrimitiveExtensions
         // Three bytes is the longest encoding of a ushort, so this claim always covers the write.
         // Only the bytes actually written are advanced past.
         var segment = stream.Claim(3);
-        fixed (byte* f = &segment.RefCurrent())
+        fixed (byte* start = &segment.RefCurrent())
         {
-            var ptr = f;
+            var ptr = start;
             WriteVarInt(n, ref ptr);
-            stream.Advance((int)(ptr - f));
+            stream.Advance((int)(ptr - start));
         }
     }
 
@@ -69,16 +69,16 @@ public static class PrimitiveExtensions
     }
 
     // Reads VLE ushort
-    public static unsafe ushort ReadVarInt<E>(ref NativeBuffer<byte> s)
+    public static unsafe ushort ReadVarInt<E>(ref NativeBuffer<byte> source)
         where E : Exception, new()
     {
         // Each byte is bounds-checked before it is read. Running out of input throws E rather than
         // reading past End.
-        if (s.Start >= s.End)
+        if (source.Start >= source.End)
             throw new E();
 
-        var ptr = s.Start;
-        s.Start = ptr + 1;
+        var ptr = source.Start;
+        source.Start = ptr + 1;
 
         int b = *ptr;
         var value = (ushort)(b & 0x7F);
@@ -86,18 +86,18 @@ public static class PrimitiveExtensions
         if ((b & 0x80) != 0)
             return value;
 
-        if (s.Start >= s.End)
+        if (source.Start >= source.End)
             throw new E();
 
-        b = *(s.Start++);
+        b = *(source.Start++);
         value += (ushort)((b & 0x7F) << 7);
         if ((b & 0x80) != 0)
             return value;
 
-        if (s.Start >= s.End)
+        if (source.Start >= source.End)
             throw new E();
 
-        b = *(s.Start++);
+        b = *(source.Start++);
         // A third byte without the terminator bit cannot come from a ushort encoding, so it is
         // rejected.
         if ((b & 0x80) == 0)

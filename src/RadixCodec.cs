@@ -24,9 +24,9 @@ public static class RadixCodec {
 
     public unsafe static uint DivideWithRemainder(uint value, uint divisor, out uint remainder)
     {
-        uint num = value / divisor;
-        remainder = value - num * divisor;
-        return num;
+        uint quotient = value / divisor;
+        remainder = value - quotient * divisor;
+        return quotient;
     }
 
     /// <summary>
@@ -135,10 +135,10 @@ public static class RadixCodec {
         byte* ptr = source.Start;
         source.Start = ptr + 1;
         byte b = *ptr;
-        uint num = (uint)(b & 127);
+        uint result = (uint)(b & 127);
         if ((b & 128) != 0)
         {
-            return num;
+            return result;
         }
         if (source.Start >= source.End)
         {
@@ -149,10 +149,10 @@ public static class RadixCodec {
         b = *ptr2;
         // Each following byte contributes the next 7 bits, matching the order in which
         // WriteVarUInt32 wrote them.
-        num += (uint)((b & 127) << 7);
+        result += (uint)((b & 127) << 7);
         if ((b & 128) != 0)
         {
-            return num;
+            return result;
         }
         if (source.Start >= source.End)
         {
@@ -161,14 +161,14 @@ public static class RadixCodec {
         byte* ptr3 = source.Start;
         source.Start = ptr3 + 1;
         b = *ptr3;
-        num += (uint)((b & 127) << 14);
+        result += (uint)((b & 127) << 14);
         if ((b & 128) != 0)
         {
-            return num;
+            return result;
         }
         // The tail is read as a second varint and shifted above the first 21 bits, mirroring the
         // writer.
-        return num + ((uint)PrimitiveExtensions.ReadVarInt<E>(ref source) << 21);
+        return result + ((uint)PrimitiveExtensions.ReadVarInt<E>(ref source) << 21);
     }
 
     public unsafe static void WriteUInt32(this uint value, in Segment<byte> destination)
@@ -256,12 +256,12 @@ public static class RadixCodec {
     /// </summary>
     public static void AppendBase57(this uint value, StringBuilder builder)
     {
-        uint num = value / 57;
-        if (num > 0)
+        uint quotient = value / 57;
+        if (quotient > 0)
         {
-            num.AppendBase57(builder);
+            quotient.AppendBase57(builder);
             // This subtraction is value mod 57, computed without a second division.
-            builder.Append(RadixCodec.Base57Alphabet[(int)value - (int)num * 57]);
+            builder.Append(RadixCodec.Base57Alphabet[(int)value - (int)quotient * 57]);
         }
         else
         {
@@ -278,11 +278,11 @@ public static class RadixCodec {
 
     public static void AppendBase62(this uint value, StringBuilder builder)
     {
-        uint num = value / 62;
-        if (num > 0)
+        uint quotient = value / 62;
+        if (quotient > 0)
         {
-            num.AppendBase62(builder);
-            builder.Append(RadixCodec.Base62Alphabet[(int)value - (int)num * 62]);
+            quotient.AppendBase62(builder);
+            builder.Append(RadixCodec.Base62Alphabet[(int)value - (int)quotient * 62]);
         }
         else
         {
@@ -299,11 +299,11 @@ public static class RadixCodec {
 
     public static void AppendBase64(this uint value, StringBuilder builder)
     {
-        uint num = value / 64;
-        if (num > 0)
+        uint quotient = value / 64;
+        if (quotient > 0)
         {
-            num.AppendBase64(builder);
-            builder.Append(RadixCodec.Base64Alphabet[(int)value - (int)num * 64]);
+            quotient.AppendBase64(builder);
+            builder.Append(RadixCodec.Base64Alphabet[(int)value - (int)quotient * 64]);
         }
         else
         {
@@ -317,27 +317,27 @@ public static class RadixCodec {
     /// </summary>
     public static uint ParseBase64(string text)
     {
-        uint num = 0u;
+        uint result = 0u;
         foreach (char c in text)
         {
             if (c <= 'z')
             {
                 // 4227858432 is the top 6 bits. If any are set, the next shift by 6 would overflow
                 // 32 bits.
-                if ((num & 4227858432u) > 0)
+                if ((result & 4227858432u) > 0)
                 {
                     throw new FormatException();
                 }
                 sbyte b = RadixCodec.Base64Lookup[(int)c];
                 if (b >= 0)
                 {
-                    num = (num << 6) + (uint)b;
+                    result = (result << 6) + (uint)b;
                     continue;
                 }
             }
             throw new FormatException();
         }
-        return num;
+        return result;
     }
 
     public static string ToBase36String(this uint value)
@@ -349,11 +349,11 @@ public static class RadixCodec {
 
     public static void AppendBase36(this uint value, StringBuilder builder)
     {
-        uint num = value / 36;
-        if (num > 0)
+        uint quotient = value / 36;
+        if (quotient > 0)
         {
-            num.AppendBase36(builder);
-            builder.Append(RadixCodec.Base36Alphabet[(int)value - (int)num * 36]);
+            quotient.AppendBase36(builder);
+            builder.Append(RadixCodec.Base36Alphabet[(int)value - (int)quotient * 36]);
         }
         else
         {

@@ -138,8 +138,8 @@ public static class UInt64Codec
 
     public static ulong DivideWithRemainder(ulong value, ulong divisor, out ulong remainder)
     {
-        ulong num = value / divisor;
-        remainder = value - num * divisor;
-        return num;
+        ulong quotient = value / divisor;
+        remainder = value - quotient * divisor;
+        return quotient;
     }
 }

@@ -2,9 +2,9 @@ using System;
 
 public static class WeightedIndexExtensions
 {
-    public static unsafe int PickWeightedIndex(this IBinaryOperator<double> dictionary, Segment<double> ts)
+    public static unsafe int PickWeightedIndex(this IBinaryOperator<double> random, Segment<double> weights)
     {
-        fixed (double* tg = &ts.RefCurrent()) return PickWeightedIndexFromSpan(dictionary, new NativeBuffer<double>(tg, ts.Count()));
+        fixed (double* start = &weights.RefCurrent()) return PickWeightedIndexFromSpan(random, new NativeBuffer<double>(start, weights.Count()));
     }
 
 
@@ -12,25 +12,25 @@ public static class WeightedIndexExtensions
     /// The buffer must hold at least one weight, since the first element is read before the end is
     /// checked.
     /// </summary>
-    public static unsafe int PickWeightedIndexFromSpan(this IBinaryOperator<double> list, NativeBuffer<double> EqualityComparer)
+    public static unsafe int PickWeightedIndexFromSpan(this IBinaryOperator<double> random, NativeBuffer<double> weights)
     {
-        double* sum1 = EqualityComparer.Start;
-        double sum = *sum1;
-        while ((sum1 = sum1 + 1) < EqualityComparer.End) sum += *sum1;
+        double* weight = weights.Start;
+        double sum = *weight;
+        while ((weight = weight + 1) < weights.End) sum += *weight;
         // The total comes from the operator; each weight is then subtracted until the remainder
         // falls below zero.
-        double sumFreq = list.Aggregate(0d, sum);
-        sum1 = EqualityComparer.Start;
+        double remainder = random.Aggregate(0d, sum);
+        weight = weights.Start;
 
-        for (int LoopTester = 0, MaximumArraySize = EqualityComparer.Count - 1;
+        for (int index = 0, last = weights.Count - 1;
             ;)
         {
-            sumFreq -= *sum1++;
-            if (sumFreq < 0) return LoopTester;
+            remainder -= *weight++;
+            if (remainder < 0) return index;
             int next;
             // If no earlier index is chosen, the last index is returned.
-            if ((next = LoopTester + 1) >= MaximumArraySize) return MaximumArraySize;
-            LoopTester = next;
+            if ((next = index + 1) >= last) return last;
+            index = next;
         }
     }
 }

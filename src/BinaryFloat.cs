@@ -59,7 +59,7 @@ public struct BinaryFloat
 
 	public static readonly BinaryFloat FullCircleDegrees;
 
-	public static readonly BinaryFloat E2;
+	public static readonly BinaryFloat E;
 
 	private static readonly BinaryFloat Log2E;
 
@@ -130,7 +130,7 @@ public struct BinaryFloat
 		Sign = SignKind.Positive;
 		// The value is widened to 64 bits, which adds 32 more leading zeros. For example, 1 gives
 		// a shift of 63, so the mantissa is 2^63, the exponent is -63 and the value is 1.
-		int shift = 32 + BitLength(value);
+		int shift = 32 + LeadingZeroCount(value);
 		mantissa = (ulong)value << shift;
 		exponent = (short)(-shift);
 	}
@@ -146,7 +146,7 @@ public struct BinaryFloat
 			return;
 		}
 		Sign = SignKind.Positive;
-		int shift = BitLength(value);
+		int shift = LeadingZeroCount(value);
 		mantissa = value << shift;
 		exponent = (short)(-shift);
 	}
@@ -215,7 +215,7 @@ public struct BinaryFloat
 			Sign = SignKind.Positive;
 			magnitude = (uint)value;
 		}
-		int shift = 32 + BitLength(magnitude);
+		int shift = 32 + LeadingZeroCount(magnitude);
 		mantissa = (ulong)magnitude << shift;
 		exponent = (short)(-shift);
 	}
@@ -241,7 +241,7 @@ public struct BinaryFloat
 			Sign = SignKind.Positive;
 			magnitude = (ulong)value;
 		}
-		int shift = BitLength(magnitude);
+		int shift = LeadingZeroCount(magnitude);
 		mantissa = magnitude << shift;
 		exponent = (short)(-shift);
 	}
@@ -254,7 +254,7 @@ public struct BinaryFloat
 		// DegreesToRadians must come after Pi because it divides Pi.
 		DegreesToRadians = Pi / new BinaryFloat(180u);
 		FullCircleDegrees = new BinaryFloat(360u);
-		E2 = new BinaryFloat(SignKind.Positive, 12535862302449814171uL, -62);
+		E = new BinaryFloat(SignKind.Positive, 12535862302449814171uL, -62);
 		Log2E = new BinaryFloat(SignKind.Positive, 13306513097844322304uL, -63);
 		MaxUInt32 = new BinaryFloat(uint.MaxValue);
 		MaxInt32 = new BinaryFloat(2147483647u);
@@ -445,8 +445,7 @@ public struct BinaryFloat
 		{
 			return default(KeyValuePair<int, BinaryFloat>);
 		}
-		KeyValuePair<int, BinaryFloat> result = new KeyValuePair<int, BinaryFloat>(0, Create(SignKind.Positive, mantissa >> -(64 + exponent), -64));
-		return result;
+		return new KeyValuePair<int, BinaryFloat>(0, Create(SignKind.Positive, mantissa >> -(64 + exponent), -64));
 	}
 
 	public void FlipSign()
@@ -810,7 +809,7 @@ public struct BinaryFloat
 		mantissa /= divisor.mantissa >> 32;
 		Sign = (SignKind)((sbyte)Sign * (sbyte)divisor.Sign);
 		// This renormalizes by the leading zeros of the quotient's upper half.
-		int shift = BitLength((uint)(mantissa >> 32));
+		int shift = LeadingZeroCount((uint)(mantissa >> 32));
 		mantissa <<= shift;
 		exponent = checked((short)(exponent - (short)shift));
 	}
@@ -824,9 +823,9 @@ public struct BinaryFloat
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	private void Normalize()
 	{
-		// BitLength returns 64 only for a zero mantissa. That case becomes Sign Zero rather than a
+		// LeadingZeroCount returns 64 only for a zero mantissa. That case becomes Sign Zero rather than a
 		// shift by 64.
-		int shift = BitLength(mantissa);
+		int shift = LeadingZeroCount(mantissa);
 		if (shift >= 64)
 		{
 			Sign = SignKind.Zero;
@@ -1025,7 +1024,7 @@ public struct BinaryFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static int BitLength(ulong value)
+	public static int LeadingZeroCount(ulong value)
 	{
 		if (value == 0L)
 		{
@@ -1044,7 +1043,7 @@ public struct BinaryFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public static int BitLength(uint value)
+	public static int LeadingZeroCount(uint value)
 	{
 		if (value == 0)
 		{
@@ -1334,7 +1333,7 @@ public struct BinaryFloat
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
-	public BinaryFloat Clone()
+	public BinaryFloat Abs()
 	{
 		// The result always has a non-negative sign. A negative value comes back as its magnitude.
 		return new BinaryFloat((Sign == SignKind.Zero) ? SignKind.Zero : SignKind.Positive, mantissa, exponent);

@@ -11,46 +11,46 @@ public static class MathExtensions
     public static double Abs(double number) => number > 0 ? number : -number;
  
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static int Min(int number, int max) => number < max ? number : max;
+    public static int Min(int left, int right) => left < right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static uint Min(uint number, uint max) => number < max ? number : max;
+    public static uint Min(uint left, uint right) => left < right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static long Min(long number, long max) => number < max ? number : max;
+    public static long Min(long left, long right) => left < right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static float Min(float number, float max) => number < max ? number : max;
+    public static float Min(float left, float right) => left < right ? left : right;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static double Min(double number, double max) => number < max ? number : max;
+    public static double Min(double left, double right) => left < right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static byte Min(byte number, byte max) => number < max ? number : max;
+    public static byte Min(byte left, byte right) => left < right ? left : right;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static double Max(double number, double min) => number > min ? number : min;
+    public static double Max(double left, double right) => left > right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static float Max(float number, float min) => number > min ? number : min;
+    public static float Max(float left, float right) => left > right ? left : right;
         
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static int Max(int number, int min) => number > min ? number : min;
+    public static int Max(int left, int right) => left > right ? left : right;
         
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static long Max(long number, long min) => number > min ? number : min;
+    public static long Max(long left, long right) => left > right ? left : right;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static uint Max(uint number, uint min) => number > min ? number : min;
+    public static uint Max(uint left, uint right) => left > right ? left : right;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static byte Max(byte number, byte min) => number > min ? number : min;
+    public static byte Max(byte left, byte right) => left > right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static ushort Max(ushort number, ushort min) => number > min ? number : min;
+    public static ushort Max(ushort left, ushort right) => left > right ? left : right;
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static sbyte Max(sbyte number, sbyte min) => number > min ? number : min;
+    public static sbyte Max(sbyte left, sbyte right) => left > right ? left : right;
     
     /// <summary>
     /// The remainder is derived from the quotient to avoid a second division; a zero divisor
@@ -99,36 +99,36 @@ public static class MathExtensions
     public static unsafe int IndexOfMin(int[] a)
     {
         if (a.Length == 0) return 0;
-        fixed (int* aa = a)
+        fixed (int* start = a)
         {
-            int min = *aa;
-            var lowest = (long)aa;
-            var o = lowest + (long)a.Length * sizeof(int);
-            var ptr = lowest;
-            lowest += sizeof(int);
-            while (lowest < o)
+            int min = *start;
+            var cursor = (long)start;
+            var end = cursor + (long)a.Length * sizeof(int);
+            var ptr = cursor;
+            cursor += sizeof(int);
+            while (cursor < end)
             {
-                var ap = *(int*)lowest;
+                var value = *(int*)cursor;
                 // Strict less-than keeps the earliest index among equal minima.
-                if (ap < min)       
+                if (value < min)       
                 {                     
-                    ptr = lowest;
-                    min = ap;
+                    ptr = cursor;
+                    min = value;
                 }
-                lowest += sizeof(int);
+                cursor += sizeof(int);
             }
             
             // The byte offset divided by sizeof(int) (shift by 2) gives the element index.
-            return (int)((ptr - (long)aa) >> 2);
+            return (int)((ptr - (long)start) >> 2);
         }
     }
     
     /// <returns>Index of first of the largest elements in the input argument (maximum). </returns>
     public static unsafe int IndexOfMax(in Segment<float> a)
     {
-        fixed (float* aa = &a.RefCurrent())
+        fixed (float* start = &a.RefCurrent())
         {
-            var b = new NativeBuffer<float>(aa, a.Count());
+            var b = new NativeBuffer<float>(start, a.Count());
             return IndexOfMax(in b);
         }
     }
@@ -139,25 +139,25 @@ public static class MathExtensions
     public static unsafe int IndexOfMax(in NativeBuffer<float> b)
     {
         var ptr = b.Start;
-        var min = ptr;
-        var index = *ptr;
+        var best = ptr;
+        var max = *ptr;
         while (++ptr < b.End)
         {
             var d = *ptr;
             // Written as a negated greater-than so NaN never replaces the current maximum, and
             // ties keep the earlier index.
-            if (!(d > index)) continue;
-            index = d;
-            min = ptr;
+            if (!(d > max)) continue;
+            max = d;
+            best = ptr;
         }
-        return (int)(min - b.Start);
+        return (int)(best - b.Start);
     }
 
     public static unsafe int IndexOfMax(in Segment<double> a)
     {
-        fixed (double* aa = &a.RefCurrent())
+        fixed (double* start = &a.RefCurrent())
         {
-            var b = new NativeBuffer<double>(aa, a.Count());
+            var b = new NativeBuffer<double>(start, a.Count());
             return IndexOfMax(in b);
         }
     }
@@ -165,16 +165,16 @@ public static class MathExtensions
     public static unsafe int IndexOfMax(in NativeBuffer<double> b)
     {
         var ptr = b.Start;
-        var min = ptr;
-        var index = *ptr;
+        var best = ptr;
+        var max = *ptr;
         while (++ptr < b.End)
         {
             var d = *ptr;
-            if (!(d > index)) continue;
-            index = d;
-            min = ptr;
+            if (!(d > max)) continue;
+            max = d;
+            best = ptr;
         }
-        return (int)(min - b.Start);
+        return (int)(best - b.Start);
     }
     
     /// <summary>
@@ -183,15 +183,15 @@ public static class MathExtensions
     public static unsafe int IndexOfMin(in NativeBuffer<uint> b)
     {
         var ptr = b.Start;
-        var min = ptr;
-        var index = *ptr;
+        var best = ptr;
+        var min = *ptr;
         while (++ptr < b.End)
         {
             var d = *ptr;
-            if (d >= index) continue;
-            index = d;
-            min = ptr;
+            if (d >= min) continue;
+            min = d;
+            best = ptr;
         }
-        return (int)(min - b.Start);
+        return (int)(best - b.Start);
     }
 }

@@ -775,23 +775,19 @@ public struct BinaryFloat
 
 	public static BinaryFloat operator <<(BinaryFloat value, int shift)
 	{
-		short current = value.exponent;
-		int delta = shift;
 		// Only an overflow of the resulting exponent throws, and the mantissa is unchanged.
 		checked
 		{
-			value.exponent = (short)(current + delta);
+			value.exponent = (short)(value.exponent + shift);
 			return value;
 		}
 	}
 
 	public static BinaryFloat operator >>(BinaryFloat value, int shift)
 	{
-		short current = value.exponent;
-		int delta = shift;
 		checked
 		{
-			value.exponent = (short)(current - delta);
+			value.exponent = (short)(value.exponent - shift);
 			return value;
 		}
 	}

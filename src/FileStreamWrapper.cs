@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
 
-public sealed partial class FileStreamWrapper : AsyncStreamBase2
+public sealed partial class FileStreamWrapper : AsyncWriteStreamBase
 {
     /// <summary>
     /// IOExceptions raised by the inner stream are wrapped so callers and the retry helpers see one
@@ -75,9 +75,9 @@ public sealed partial class FileStreamWrapper : AsyncStreamBase2
          streamWriter.FlushAsync(tokenFlushAsync),
                              9300, tokenFlushAsync);
 
-    public override async Task FlushAsync2(CancellationToken cancellation = default)
+    public override async Task FlushAndCloseAsync(CancellationToken cancellation = default)
     {
-        await TaskExtensions.AwaitResultWithCancellation(base.FlushAsync2(cancellation), cancellation);
+        await TaskExtensions.AwaitResultWithCancellation(base.FlushAndCloseAsync(cancellation), cancellation);
         // The base flush completes first so buffered data reaches the file before the stream is
         // disposed, and disposal is retried on IOException.
         await TaskExtensions.RunWithRetries<IOException>(DisposeStream, 9300, cancellation);

@@ -12,7 +12,7 @@ public static class WriteableBitmapExtensions
 	/// <summary>
 	/// Encoding runs synchronously on the caller; the returned task is already complete.
 	/// </summary>
-	public static Task SaveAsJpegAsync(this WriteableBitmap src, AsyncStreamBase2 file, byte quality)
+	public static Task SaveAsJpegAsync(this WriteableBitmap src, AsyncWriteStreamBase file, byte quality)
 	{
 		var bmpE = new JpegBitmapEncoder
 		{

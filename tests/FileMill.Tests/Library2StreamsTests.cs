@@ -54,11 +54,11 @@ public sealed class Library2StreamsTests : IDisposable
     {
         string path = Path.Combine(root, "sub", "data.bin");
         FileStreamWrapper writer = await FileStreamWrapper.CreateAsync(path, false, none);
-        await writer.WriteAsync3(new byte[] { 1, 2, 3, 4, 5 }, none);
+        await writer.WriteArrayAsync(new byte[] { 1, 2, 3, 4, 5 }, none);
         await writer.SeekAsync(1, SeekOrigin.Begin);
         await writer.WriteByteAsync(9, none);
         Assert.Equal(2, writer.GetPosition());
-        await writer.FlushAsync2(none);
+        await writer.FlushAndCloseAsync(none);
         Assert.False(writer.AsStream().CanWrite); // the flush also closed the file
         Assert.Equal(new byte[] { 1, 9, 3, 4, 5 }, File.ReadAllBytes(path));
 
@@ -77,7 +77,7 @@ public sealed class Library2StreamsTests : IDisposable
         await Assert.ThrowsAnyAsync<IOException>(() => FileStreamWrapper.CreateNewAsync(path, none));
     }
 
-    sealed class FailingWriter : AsyncStreamBase2
+    sealed class FailingWriter : AsyncWriteStreamBase
     {
         protected override Task FlushCoreAsync(CancellationToken cancellation) => Task.CompletedTask;
         protected override Task WriteSegmentCoreAsync(ArraySegment<byte> buffer, CancellationToken cancellation) => Task.FromException(new IOException("disk"));
@@ -107,7 +107,7 @@ public sealed class Library2StreamsTests : IDisposable
         Assert.IsType<InvalidOperationException>(Assert.Throws<IOException>(() => stream.EndRead(result)).InnerException);
     }
 
-    sealed class Writer(Func<Task> write) : AsyncStreamBase2
+    sealed class Writer(Func<Task> write) : AsyncWriteStreamBase
     {
         protected override Task FlushCoreAsync(CancellationToken cancellation) => Task.CompletedTask;
         protected override Task WriteSegmentCoreAsync(ArraySegment<byte> buffer, CancellationToken cancellation) => write();

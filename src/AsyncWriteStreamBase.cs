@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-public abstract partial class AsyncStreamBase2
+public abstract partial class AsyncWriteStreamBase
 {
     /// <summary>
     /// This one-element buffer is reused by WriteByteAsync, so it is overwritten by each call.
@@ -33,7 +33,7 @@ public abstract partial class AsyncStreamBase2
         throw new IOException();
     }
 
-    protected virtual async Task<ArraySegment<byte>> ReadSegmentCoreAsync(int count, CancellationToken cancellation)
+    protected virtual async Task<ArraySegment<byte>> GetWriteBufferCoreAsync(int count, CancellationToken cancellation)
     {
         // Any previously handed-out buffer is written out before being replaced by a fresh one of
         // count bytes.
@@ -126,14 +126,14 @@ public abstract partial class AsyncStreamBase2
         }
     }
 
-    public Task WriteAsync2(byte[] buffer, int offset, int count, CancellationToken cancellation)
+    public Task WriteBufferAsync(byte[] buffer, int offset, int count, CancellationToken cancellation)
     {
         return WriteSegmentAsync(new ArraySegment<byte>(buffer, offset, count), cancellation);
     }
 
-    public Task WriteAsync3(byte[] buffer, CancellationToken cancellation)
+    public Task WriteArrayAsync(byte[] buffer, CancellationToken cancellation)
     {
-        return WriteAsync2(buffer, 0, buffer.Length, cancellation);
+        return WriteBufferAsync(buffer, 0, buffer.Length, cancellation);
     }
 
     public Task WriteByteAsync(byte buffer, CancellationToken cancellation)
@@ -141,7 +141,7 @@ public abstract partial class AsyncStreamBase2
         // The shared one-byte buffer means that concurrent WriteByteAsync calls on one instance
         // overwrite each other's byte.
         _oneByteBuffer[0] = buffer;
-        return WriteAsync2(_oneByteBuffer, 0, 1, cancellation);
+        return WriteBufferAsync(_oneByteBuffer, 0, 1, cancellation);
     }
     #endregion
 
@@ -150,7 +150,7 @@ public abstract partial class AsyncStreamBase2
         return new WriteStreamAdapter(this);
     }
 
-    public virtual Task FlushAsync2(CancellationToken cancellation)
+    public virtual Task FlushAndCloseAsync(CancellationToken cancellation)
     {
         return FlushBufferAsync(cancellation);
     }
@@ -158,7 +158,7 @@ public abstract partial class AsyncStreamBase2
     private sealed partial class WriteStreamAdapter
         : Stream
     {
-        private readonly AsyncStreamBase2 _stream;
+        private readonly AsyncWriteStreamBase _stream;
 
         #region flushing
         internal sealed partial class WriteAsyncResult
@@ -248,7 +248,7 @@ public abstract partial class AsyncStreamBase2
                 _isCompleted = completed;
             }
 
-            public void WaitForFlush()
+            public void WaitForWrite()
             {
                 // Blocks until the write has completed; an IOException it recorded is thrown here.
                 completionEvent.WaitOne();
@@ -259,7 +259,7 @@ public abstract partial class AsyncStreamBase2
         #endregion  // flushing
 
 
-        public WriteStreamAdapter(AsyncStreamBase2 stream)
+        public WriteStreamAdapter(AsyncWriteStreamBase stream)
         {
             _stream = stream;
         }
@@ -286,7 +286,7 @@ public abstract partial class AsyncStreamBase2
 
         public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken cancellation)
         {
-            return _stream.WriteAsync2(buffer, offset, count, cancellation);
+            return _stream.WriteBufferAsync(buffer, offset, count, cancellation);
         }
 
         public override void Flush()
@@ -338,12 +338,12 @@ public abstract partial class AsyncStreamBase2
 
         public override IAsyncResult BeginWrite(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
-            return new WriteAsyncResult(state, callback, _stream.WriteAsync2(buffer, offset, count, new CancellationToken()));
+            return new WriteAsyncResult(state, callback, _stream.WriteBufferAsync(buffer, offset, count, new CancellationToken()));
         }
 
         public override void EndWrite(IAsyncResult asyncResult)
         {
-            ((WriteAsyncResult)asyncResult).WaitForFlush();
+            ((WriteAsyncResult)asyncResult).WaitForWrite();
         }
 
         public override void WriteByte(byte value)
@@ -355,12 +355,12 @@ public abstract partial class AsyncStreamBase2
 
             // This blocks until the write is accepted, so the buffer may be reused on the next
             // call from this thread.
-            TaskExtensions.GetResultBlocking(_stream.WriteAsync2(_threadBuffer, 0, 1, CancellationToken.None));
+            TaskExtensions.GetResultBlocking(_stream.WriteBufferAsync(_threadBuffer, 0, 1, CancellationToken.None));
         }
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            TaskExtensions.GetResultBlocking(_stream.WriteAsync2(buffer, offset, count, CancellationToken.None));
+            TaskExtensions.GetResultBlocking(_stream.WriteBufferAsync(buffer, offset, count, CancellationToken.None));
         }
     }
 }

@@ -58,7 +58,7 @@ public abstract partial class AsyncStreamBase
 		// bytes. The caller receives the pooled array.
 		ArraySegment<byte> buffer = new ArraySegment<byte>(ArrayPool<byte>.Rent(count), 0, count);
 
-		await TaskExtensions.ToConfiguredAwaitable(this.WriteSegmentAsync(buffer, cancellationToken));
+		await TaskExtensions.ToConfiguredAwaitable(this.FillSegmentAsync(buffer, cancellationToken));
 
 		return buffer;
 	}
@@ -71,7 +71,7 @@ public abstract partial class AsyncStreamBase
 		// The buffer is taken from the thread while the read runs, so a read started meanwhile gets its own.
 		S_oneByte = default;
 
-		await TaskExtensions.ToConfiguredAwaitable(this.WriteSegmentAsync(oneByte, cancellationToken));
+		await TaskExtensions.ToConfiguredAwaitable(this.FillSegmentAsync(oneByte, cancellationToken));
 
 		// The byte is taken before the buffer goes back to the thread the read resumed on.
 		byte value = oneByte.Array[0];
@@ -100,7 +100,7 @@ public abstract partial class AsyncStreamBase
 	/// Fills the whole segment from the stream: ReadBlockAsync and ReadByteAsync read through it.
 	/// </summary>
 	/// <exception cref="EndOfStreamException">The stream ends before the segment is full.</exception>
-	public async Task WriteSegmentAsync(ArraySegment<byte> segment, CancellationToken cancellationToken)
+	public async Task FillSegmentAsync(ArraySegment<byte> segment, CancellationToken cancellationToken)
 	{
 		for (int filled = 0, count; filled < segment.Count; filled += count)
 		{

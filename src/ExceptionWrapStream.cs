@@ -54,7 +54,7 @@ public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 
     /// <summary>
     /// Bytes read and written through this stream.
     /// </summary>
-    public ulong od
+    public ulong BytesTransferred
     {
         get { return byteCount; }
     }

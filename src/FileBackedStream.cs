@@ -50,9 +50,9 @@ public sealed class FileBackedStream : AsyncStreamBase
         return TaskExtensions.RetryResult<System.IO.IOException>(context.DisposeAsync(), 9300, context.Token);
     }
 
-    public ulong GetPosition2()
+    public ulong GetBytesRead()
     {
-        return this.stream.od;
+        return this.stream.BytesTransferred;
     }
 
     /// <summary>

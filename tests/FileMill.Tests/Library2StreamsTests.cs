@@ -67,7 +67,7 @@ public sealed class Library2StreamsTests : IDisposable
         Assert.Equal(new byte[] { 1, 9, 3, 4 }, (await reader.ReadBytesAsync(4, none)).ToArray());
         Assert.Equal(5, await reader.ReadByteAsync(none));
         Assert.Equal(5, reader.GetPosition());
-        Assert.Equal(5UL, reader.GetPosition2());
+        Assert.Equal(5UL, reader.GetBytesRead());
         // At the end a single read returns nothing, while a read of an exact count throws.
         Assert.Empty(await reader.ReadCountAsync(8, none));
         await Assert.ThrowsAsync<EndOfStreamException>(() => reader.ReadByteAsync(none));
@@ -159,7 +159,7 @@ public sealed class Library2StreamsTests : IDisposable
     {
         var stream = new ExceptionWrapStream<InvalidDataException>(new MemoryStream(new byte[] { 1, 2, 3 }, false));
         Assert.Equal(2, stream.Read(new byte[4], 0, 2));
-        Assert.Equal(2UL, stream.od);
+        Assert.Equal(2UL, stream.BytesTransferred);
         Assert.Throws<InvalidDataException>(() => stream.Write(new byte[1], 0, 1));
     }
 }

@@ -1,4 +1,4 @@
-public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 : System.Exception, new()
+public sealed partial class ExceptionWrapStream<TException> : System.IO.Stream where TException : System.Exception, new()
 {
     private System.IO.Stream innerStream;
     public ulong byteCount;
@@ -62,7 +62,7 @@ public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 
     public override void Flush()
     {
         try { innerStream.Flush(); }
-        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<TException>(e); }
     }
 
     public override int Read(byte[] buffer, int offset, int count)
@@ -73,19 +73,19 @@ public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 
             byteCount += (ulong)read;
             return read;
         }
-        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<TException>(e); }
     }
 
     public override long Seek(long offset, System.IO.SeekOrigin origin)
     {
         try { return innerStream.Seek(offset, origin); }
-        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<TException>(e); }
     }
 
     public override void SetLength(long value)
     {
         try { innerStream.SetLength(value); }
-        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<TException>(e); }
     }
 
     public override void Write(byte[] buffer, int offset, int count)
@@ -95,7 +95,7 @@ public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 
             innerStream.Write(buffer, offset, count);
             byteCount += (ulong)count;
         }
-        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<TException>(e); }
     }
 
     protected override void Dispose(bool disposing)
@@ -106,7 +106,7 @@ public sealed partial class ExceptionWrapStream<T0> : System.IO.Stream where T0 
             if (disposing)
                 innerStream.Dispose();
         }
-        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<T0>(e); }
+        catch (System.Exception e) { throw ExceptionExtensions.Rethrow<TException>(e); }
         base.Dispose(disposing);
     }
 }

@@ -155,7 +155,7 @@ public sealed class Library2StreamsTests : IDisposable
     }
 
     [Fact]
-    public void ExceptionWrapStream_CountsBytes_AndTurnsFailuresIntoT0()
+    public void ExceptionWrapStream_CountsBytes_AndTurnsFailuresIntoTException()
     {
         var stream = new ExceptionWrapStream<InvalidDataException>(new MemoryStream(new byte[] { 1, 2, 3 }, false));
         Assert.Equal(2, stream.Read(new byte[4], 0, 2));

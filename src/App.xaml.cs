@@ -38,6 +38,6 @@ public sealed partial class App : Application
     public static string GetExecutableDirectory()
     {
         // Joins the directory of the running assembly with a name taken from the string table.
-        return PathUtils.bpn(PathUtils.bpl(Assembly.GetExecutingAssembly().Location), StringTable.wa(103528876));
+        return PathUtils.CombinePath(PathUtils.GetDirectoryName(Assembly.GetExecutingAssembly().Location), StringTable.wa(103528876));
     }
 }

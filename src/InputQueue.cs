@@ -154,7 +154,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
         {
             // Names are lowercased, so the suffix keys must be lowercase to match.
             string name = file.Name.ToLowerInvariant();
-            if (ignoredNames.ContainsKey(PathUtils.bpi(name)))
+            if (ignoredNames.ContainsKey(PathUtils.GetExtension(name)))
             {
                 return;
             }

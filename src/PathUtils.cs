@@ -5,14 +5,14 @@ using System.IO;
 /// </summary>
 public static class PathUtils
 {
-    public static string bpn(string directory, string name) => Path.Combine(directory, name);
+    public static string CombinePath(string directory, string name) => Path.Combine(directory, name);
 
-    public static string bpl(string path) => Path.GetDirectoryName(path);
+    public static string GetDirectoryName(string path) => Path.GetDirectoryName(path);
 
     /// <summary>
     /// The extension with its dot, the form of the keys in Preset.cExtensionsExclues_sd.
     /// </summary>
-    public static string bpi(string name) => Path.GetExtension(name);
+    public static string GetExtension(string name) => Path.GetExtension(name);
 
     public static string Combine(string folder, string fileName) => Path.Combine(folder, fileName);
 

@@ -65,7 +65,7 @@ namespace FileMill.Tests
             Assert.Equal(new[] { 1, 0, 0 }, a._ActionParExtensionEntrante_a.Select(r => (int)r.Value.Kind));
             Assert.Equal(new[] { ".html", ".out" }, a.cExtensionsSortie_sd.Keys);
             Assert.Equal(new[] { ".bak", ".tmp" }, a.cExtensionsExclues_sd.Keys);
-            Assert.True(a.cExtensionsExclues_sd.ContainsKey(PathUtils.bpi("notes.tmp")));
+            Assert.True(a.cExtensionsExclues_sd.ContainsKey(PathUtils.GetExtension("notes.tmp")));
             Assert.Equal("http://l", Assert.Single(a.cUrlParExePath_sd, kv => kv.Key == "tool.exe").Value);
             Assert.Equal("c2", Assert.Single(a.cCommentaireParExePath_sd).Value);
             // One tool per executable across both presets: tool.exe has A's link and B's comment.

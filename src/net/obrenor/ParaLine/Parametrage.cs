@@ -57,7 +57,7 @@ namespace net.obrenor.ParaLine
 				Parametrage ùParams_p;
 				try
 				{
-					using (FileStream ùFichier_fs = File.OpenRead(PathUtils.bpn(PathUtils.bpl(typeof(Parametrage).Assembly.Location), StringTable.wa(103528876))))
+					using (FileStream ùFichier_fs = File.OpenRead(PathUtils.CombinePath(PathUtils.GetDirectoryName(typeof(Parametrage).Assembly.Location), StringTable.wa(103528876))))
 					{
 						ùParams_p = (Parametrage)new XmlSerializer(typeof(Parametrage)).Deserialize(ùFichier_fs);
 					}

@@ -3,8 +3,6 @@ using System.Runtime.ExceptionServices;
 using System.Diagnostics;
 using System.Collections.Generic;
 
-using RetObjet = System.Text.StringBuilder;
-
 using System.Reflection;
 using System;
 using System.Text;
@@ -70,8 +68,8 @@ public static System.Exception Rethrow<E>(this System.Exception e) where E: Syst
 //change type of Exception preserving the Stack Trace
 if(!(e is E)) {
 E ex = new E();
-(ex as System.Exception).CopyExceptionState(e);
-e=(ex as System.Exception);
+ex.CopyExceptionState(e);
+e=ex;
 }
 
 e.Rethrow();
@@ -84,15 +82,13 @@ public static IList<Exception> GetInnerExceptions(this System.Exception e)
 // An AggregateException reports all of its inner exceptions; any other exception gives an empty
 // list or a single-item list.
 if(e is AggregateException){
-return ((AggregateException)(object)e).InnerExceptions;
+return ((AggregateException)e).InnerExceptions;
 }else{
 var ei = e.InnerException;
 if(ei == null){
-Exception[] exceptions=new Exception[0];
-return  exceptions;
+return new Exception[0];
 }else{
-Exception[] exceptions={ei};
-return exceptions;
+return new Exception[]{ei};
 }
 }
 }
@@ -102,7 +98,7 @@ return exceptions;
 /// Recurses into inner exceptions, so the text grows with the depth of the chain; each section ends
 /// with four newlines.
 /// </summary>
-public static RetObjet ToDetailedString(this System.Exception e)
+public static StringBuilder ToDetailedString(this System.Exception e)
 {
 var exceptions=e.GetInnerExceptions();
 

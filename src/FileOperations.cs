@@ -53,7 +53,7 @@ public static partial class FileOperations
 		}
 	}
 
-	static async Task ProcessFileAsync<T>(string path, string content, CancellationToken ct) where T: Exception, new()
+	static async Task WriteAllTextAsync<T>(string path, string content, CancellationToken ct) where T: Exception, new()
 	{
 		// The text is written after yielding to the thread pool, not on the caller's thread.
 		await ThreadPoolAwaitables.GetPriorityYield(ct);
@@ -69,9 +69,9 @@ public static partial class FileOperations
 		}
 	}
 
-	public static Task ProcessFileWithTimeout<T>(string path, string content, CancellationToken ct) where T: Exception, new()
+	public static Task WriteAllTextWithTimeout<T>(string path, string content, CancellationToken ct) where T: Exception, new()
 	{
 		var cts = new CancellationTokenSource();
-		return TaskExtensions.RetryResultWithSource<T>(ProcessFileAsync<T>(path, content, cts.Token), 9300, cts, ct);
+		return TaskExtensions.RetryResultWithSource<T>(WriteAllTextAsync<T>(path, content, cts.Token), 9300, cts, ct);
 	}
 }

@@ -23,7 +23,7 @@ public sealed class Library2StreamsTests : IDisposable
         await FileSystemTasks.CreateDirectoryAsync<TaskFailure>(folder, none);
         Assert.True(Directory.Exists(folder));
 
-        await FileOperations.ProcessFileWithTimeout<TaskFailure>(file, "texte", none);
+        await FileOperations.WriteAllTextWithTimeout<TaskFailure>(file, "texte", none);
         Assert.Equal("texte", File.ReadAllText(file));
 
         await FileOperations.ApplyFileAttributesAsync<TaskFailure>(file, FileAttributes.ReadOnly, none);
@@ -44,7 +44,7 @@ public sealed class Library2StreamsTests : IDisposable
         string missing = Path.Combine(root, "missing");
         await Assert.ThrowsAsync<TaskFailure>(() => FileOperations.DeleteFileWithTimeout<TaskFailure>(missing, none));
         await Assert.ThrowsAsync<TaskFailure>(() => FileSystemTasks.MoveDirectoryAsync<TaskFailure>(missing, Path.Combine(root, "x"), none));
-        await Assert.ThrowsAsync<TaskFailure>(() => FileOperations.ProcessFileWithTimeout<TaskFailure>(Path.Combine(missing, "f.txt"), "", none));
+        await Assert.ThrowsAsync<TaskFailure>(() => FileOperations.WriteAllTextWithTimeout<TaskFailure>(Path.Combine(missing, "f.txt"), "", none));
     }
 
     // FileStreamWrapper writes (its open and seek await YieldAlways, its flush AwaitResultWithCancellation),

@@ -10,21 +10,21 @@ public sealed partial class FileStreamWrapper : AsyncWriteStreamBase
     /// IOExceptions raised by the inner stream are wrapped so callers and the retry helpers see one
     /// exception type.
     /// </summary>
-    private readonly ExceptionWrapStream<IOException> streamWriter;
+    private readonly ExceptionWrapStream<IOException> fileStream;
 
 
-    private FileStreamWrapper(Stream stream) => streamWriter = new ExceptionWrapStream<IOException>(stream);
+    private FileStreamWrapper(Stream stream) => fileStream = new ExceptionWrapStream<IOException>(stream);
 
 
-    public override Stream AsStream() => streamWriter;
+    public override Stream AsStream() => fileStream;
 
     protected override async Task<long> SeekCoreAsync(long offset, SeekOrigin
          origin)
     {
         // Moves the synchronous seek off the caller's thread before it runs.
         await ThreadPoolAwaitables.YieldAlways;
-        streamWriter.Seek(offset, origin);
-        return streamWriter.Position;
+        fileStream.Seek(offset, origin);
+        return fileStream.Position;
     }
 
     /// <summary>
@@ -59,21 +59,21 @@ public sealed partial class FileStreamWrapper : AsyncWriteStreamBase
     private static Task<FileStreamWrapper> NewFileStreamExAsync(string path, FileMode mode, bool deleteOnClose, CancellationToken cancellationToken) =>
         new FileOpenRequest { Path = path, Mode = mode, DeleteOnClose = deleteOnClose, Token = cancellationToken }.CreateStreamAsync();
 
-    protected override Task WriteSegmentCoreAsync(ArraySegment<byte> WriteArraySegment, CancellationToken token)
+    protected override Task WriteSegmentCoreAsync(ArraySegment<byte> buffer, CancellationToken token)
     {
         // Disk errors are retried for up to 9300 through the retry helper; other exceptions are
         // not retried.
         return
     TaskExtensions.RetryResult<IOException>(
-        streamWriter.WriteAsync(WriteArraySegment.Array, WriteArraySegment.Offset, WriteArraySegment.Count, token),
+        fileStream.WriteAsync(buffer.Array, buffer.Offset, buffer.Count, token),
                              9300, token);
 
     }
 
-    protected override Task FlushCoreAsync(CancellationToken tokenFlushAsync) =>
+    protected override Task FlushCoreAsync(CancellationToken cancellation) =>
      TaskExtensions.RetryResult<IOException>(
-         streamWriter.FlushAsync(tokenFlushAsync),
-                             9300, tokenFlushAsync);
+         fileStream.FlushAsync(cancellation),
+                             9300, cancellation);
 
     public override async Task FlushAndCloseAsync(CancellationToken cancellation = default)
     {
@@ -84,7 +84,7 @@ public sealed partial class FileStreamWrapper : AsyncWriteStreamBase
     }
 
 
-    private void DisposeStream() => streamWriter.Dispose();
+    private void DisposeStream() => fileStream.Dispose();
 
 
     private sealed class FileOpenRequest

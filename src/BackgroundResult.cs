@@ -1,24 +1,20 @@
 using System.Runtime.CompilerServices;
 
-using Ev=System.Exception;
-
-using Ta=System.Threading.Thread;
-using Td=System.Threading.ThreadPriority;
-using Te=System.Threading.ThreadPool;
+using System.Threading;
 
 public sealed class BackgroundResult<T0> : ThreadTask
 {
 	T0 value;
 	public T0 GetValue()
 	{
-	// Wait(-1) blocks with no timeout; either branch returns the value, which stays default when
+	// Blocks with no timeout; either branch returns the value, which stays default when
 	// the work failed.
-	return Wait(-1)?value:value;
+	return Wait(Timeout.Infinite)?value:value;
 	}
 	
-	public void SetValue(T0 uuu)
+	public void SetValue(T0 value)
 	{
-	value=uuu;
+	this.value=value;
 	SetCompleted(null);
 	}
 	
@@ -29,10 +25,10 @@ public sealed class BackgroundResult<T0> : ThreadTask
 	/// </summary>
 	static BackgroundResult(){Instance.SetCompleted(null);}
 	
-	public BackgroundResult<T0> ContinueWith(System.Action<System.Exception,T0> di)
+	public BackgroundResult<T0> ContinueWith(System.Action<System.Exception,T0> callback)
 	{
 	var state=new ContinuationState{
-		Callback=di,
+		Callback=callback,
 		Owner=this
 	};
 	return (BackgroundResult<T0>)(OnCompleted(new System.Action<System.Exception>(state.OnCompleted)));
@@ -40,15 +36,15 @@ public sealed class BackgroundResult<T0> : ThreadTask
 	
 	
 	
-	public static BackgroundResult<T0> StartOnThread(Td ts, System.Func<T0> p)
+	public static BackgroundResult<T0> StartOnThread(ThreadPriority priority, System.Func<T0> producer)
 	{
-	var st0=new WorkItemState{
-		Priority=ts,
-		Producer=p,
+	var workItem=new WorkItemState{
+		Priority=priority,
+		Producer=producer,
 		Holder=new BackgroundResult<T0>()
 	};
-	Te.QueueUserWorkItem(st0.Run);
-	return (st0.Holder);
+	ThreadPool.QueueUserWorkItem(workItem.Run);
+	return (workItem.Holder);
 	}
 	
 sealed class ContinuationState
@@ -63,7 +59,7 @@ sealed class ContinuationState
 
 sealed class WorkItemState
 {
-	public Td Priority;
+	public ThreadPriority Priority;
 	public BackgroundResult<T0> Holder;
 	public System.Func<T0> Producer;
 	/// <summary>
@@ -72,16 +68,16 @@ sealed class WorkItemState
 	/// </summary>
 	internal void Run(object state)
 	{
-	var curpriority=Ta.CurrentThread.Priority;
-	Ta.CurrentThread.Priority=Priority;
+	var curpriority=Thread.CurrentThread.Priority;
+	Thread.CurrentThread.Priority=Priority;
 	try {
 	Holder.SetValue(Producer());
-	}catch(Ev err){
+	}catch(System.Exception err){
 	Holder.SetCompleted(err);
 	}
 	// Restores the pool thread's priority so later work items do not inherit it; this runs after
 	// both success and failure.
-	Ta.CurrentThread.Priority=curpriority;
+	Thread.CurrentThread.Priority=curpriority;
 	}
 }
 }

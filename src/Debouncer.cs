@@ -39,7 +39,7 @@ public sealed class Debouncer
     /// </summary>
     private async void RunAsync()
     {
-        await DispatcherHelpers.cau(this.dispatcher, this.action);
+        await DispatcherHelpers.InvokeAsync(this.dispatcher, this.action);
         await TaskExtensions.ToConfiguredAwaitable(Task.Delay(this.Interval));
         lock (this.syncRoot)
         {

@@ -7,7 +7,7 @@ public static class DispatcherHelpers
     /// <summary>
     /// Runs the action on the dispatcher's thread; the task completes when it has run.
     /// </summary>
-    public static Task cau(Dispatcher dispatcher, Action action)
+    public static Task InvokeAsync(Dispatcher dispatcher, Action action)
     {
         return dispatcher.InvokeAsync(action).Task;
     }

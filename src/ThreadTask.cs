@@ -7,7 +7,7 @@ using System.Threading;
 /// </summary>
 public class ThreadTask
 {
-    private readonly ManualResetEventSlim Semaphore = new ManualResetEventSlim(false);
+    private readonly ManualResetEventSlim CompletedEvent = new ManualResetEventSlim(false);
     private CallbackList<Action<Exception>> OnAnyWaiters = new CallbackList<Action<Exception>>();
     private Exception Exception;
 
@@ -36,81 +36,81 @@ public class ThreadTask
     /// <summary>
     /// The first action runs on the calling thread, the others on thread-pool threads. 
     /// </summary>
-    public static void ParallelInvoke(Action[] on)
+    public static void ParallelInvoke(Action[] actions)
     {
-        ParallelInvoke(new Segment<Action>(on));
+        ParallelInvoke(new Segment<Action>(actions));
     }
         
     /// <summary>
     /// With one action it is run inline; an empty segment runs nothing.
     /// </summary>
-    public static void ParallelInvoke(Segment<Action> on)
+    public static void ParallelInvoke(Segment<Action> actions)
     {
-        var n = on.Count();
+        var n = actions.Count();
         if (n <= 1)
         {
-            if (n == 1) on.ItemAt(0)();
+            if (n == 1) actions.ItemAt(0)();
             return;
         }
         // Every action after the first goes to the pool at the caller's priority, so the caller
         // does useful work instead of just blocking.
         var i = n - 1;
-        var es = new ThreadTask[i];
+        var tasks = new ThreadTask[i];
         for (var j = 0; j < i; j++)
         {
-            es[j] = Start(Thread.CurrentThread.Priority, on.ItemAt(j + 1));
+            tasks[j] = Start(Thread.CurrentThread.Priority, actions.ItemAt(j + 1));
         }
-        on.ItemAt(0)();
+        actions.ItemAt(0)();
         // Blocks without timeout until all pool actions finish and rethrows the first failure
         // among them.
-        WhenAll(es).Wait(-1);
+        WhenAll(tasks).Wait(Timeout.Infinite);
     }
 
-    public static ThreadTask StartAll<T>(ThreadPriority priority, Segment<T> ts, Func<T, Action> to)
+    public static ThreadTask StartAll<T>(ThreadPriority priority, Segment<T> items, Func<T, Action> actionFor)
     {
-        var es = new ThreadTask[ts.Count()];
-        for (var i = 0; i < ts.Count(); i++)
+        var tasks = new ThreadTask[items.Count()];
+        for (var i = 0; i < items.Count(); i++)
         {
-            es[i] = Start(priority, to(ts.ItemAt(i)));
+            tasks[i] = Start(priority, actionFor(items.ItemAt(i)));
         }
-        return WhenAll(es);
+        return WhenAll(tasks);
     }
 
-    public static ThreadTask StartAll(ThreadPriority priority, Action[] ac)
+    public static ThreadTask StartAll(ThreadPriority priority, Action[] actions)
     {
-        var es = new ThreadTask[ac.Length];
-        for (var i = 0; i < ac.Length; i++)
+        var tasks = new ThreadTask[actions.Length];
+        for (var i = 0; i < actions.Length; i++)
         {
-            es[i] = Start(priority, ac[i]);
+            tasks[i] = Start(priority, actions[i]);
         }
-        return WhenAll(es);
+        return WhenAll(tasks);
     }
 
-    public static ThreadTask Start(ThreadPriority priority, Action ac)
+    public static ThreadTask Start(ThreadPriority priority, Action action)
     {
         // The anonymous object bundles priority, action and result task so the lambda captures one
         // reference.
-        var res = new { priority, ac, e = new ThreadTask() };
+        var res = new { priority, action, task = new ThreadTask() };
         ThreadPool.QueueUserWorkItem(_ =>
         {
             Exception e = null;
             // Pool threads are shared, so the original priority is saved and restored after the
             // action.
-            var tp = Thread.CurrentThread.Priority;
+            var previousPriority = Thread.CurrentThread.Priority;
             Thread.CurrentThread.Priority = res.priority;
             try
             {
-                res.ac();                       
-                res.e.SetCompleted(null);
+                res.action();                       
+                res.task.SetCompleted(null);
             }
             catch (Exception ex)
             {
                 e = ex;
-                res.e.SetCompleted(e);
+                res.task.SetCompleted(e);
             }
-            Thread.CurrentThread.Priority = tp;
+            Thread.CurrentThread.Priority = previousPriority;
         });
-        return res.e;
+        return res.task;
     }
  
     /// <summary>
@@ -119,7 +119,7 @@ public class ThreadTask
     /// </summary>
     public void SetCompleted(Exception e)
     {
-        lock (Semaphore)
+        lock (CompletedEvent)
         {
             Exception = e;
             if (OnAnyWaiters != null)
@@ -133,7 +133,7 @@ public class ThreadTask
                 // overwriting Exception.
                 OnAnyWaiters = null;
             }
-            Semaphore.Set();
+            CompletedEvent.Set();
         }
     }
 
@@ -154,7 +154,7 @@ public class ThreadTask
     private sealed class WhenAllTask : ThreadTask
     {
         private ChildWatcher[] watchers;
-        private int i;                   // number of unresolved 
+        private int remaining;           // number of unresolved 
         private Exception exception;     // exception of the first to fail
 
         static WhenAllTask()
@@ -166,22 +166,22 @@ public class ThreadTask
         public WhenAllTask(Segment<ThreadTask> tasks)
         {
             var n = tasks.Count();
-            i = n;
+            remaining = n;
             // No children means the result completes immediately with no error.
-            if (i <= 0)
+            if (remaining <= 0)
             {
                 SetCompleted(null);
                 return;
             }
-            watchers = ArrayPool<ChildWatcher>.Rent(i);
+            watchers = ArrayPool<ChildWatcher>.Rent(remaining);
             for (var j = 0; j < n; j++)
             {
                 var task = tasks.ItemAt(j);
-                var wr = new ChildWatcher(this, task);
-                watchers[j] = wr;
+                var watcher = new ChildWatcher(this, task);
+                watchers[j] = watcher;
                 // If the child is already done, OnCompleted invokes the watcher synchronously, so
                 // the counter may drop during construction.
-                task.OnCompleted(wr.OnChildCompleted);
+                task.OnCompleted(watcher.OnChildCompleted);
             }
         }
 
@@ -204,14 +204,14 @@ public class ThreadTask
                 {
                     if (result.exception == null)
                     {
-                        lock (task.Semaphore)
+                        lock (task.CompletedEvent)
                         {
                             result.exception = task.Exception;
                         }
                     }
                     // The last child to finish completes the result and returns the array;
                     // example: 3 children, counter 3, 2, 1, 0 completes on the third.
-                    if (--result.i == 0)
+                    if (--result.remaining == 0)
                     {
                         result.SetCompleted(result.exception);
                         ArrayPool<ChildWatcher>.Return(result.watchers, true);
@@ -225,20 +225,20 @@ public class ThreadTask
     /// Registers a callback for completion; if already done it runs immediately on the caller's
     /// thread, outside the lock.
     /// </summary>
-    public ThreadTask OnCompleted(Action<Exception> on)
+    public ThreadTask OnCompleted(Action<Exception> callback)
     {
         Exception ex;
-        lock (Semaphore)
+        lock (CompletedEvent)
         {
             // The event itself, not IsDone, which would rethrow a stored failure here.
-            if (!Semaphore.Wait(0))
+            if (!CompletedEvent.Wait(0))
             {
-                OnAnyWaiters.Append(on);
+                OnAnyWaiters.Append(callback);
                 return this;
             }
             ex = Exception;
         }
-        on(ex);
+        callback(ex);
         return this;
     }
  
@@ -248,11 +248,11 @@ public class ThreadTask
     /// </summary>
     public bool Wait(int msOrNegativeOne)
     {
-        if (!Semaphore.Wait(msOrNegativeOne))
+        if (!CompletedEvent.Wait(msOrNegativeOne))
         {
             return false;
         }
-        lock (Semaphore)
+        lock (CompletedEvent)
         {
             var e = Exception;
             if (e != null)

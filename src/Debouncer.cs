@@ -58,10 +58,10 @@ public sealed class Debouncer
     public void RequestRun()
     {
         object obj = this.syncRoot;
-        bool flag = false;
+        bool lockTaken = false;
         try
         {
-            Monitor.Enter(obj, ref flag);
+            Monitor.Enter(obj, ref lockTaken);
             if (this.idle)
             {
                 this.idle = false;
@@ -75,7 +75,7 @@ public sealed class Debouncer
         }
         finally
         {
-            if (flag)
+            if (lockTaken)
             {
                 Monitor.Exit(obj);
             }

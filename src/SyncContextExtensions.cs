@@ -7,8 +7,8 @@ public static class SyncContextExtensions
 {
 	public static ContextSwitchAwaiter GetSwitchAwaiter(this SynchronizationContext ctx) =>
 		new ContextSwitchAwaiter(ctx, CancellationToken.None);
-	public static ContextSwitchAwaiter GetSwitchAwaiter(this SynchronizationContext ctx, CancellationToken cx) =>
-		new ContextSwitchAwaiter(ctx, cx);
+	public static ContextSwitchAwaiter GetSwitchAwaiter(this SynchronizationContext ctx, CancellationToken token) =>
+		new ContextSwitchAwaiter(ctx, token);
 
 	/// <summary>
 	/// A null context falls back to the thread pool, so the returned action always runs the work
@@ -137,12 +137,12 @@ public static class SyncContextExtensions
 	public struct ContextSwitchAwaiter : INotifyCompletion
 	{
 		readonly SynchronizationContext ctx;
-		readonly CancellationToken cx;
+		readonly CancellationToken token;
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public ContextSwitchAwaiter(SynchronizationContext ctx, CancellationToken cx)
+		public ContextSwitchAwaiter(SynchronizationContext ctx, CancellationToken token)
 		{
 			this.ctx = ctx;
-			this.cx = cx;
+			this.token = token;
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ public static class SyncContextExtensions
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public void ThrowIfCancelled()
 		{
-			cx.ThrowIfCancellationRequested();
+			token.ThrowIfCancellationRequested();
 		}
 
 		public ContextSwitchAwaiter GetAwaiter8() => 

@@ -35,11 +35,11 @@ public static class ThreadPoolAwaitables
 		return true;
 	}
 
-	private static void ConfigureMaxThreads(bool value)
+	private static void ConfigureMaxThreads(bool capAtProcessorCount)
 	{
 		int maxThreads;
 
-		if (value)
+		if (capAtProcessorCount)
 		{
 			// Example: on a 1-core machine this gives 2; on 8 cores it gives 8.
 			maxThreads = Math.Max(2, Environment.ProcessorCount);
@@ -56,9 +56,7 @@ public static class ThreadPoolAwaitables
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static CancellationYieldAwaiter GetCancellationYield(CancellationToken token)
 	{
-		CancellationYieldAwaiter result = new CancellationYieldAwaiter(token);
-
-		return result;
+		return new CancellationYieldAwaiter(token);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -66,8 +64,7 @@ public static class ThreadPoolAwaitables
 	{
 		// Uses Normal priority; the token is stored but checked only when
 		// ThrowIfCancellationRequested is called.
-		CancellableThreadPriorityAwaiter result = new CancellableThreadPriorityAwaiter(token, ThreadPriority.Normal);
-		return result;
+		return new CancellableThreadPriorityAwaiter(token, ThreadPriority.Normal);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -76,14 +73,12 @@ public static class ThreadPoolAwaitables
 		// No cancellation for this variant; only the priority changes.
 		CancellationToken token = CancellationToken.None;
 
-		CancellableThreadPriorityAwaiter result = new CancellableThreadPriorityAwaiter(token, threadPriority);
-		return result;
+		return new CancellableThreadPriorityAwaiter(token, threadPriority);
 	}
 
 	public static ThreadIdYieldAwaiter GetThreadIdYield(int threadId)
 	{
-		ThreadIdYieldAwaiter result = new ThreadIdYieldAwaiter(threadId);
-		return result;
+		return new ThreadIdYieldAwaiter(threadId);
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -99,9 +94,7 @@ public static class ThreadPoolAwaitables
 		// finished when the caller receives it.
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.RunOnThreadPool));
 
-		Task task = runner.completionSource.Task;
-
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -116,8 +109,7 @@ public static class ThreadPoolAwaitables
 		// Exceptions from the factory come back through the returned task, not from this call.
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.RunOnThreadPool));
 
-		Task<R> task = runner.completionSource.Task;
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -135,8 +127,7 @@ public static class ThreadPoolAwaitables
 		// caller's variable are not seen.
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.Run));
 
-		Task task = runner.completionSource.Task;
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -152,9 +143,7 @@ public static class ThreadPoolAwaitables
 
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.RunOnThreadPool));
 
-		Task<R> task = runner.completionSource.Task;
-
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -168,8 +157,7 @@ public static class ThreadPoolAwaitables
 
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.Run));
 
-		Task<R> task = runner.completionSource.Task;
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -188,8 +176,7 @@ public static class ThreadPoolAwaitables
 		// Both arguments are captured in the runner at call time.
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.Run));
 
-		Task task = runner.completionSource.Task;
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -203,9 +190,7 @@ public static class ThreadPoolAwaitables
 
 		ThreadPool.QueueUserWorkItem(new WaitCallback(runner.Run));
 
-		Task task = runner.completionSource.Task;
-
-		return task;
+		return runner.completionSource.Task;
 	}
 
 	public struct CancellableThreadPriorityAwaiter : INotifyCompletion

@@ -32,13 +32,13 @@ public class CallbackList<T>
     public void bhg(int length)
     {
         if (length <= bgz.Count()) return;
-        if (bgz.Items == null || bgz.api + length > bgz.Items.Length)
+        if (bgz.Items == null || bgz.Start + length > bgz.Items.Length)
         {
             var items = new T[length * 2];
-            bgz.Items.AsSpan(bgz.api, bgz.Count()).CopyTo(items);
+            bgz.Items.AsSpan(bgz.Start, bgz.Count()).CopyTo(items);
             bgz = new Segment<T>(items);
         }
-        bgz.apj = bgz.api + length;
+        bgz.End = bgz.Start + length;
     }
 
     /// <summary>

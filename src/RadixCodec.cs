@@ -107,7 +107,7 @@ public static class RadixCodec {
         {
             NativeBuffer<byte> buffer = new NativeBuffer<byte>(ptr, source.Count());
             uint result = ReadVarUInt32<E>(ref buffer);
-            source.api += (int)(buffer.Start - ptr);
+            source.Start += (int)(buffer.Start - ptr);
             return result;
         }
     }
@@ -119,7 +119,7 @@ public static class RadixCodec {
         Segment<byte> peeked = source.PeekUpTo<System.IO.IOException>(5);
         Segment<byte> cursor = peeked;
         uint result = RadixCodec.ReadVarUInt32<E>(ref cursor);
-        source.Position += cursor.api - peeked.api;
+        source.Position += cursor.Start - peeked.Start;
         return result;
     }
 

@@ -2,32 +2,32 @@ using System;
 using System.Runtime.CompilerServices;
 
 /// <summary>
-/// A window over a managed array: the items from api up to (not including) apj.
+/// A window over a managed array: the items from Start up to (not including) End.
 /// </summary>
 public struct Segment<T> : ICombinable<Segment<T>>, IIndexedCollection<T>
 {
     public T[] Items;
-    public int api;
-    public int apj;
+    public int Start;
+    public int End;
 
     public Segment(T[] array)
     {
         Items = array;
-        api = 0;
-        apj = array.Length;
+        Start = 0;
+        End = array.Length;
     }
 
     public Segment(int count) : this(new T[count])
     {
     }
 
-    public int Count() => apj - api;
+    public int Count() => End - Start;
 
-    public T ItemAt(int index) => Items[api + index];
+    public T ItemAt(int index) => Items[Start + index];
 
-    public void SetItemAt(int index, T item) => Items[api + index] = item;
+    public void SetItemAt(int index, T item) => Items[Start + index] = item;
 
-    public ref T RefItemAt(int index) => ref Items[api + index];
+    public ref T RefItemAt(int index) => ref Items[Start + index];
 
     /// <summary>
     /// An empty window gives a null reference, as an empty Span does, so `fixed` on it yields a null
@@ -35,7 +35,7 @@ public struct Segment<T> : ICombinable<Segment<T>>, IIndexedCollection<T>
     /// </summary>
     public ref T RefCurrent()
     {
-        if (api < apj) return ref Items[api];
+        if (Start < End) return ref Items[Start];
         return ref Unsafe.NullRef<T>();
     }
 
@@ -48,7 +48,7 @@ public struct Segment<T> : ICombinable<Segment<T>>, IIndexedCollection<T>
     public Segment<T> Combine(ICombinable<Segment<T>> other)
     {
         var copy = new Segment<T>(Count());
-        Items.AsSpan(api, Count()).CopyTo(copy.Items);
+        Items.AsSpan(Start, Count()).CopyTo(copy.Items);
         return copy;
     }
 

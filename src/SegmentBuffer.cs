@@ -101,8 +101,8 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     CallbackList<T0>  buf=buffer;
 
     var result=buf.bgz;
-    result.api+=pos;
-    result.apj=result.api + bh;
+    result.Start+=pos;
+    result.End=result.Start + bh;
     return result;
   }
 
@@ -114,8 +114,8 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     CallbackList<T0> buf=buffer;
 
     var result=buf.bgz;
-    result.api+=pos;
-    result.apj=result.api + bh;
+    result.Start+=pos;
+    result.End=result.Start + bh;
     return result;}
   
   public Segment<T0> TakeUpTo<Ex>(ix bh) where Ex:System.Exception,new(){
@@ -160,8 +160,8 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
 
     
     var result=buffer.bgz;
-    result.api+=Position;
-    result.apj=result.api + bh;
+    result.Start+=Position;
+    result.End=result.Start + bh;
     return result;
   }
 

@@ -28,7 +28,7 @@ namespace FileMill.Tests
             public object Clone() => Combine(null);
         }
 
-        static byte[] Bytes(Segment<byte> s) => s.Items.AsSpan(s.api, s.Count()).ToArray();
+        static byte[] Bytes(Segment<byte> s) => s.Items.AsSpan(s.Start, s.Count()).ToArray();
 
         [Fact]
         public void SegmentBuffer_PushThenReadPeekTake()
@@ -123,7 +123,7 @@ namespace FileMill.Tests
             {
                 var nb = new NativeBuffer<int>(p, 4);
                 Assert.Equal(data, nb.ToManagedBuffer().Items);
-                var target = new Segment<int>(new int[5]) { api = 1, apj = 3 };
+                var target = new Segment<int>(new int[5]) { Start = 1, End = 3 };
                 nb.CopyTo(target);
                 Assert.Equal(new[] { 0, 1, 2, 0, 0 }, target.Items);
                 Assert.Equal(2, nb.CopyFrom(new Segment<int>(new[] { 8, 9 })));
@@ -173,7 +173,7 @@ namespace FileMill.Tests
         [Fact]
         public void IndexOfUInt16_IsRelativeToTheWindow()
         {
-            var s = new Segment<ushort>(new ushort[] { 7, 1, 2, 7, 3 }) { api = 1 };
+            var s = new Segment<ushort>(new ushort[] { 7, 1, 2, 7, 3 }) { Start = 1 };
             Assert.Equal(2, s.IndexOfUInt16(7));
             Assert.Equal(-1, s.IndexOfUInt16(9));
         }

@@ -11,7 +11,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
 	
   public CallbackList<T0> buffer = new CallbackList<T0>();
   public SegmentBuffer(Segment<T0> bx) {
-    buffer=new CallbackList<T0>(){bgz=bx};
+    buffer=new CallbackList<T0>(){Window=bx};
     Position = 0; 
   }
   public SegmentBuffer(){
@@ -39,8 +39,8 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
   /// <summary>reset the position to zero.
   ///</summary>
   /// <param name="bwz"></param>
-  public void ResetWith(x.y bwz) {
-    buffer.bhj(bwz);
+  public void ResetWith(ListContents bwz) {
+    buffer.SetContents(bwz);
     
     Position = 0;
   }
@@ -72,12 +72,12 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     // When Position passes the current length, the buffer is asked to grow by bh.
     Position += bh;
     if (   Position   >   GetLength()  ){
-      buffer.bha(    bh     );
+      buffer.Grow(    bh     );
     }
   }
   
   public void Skip(ix bh) {
-    buffer.bhg(   Position + bh)    ;
+    buffer.EnsureLength(   Position + bh)    ;
   }
   
   public unsafe void Pull(NativeBuffer<T0> bgx) {
@@ -100,7 +100,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     
     CallbackList<T0>  buf=buffer;
 
-    var result=buf.bgz;
+    var result=buf.Window;
     result.Start+=pos;
     result.End=result.Start + bh;
     return result;
@@ -113,7 +113,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     
     CallbackList<T0> buf=buffer;
 
-    var result=buf.bgz;
+    var result=buf.Window;
     result.Start+=pos;
     result.End=result.Start + bh;
     return result;}
@@ -159,7 +159,7 @@ public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
     if(GetRemaining()<bh){throw new Ex();}
 
     
-    var result=buffer.bgz;
+    var result=buffer.Window;
     result.Start+=Position;
     result.End=result.Start + bh;
     return result;

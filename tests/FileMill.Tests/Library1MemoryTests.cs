@@ -55,7 +55,7 @@ namespace FileMill.Tests
             var copy = b.TakeCopy<EndOfStreamException>(2);
             b.buffer.SetItemAt(0, 99);
             Assert.Equal(new byte[] { 7, 8 }, Bytes(copy));
-            b.ResetWith(new x.y { Items = new byte[] { 5 } });
+            b.ResetWith(new ListContents { Items = new byte[] { 5 } });
             Assert.Equal(0, b.Position);
             Assert.Equal(5, b.ReadItem<EndOfStreamException>());
         }
@@ -80,7 +80,7 @@ namespace FileMill.Tests
             var b = new SegmentBuffer<byte>(new Segment<byte>(4));
             var src = new byte[] { 1, 2, 3 };
             fixed (byte* p = src) b.WriteFrom<InvalidDataException>(new NativeBuffer<byte>(p, 3));
-            Assert.Equal(new byte[] { 1, 2, 3, 0 }, b.buffer.bgz.Items);
+            Assert.Equal(new byte[] { 1, 2, 3, 0 }, b.buffer.Window.Items);
             Assert.Equal(3, b.Position);
             Assert.Throws<InvalidDataException>(() => b.WriteFromPointer<InvalidDataException>(new Segment<byte>(src)));
         }
@@ -92,7 +92,7 @@ namespace FileMill.Tests
             var src = new[] { 10, 20, 30 };
             fixed (int* p = src) b.Pull(new NativeBuffer<int>(p, 3));
             Assert.Equal(3, b.Position);
-            Assert.Equal(new[] { 10, 20, 30 }, b.buffer.bgz.Items.AsSpan(0, b.GetLength()).ToArray());
+            Assert.Equal(new[] { 10, 20, 30 }, b.buffer.Window.Items.AsSpan(0, b.GetLength()).ToArray());
         }
 
         [Fact]

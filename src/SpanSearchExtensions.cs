@@ -48,6 +48,6 @@ public unsafe static long IndexOfUInt16(this in Segment<ushort> ul, ushort um)
 {
   fixed (ushort * start = &ul.RefCurrent() )
   {
-    return er.ano(new NativeBuffer<ushort>(start, ul.Count()), um);
+    return NativeBufferSearch.IndexOf(new NativeBuffer<ushort>(start, ul.Count()), um);
   }
 }}

@@ -3,7 +3,7 @@ using ix=System.Int32;
 /// <summary>
 /// Reads and writes frames of unmanaged items through a moving Position over a segment.
 /// </summary>
-public sealed class SegmentBuffer<[bg] T0> where T0:unmanaged {
+public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   /// <summary>read position
   ///</summary>
   public ix Position;

@@ -1,17 +1,15 @@
-using ix=System.Int32;
-
 /// <summary>
 /// Reads and writes frames of unmanaged items through a moving Position over a segment.
 /// </summary>
 public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   /// <summary>read position
   ///</summary>
-  public ix Position;
+  public int Position;
   
 	
   public CallbackList<T0> buffer = new CallbackList<T0>();
-  public SegmentBuffer(Segment<T0> bx) {
-    buffer=new CallbackList<T0>(){Window=bx};
+  public SegmentBuffer(Segment<T0> segment) {
+    buffer=new CallbackList<T0>(){Window=segment};
     Position = 0; 
   }
   public SegmentBuffer(){
@@ -23,7 +21,7 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   ///</summary>
   /// <returns>frame size
   ///</returns>
-  public ix GetLength() {
+  public int GetLength() {
     return buffer.Count();
   }
     
@@ -32,35 +30,35 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   ///</summary>
   /// <returns>available items
   ///</returns>
-  public ix GetRemaining() {
+  public int GetRemaining() {
     // Items between Position and the end; it becomes negative if Position passes the length.
     return  buffer.Count() - Position;
   }
   /// <summary>reset the position to zero.
   ///</summary>
-  /// <param name="bwz"></param>
-  public void ResetWith(ListContents bwz) {
-    buffer.SetContents(bwz);
+  /// <param name="contents"></param>
+  public void ResetWith(ListContents contents) {
+    buffer.SetContents(contents);
     
     Position = 0;
   }
     
     
-  public unsafe void WriteFromPointer<Ex>(Segment<T0> bs) where Ex:System.Exception,new(){
-    fixed(T0 *pt=&bs.RefCurrent())
+  public unsafe void WriteFromPointer<Ex>(Segment<T0> source) where Ex:System.Exception,new(){
+    fixed(T0 *pt=&source.RefCurrent())
     {
-      WriteFrom<Ex>(new NativeBuffer<T0> (pt,bs.Count()));
+      WriteFrom<Ex>(new NativeBuffer<T0> (pt,source.Count()));
     }
   }
   
-  public unsafe void WriteFrom<Ex>(NativeBuffer<T0> bs) where Ex:System.Exception,new() {
-    var len=bs.Count;
+  public unsafe void WriteFrom<Ex>(NativeBuffer<T0> source) where Ex:System.Exception,new() {
+    var len=source.Count;
     Segment<T0> qs=Take<Ex>(len);
     fixed(T0 *pt=&qs.RefCurrent())
     {
       // The destination size is given as long.MaxValue, so the only bound is the earlier Take,
       // which throws Ex when too few items remain.
-      System.Buffer.MemoryCopy(bs.Start, pt, long.MaxValue, (long)(len * TypeSize<T0>.Size));
+      System.Buffer.MemoryCopy(source.Start, pt, long.MaxValue, (long)(len * TypeSize<T0>.Size));
     }
     return ;}
     
@@ -68,83 +66,83 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   /// <summary>
   /// incrementally adjusts position
   ///</summary>
-  public void Advance(ix bh) {
-    // When Position passes the current length, the buffer is asked to grow by bh.
-    Position += bh;
+  public void Advance(int count) {
+    // When Position passes the current length, the buffer is asked to grow by count.
+    Position += count;
     if (   Position   >   GetLength()  ){
-      buffer.Grow(    bh     );
+      buffer.Grow(    count     );
     }
   }
   
-  public void Skip(ix bh) {
-    buffer.EnsureLength(   Position + bh)    ;
+  public void Skip(int count) {
+    buffer.EnsureLength(   Position + count)    ;
   }
   
-  public unsafe void Pull(NativeBuffer<T0> bgx) {
-    var _sz=bgx.Count;
+  public unsafe void Pull(NativeBuffer<T0> source) {
+    var _sz=source.Count;
     Segment<T0> obj=Reserve(_sz);
 
     fixed(T0 *pt=&obj.RefCurrent())
     {
-      bgx.CopyTo(pt);
+      source.CopyTo(pt);
     }
   }
   
   /// <summary>
-  /// Advances first, which may grow the buffer, then returns the bh-item window that began at the
+  /// Advances first, which may grow the buffer, then returns the count-item window that began at the
   /// old Position.
   /// </summary>
-  public Segment<T0> Reserve(ix bh) {
+  public Segment<T0> Reserve(int count) {
     var pos=Position;
-    Advance(bh);
+    Advance(count);
     
     CallbackList<T0>  buf=buffer;
 
     var result=buf.Window;
     result.Start+=pos;
-    result.End=result.Start + bh;
+    result.End=result.Start + count;
     return result;
   }
 
-  public Segment<T0> Claim(ix bh) {
+  public Segment<T0> Claim(int count) {
     var pos=Position;
     
-    Skip(bh);
+    Skip(count);
     
     CallbackList<T0> buf=buffer;
 
     var result=buf.Window;
     result.Start+=pos;
-    result.End=result.Start + bh;
+    result.End=result.Start + count;
     return result;}
   
-  public Segment<T0> TakeUpTo<Ex>(ix bh) where Ex:System.Exception,new(){
+  public Segment<T0> TakeUpTo<Ex>(int count) where Ex:System.Exception,new(){
 
     var left=GetRemaining();
 
     // Clamps the request to what remains. Example: 10 remaining, asking for 25, takes 10.
-    return  this.Take<Ex>(  bh>left?left : bh );}
+    return  this.Take<Ex>(  count>left?left : count );}
     
   public Segment<T0> TakeAvailable(){
     return this.Take<System.Exception>(GetRemaining());
   }
   
-  public Segment<T0> PeekUpTo<Ex>(ix bh) where Ex:System.Exception,new(){
+  public Segment<T0> PeekUpTo<Ex>(int count) where Ex:System.Exception,new(){
     var left=GetRemaining();
     
-    return  Peek<Ex>(bh>left?left : bh );
+    return  Peek<Ex>(count>left?left : count );
   }
   
   
   
   ///<summary>fixed length chunk
   ///</summary>
-  /// <param name="bh">length of expected frame</param>
+  /// <param name="count">length of expected frame</param>
   /// <typeparam name="Ex">exception to raise</typeparam>
   /// <returns></returns>
-  public Segment<T0> Take<Ex>(ix bh) where Ex:System.Exception,new(){
-    var result=Peek<Ex>(bh);
-    var _sz=Position + bh;
+  public Segment<T0> Take<Ex>(int count) where Ex:System.Exception,new(){
+    var result=Peek<Ex>(count);
+    var _sz=Position + count;
     
     Position = _sz;
     
@@ -152,23 +150,23 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
     
     
   /// <summary>
-  /// Throws Ex when fewer than bh items remain and leaves Position unchanged; Take then advances by
-  /// bh.
+  /// Throws Ex when fewer than count items remain and leaves Position unchanged; Take then advances by
+  /// count.
   /// </summary>
-  public Segment<T0> Peek<Ex>(ix bh) where Ex:System.Exception,new(){
-    if(GetRemaining()<bh){throw new Ex();}
+  public Segment<T0> Peek<Ex>(int count) where Ex:System.Exception,new(){
+    if(GetRemaining()<count){throw new Ex();}
 
     
     var result=buffer.Window;
     result.Start+=Position;
-    result.End=result.Start + bh;
+    result.End=result.Start + count;
     return result;
   }
 
   /// <summary>
   /// Advances before writing, so the item lands at the old Position.
   /// </summary>
-  public void Push(T0 bh){  Advance(1);  buffer.SetItemAt(Position-1, bh);}
+  public void Push(T0 item){  Advance(1);  buffer.SetItemAt(Position-1, item);}
 
   
   
@@ -187,8 +185,8 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
     return buffer.ItemAt(Position++);}
 
   
-  public Segment<T0> TakeCopy<Ex>(ix bh)  where Ex:System.Exception,new(){
-    return this.Take<Ex>(bh).Combine(null)   ;
+  public Segment<T0> TakeCopy<Ex>(int count)  where Ex:System.Exception,new(){
+    return this.Take<Ex>(count).Combine(null)   ;
   }
   
   /// <summary>

@@ -1,53 +1,46 @@
 using System.Runtime.CompilerServices;
 
-using Err_=System.ArgumentOutOfRangeException;
-using errv_=System.InvalidOperationException;
 
-
-using Ak=System.Single;
-using Al=System.Int32;
-using Am=System.Single;
-using Ix=System.Int32;
 public static class SpanSearchExtensions{
 /// <summary>
 /// Sentinel index meaning there is no item on that side.
 /// </summary>
-const Ix NotFound=-93;
+const int NotFound=-93;
 
 /// <summary>
-/// Scans in order for the first item that compares greater than um. ut receives the index before
-/// it, us the index of it, and either is NotFound when that side does not exist. An empty segment
+/// Scans in order for the first item that compares greater than key. before receives the index before
+/// it, after the index of it, and either is NotFound when that side does not exist. An empty segment
 /// sets both to NotFound.
 /// </summary>
-public static void FindRange<T,C> (this Segment<T> ul, C um, out Ix ut, out Ix us) where T:IKeyComparer<C>
+public static void FindRange<T,C> (this Segment<T> segment, C key, out int before, out int after) where T:IKeyComparer<C>
 {
-var len=ul.Count();
-if(len<=0){us=ut=NotFound;return;}
+var len=segment.Count();
+if(len<=0){after=before=NotFound;return;}
 
 
-Ix i=0;
-var aim=ul.ItemAt(0);
-while(aim.Compare(um)<=0 )
+int i=0;
+var aim=segment.ItemAt(0);
+while(aim.Compare(key)<=0 )
 {
 i++;
 if(i>=len){
-ut=i-1;
-us=NotFound;
+before=i-1;
+after=NotFound;
 return;
 }
-aim=ul.ItemAt(i);
+aim=segment.ItemAt(i);
 }
 
 //check for 0 as index
-if(i<=0){ut=NotFound;us=i;return;}
+if(i<=0){before=NotFound;after=i;return;}
 
-ut=i-1;us=i;
+before=i-1;after=i;
 }
 
-public unsafe static long IndexOfUInt16(this in Segment<ushort> ul, ushort um)
+public unsafe static long IndexOfUInt16(this in Segment<ushort> segment, ushort value)
 {
-  fixed (ushort * start = &ul.RefCurrent() )
+  fixed (ushort * start = &segment.RefCurrent() )
   {
-    return NativeBufferSearch.IndexOf(new NativeBuffer<ushort>(start, ul.Count()), um);
+    return NativeBufferSearch.IndexOf(new NativeBuffer<ushort>(start, segment.Count()), value);
   }
 }}

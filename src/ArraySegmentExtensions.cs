@@ -2,8 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
-using err=System.Exception;
-using errMSG=System.ArgumentOutOfRangeException;
 
 public static class ArraySegmentExtensions
 {
@@ -64,17 +62,17 @@ return (this_.Count == this_.Array.Length);}
 /// Walks the sequence twice, once to size the result and once to copy, so it must enumerate the
 /// same segments both times.
 /// </summary>
-public static System.Byte[] Concat(IEnumerable<System.ArraySegment<System.Byte>> exceptions)
+public static System.Byte[] Concat(IEnumerable<System.ArraySegment<System.Byte>> segments)
 {
 	int sz=0;
-	foreach(var se in exceptions){
+	foreach(var se in segments){
 		sz+=(se.Count);
 	}
 
 	var sb=new Byte[sz];
 	
 	int pos=0;
-	foreach(var se in exceptions){
+	foreach(var se in segments){
 		se.CopyTo(sb, pos);
 		pos+=(se.Count);
 	}

@@ -1,11 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 
-using uis=System.IComparable;
-using arr=System.Array;
-
-using Er=System.Exception;
-
 
 public static class CollectionExtensions{
 #region p3 T4 mutators
@@ -17,7 +12,7 @@ public static class CollectionExtensions{
 	ul.Add(um.Current);
 	}
 	}
-	public static Ka[]  ToKeysSortedByValue<Ka,Va>(this ICollection<KeyValuePair<Ka,Va>> ul)where Va:uis
+	public static Ka[]  ToKeysSortedByValue<Ka,Va>(this ICollection<KeyValuePair<Ka,Va>> ul)where Va:System.IComparable
 	{
 	// Pairs each value with its key and sorts by value, so keys come out ordered by their values;
 	// the order of equal values is not kept stable.
@@ -37,7 +32,7 @@ public static class CollectionExtensions{
 	
 	}}
 	
-	arr.Sort(n0);
+	System.Array.Sort(n0);
 	
 	var ret=new Ka[len];
 	i=-1;
@@ -56,7 +51,7 @@ public static class CollectionExtensions{
 	#endregion
 	
 	
-	private struct SortableEntry<T0,T1>:System.IComparable<SortableEntry<T0,T1>>  where T0:uis
+	private struct SortableEntry<T0,T1>:System.IComparable<SortableEntry<T0,T1>>  where T0:System.IComparable
 	{
 	public readonly T0 SortKey;
 	public readonly T1 Value;

@@ -5,23 +5,23 @@ using System.Collections.Generic;
 public static class CollectionExtensions{
 #region p3 T4 mutators
 	
-	public static void AddRange<_T> (this ICollection<_T> ul, IEnumerator<_T> um)
+	public static void AddRange<_T> (this ICollection<_T> collection, IEnumerator<_T> items)
 	{
-	while(um.MoveNext())
+	while(items.MoveNext())
 	{
-	ul.Add(um.Current);
+	collection.Add(items.Current);
 	}
 	}
-	public static Ka[]  ToKeysSortedByValue<Ka,Va>(this ICollection<KeyValuePair<Ka,Va>> ul)where Va:System.IComparable
+	public static Ka[]  ToKeysSortedByValue<Ka,Va>(this ICollection<KeyValuePair<Ka,Va>> collection)where Va:System.IComparable
 	{
 	// Pairs each value with its key and sorts by value, so keys come out ordered by their values;
 	// the order of equal values is not kept stable.
-	var len=ul.Count;
+	var len=collection.Count;
 	var n0=new SortableEntry<Va,Ka>[len];
 	int i=0;
 
 	{
-	var x=ul.GetEnumerator();
+	var x=collection.GetEnumerator();
 	i=-1;
 	// Reads exactly Count entries, relying on the enumerator to yield that many.
 	while((++i)<len)
@@ -44,9 +44,9 @@ public static class CollectionExtensions{
 	return ret;
 	}
 	
-	public static void AddRange<_T> (this ICollection<_T> ul, IEnumerable<_T> um)
+	public static void AddRange<_T> (this ICollection<_T> collection, IEnumerable<_T> items)
 	{
-	AddRange((ul),um.GetEnumerator());
+	AddRange((collection),items.GetEnumerator());
 	}
 	#endregion
 	

@@ -21,13 +21,13 @@ public static partial class TaskExtensions
     public static PatternAwaiter GetAwaiter(this TaskCancelAwaitable e)
     {
         var awaiter = e.GetAwaiter4();
-        return new PatternAwaiter(awaiter, awaiter.IsDone(), awaiter.GetResult3);
+        return new PatternAwaiter(awaiter, awaiter.IsDone(), awaiter.GetResult);
     }
 
     public static PatternAwaiter GetAwaiter(this CancellableTaskAwaitable e)
     {
         var awaiter = e.GetAwaiter6();
-        return new PatternAwaiter(awaiter, awaiter.IsDone(), awaiter.GetResult5);
+        return new PatternAwaiter(awaiter, awaiter.IsDone(), awaiter.GetResult);
     }
 
     public readonly struct PatternAwaiter : INotifyCompletion

@@ -30,7 +30,7 @@ public static partial class TaskExtensions
         RetryRunMachine<E> machine = default(RetryRunMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
         machine.Action = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.CancellationToken = by;
         machine.State = -1;
         // Start runs MoveNext synchronously on the calling thread until the first await that is
@@ -59,7 +59,7 @@ public static partial class TaskExtensions
         RetryWithSourceMachine<E> machine = default(RetryWithSourceMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
         machine.Task = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.CancellationSource = by;
         machine.CancellationToken = @do;
         machine.State = -1;
@@ -72,7 +72,7 @@ public static partial class TaskExtensions
         RetryResultMachine<R, E> machine = default(RetryResultMachine<R, E>);
         machine.Builder = AsyncTaskMethodBuilder<R>.Create();
         machine.Task = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.CancellationSource = by;
         machine.CancellationToken = @do;
         machine.State = -1;
@@ -85,7 +85,7 @@ public static partial class TaskExtensions
         RetryWithTokenMachine<E> machine = default(RetryWithTokenMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
         machine.Task = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.CancellationToken = by;
         machine.State = -1;
         machine.Builder.Start(ref machine);
@@ -97,7 +97,7 @@ public static partial class TaskExtensions
         RetryMachine<E> machine = default(RetryMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
         machine.Task = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
@@ -268,7 +268,7 @@ public static partial class TaskExtensions
         RetryResultTaskMachine<T, E> machine = default(RetryResultTaskMachine<T, E>);
         machine.Builder = AsyncTaskMethodBuilder<T>.Create();
         machine.Task = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.CancellationToken = by;
         machine.State = -1;
         machine.Builder.Start(ref machine);
@@ -281,7 +281,7 @@ public static partial class TaskExtensions
         RetryTaskMachine<E> machine = default(RetryTaskMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
         machine.Task = e;
-        machine.Attempts = @as;
+        machine.MillisecondsTimeout = @as;
         machine.CancellationToken = by;
         machine.State = -1;
         machine.Builder.Start(ref machine);
@@ -435,7 +435,7 @@ public static partial class TaskExtensions
     {
         public int State;
         public AsyncTaskMethodBuilder Builder;
-        public int Attempts;
+        public int MillisecondsTimeout;
         public Task Task;
         private ConfiguredTaskAwaitable<Task>.ConfiguredTaskAwaiter awaiter;
 
@@ -446,7 +446,7 @@ public static partial class TaskExtensions
                 if (this.State != 0)
                 {
                     // The task races its limit in milliseconds.
-                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts)).ConfigureAwait(false).GetAwaiter();
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.MillisecondsTimeout)).ConfigureAwait(false).GetAwaiter();
                     if (!this.awaiter.IsCompleted)
                     {
                         this.State = 0;
@@ -563,7 +563,7 @@ public static partial class TaskExtensions
         public AsyncTaskMethodBuilder Builder;
         public Action Action;
         public CancellationToken CancellationToken;
-        public int Attempts;
+        public int MillisecondsTimeout;
         private Task task;
         private ConfiguredTaskAwaitable<Task>.ConfiguredTaskAwaiter awaiter;
 
@@ -572,7 +572,7 @@ public static partial class TaskExtensions
             try
             {
                 // The limit in milliseconds starts with the first run; the token cuts it short.
-                if (this.State != 0) this.task = Task.Delay(this.Attempts, this.CancellationToken);
+                if (this.State != 0) this.task = Task.Delay(this.MillisecondsTimeout, this.CancellationToken);
                 for (;;)
                 {
                     if (this.State != 0)
@@ -681,7 +681,7 @@ public static partial class TaskExtensions
         public AsyncTaskMethodBuilder<T0> Builder;
         public CancellationToken CancellationToken;
         public CancellationTokenSource CancellationSource;
-        public int Attempts;
+        public int MillisecondsTimeout;
         public Task<T0> Task;
         private RetryOperation<T0, T1> operation;
         private ConfiguredResultAwaitable<Task> awaiter;
@@ -697,7 +697,7 @@ public static partial class TaskExtensions
                     this.operation = new RetryOperation<T0, T1> { CancellationToken = this.CancellationToken, CancellationSource = this.CancellationSource };
                     this.operation.Execute();
                     // The task races its limit in milliseconds, which the token cuts short.
-                    this.awaiter = System.Threading.Tasks.Task.WhenAny(this.Task, System.Threading.Tasks.Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    this.awaiter = System.Threading.Tasks.Task.WhenAny(this.Task, System.Threading.Tasks.Task.Delay(this.MillisecondsTimeout, this.CancellationToken)).WithCancellation(this.CancellationToken);
                     if (!this.awaiter.IsDone())
                     {
                         this.State = 0;
@@ -706,7 +706,7 @@ public static partial class TaskExtensions
                     }
                 }
                 this.State = -1;
-                Task winner = this.awaiter.GetResult4();
+                Task winner = this.awaiter.GetResult();
                 // Past the limit, the source cancels the work that was handed over.
                 if (winner != this.Task) this.CancellationSource.Cancel();
                 ThrowIfFailed<T1>(this.Task, winner != this.Task);
@@ -736,7 +736,7 @@ public static partial class TaskExtensions
         public AsyncTaskMethodBuilder Builder;
         public CancellationToken CancellationToken;
         public CancellationTokenSource CancellationSource;
-        public int Attempts;
+        public int MillisecondsTimeout;
         public Task Task;
         private RetryCancelOperation<T0> operation;
         private ConfiguredResultAwaitable<Task> awaiter;
@@ -751,7 +751,7 @@ public static partial class TaskExtensions
                     this.operation = new RetryCancelOperation<T0> { CancellationToken = this.CancellationToken, CancellationSource = this.CancellationSource };
                     this.operation.Execute();
                     // The task races its limit in milliseconds, which the token cuts short.
-                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.MillisecondsTimeout, this.CancellationToken)).WithCancellation(this.CancellationToken);
                     if (!this.awaiter.IsDone())
                     {
                         this.State = 0;
@@ -760,7 +760,7 @@ public static partial class TaskExtensions
                     }
                 }
                 this.State = -1;
-                Task winner = this.awaiter.GetResult4();
+                Task winner = this.awaiter.GetResult();
                 // Past the limit, the source cancels the work that was handed over.
                 if (winner != this.Task) this.CancellationSource.Cancel();
                 ThrowIfFailed<T0>(this.Task, winner != this.Task);
@@ -856,7 +856,7 @@ public static partial class TaskExtensions
         public int State;
         public AsyncTaskMethodBuilder Builder;
         public Task Task;
-        public int Attempts;
+        public int MillisecondsTimeout;
         public CancellationToken CancellationToken;
         private ConfiguredResultAwaitable<Task> awaiter;
 
@@ -867,7 +867,7 @@ public static partial class TaskExtensions
                 if (this.State != 0)
                 {
                     // The task races its limit in milliseconds, which the token cuts short.
-                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.MillisecondsTimeout, this.CancellationToken)).WithCancellation(this.CancellationToken);
                     if (!this.awaiter.IsDone())
                     {
                         this.State = 0;
@@ -876,7 +876,7 @@ public static partial class TaskExtensions
                     }
                 }
                 this.State = -1;
-                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult4() != this.Task);
+                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult() != this.Task);
             }
             catch (Exception exception)
             {
@@ -925,7 +925,7 @@ public static partial class TaskExtensions
         public int State;
         public AsyncTaskMethodBuilder<T0> Builder;
         public Task<T0> Task;
-        public int Attempts;
+        public int MillisecondsTimeout;
         public CancellationToken CancellationToken;
         private ConfiguredTaskAwaitable<Task>.ConfiguredTaskAwaiter awaiter;
 
@@ -937,7 +937,7 @@ public static partial class TaskExtensions
                 if (this.State != 0)
                 {
                     // The task races its limit in milliseconds, which the token cuts short.
-                    this.awaiter = System.Threading.Tasks.Task.WhenAny(this.Task, System.Threading.Tasks.Task.Delay(this.Attempts, this.CancellationToken)).ConfigureAwait(false).GetAwaiter();
+                    this.awaiter = System.Threading.Tasks.Task.WhenAny(this.Task, System.Threading.Tasks.Task.Delay(this.MillisecondsTimeout, this.CancellationToken)).ConfigureAwait(false).GetAwaiter();
                     if (!this.awaiter.IsCompleted)
                     {
                         this.State = 0;
@@ -1033,7 +1033,7 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void GetResult2()
+        public void GetResult()
         {
             // The task's own failure is raised first. The token is checked only after a successful
             // completion, so a completed task can still end in OperationCanceledException.
@@ -1054,7 +1054,7 @@ public static partial class TaskExtensions
         public int State;
         public AsyncTaskMethodBuilder Builder;
         public CancellationToken CancellationToken;
-        public int Attempts;
+        public int MillisecondsTimeout;
         public Task Task;
         private ConfiguredResultAwaitable<Task> awaiter;
 
@@ -1065,7 +1065,7 @@ public static partial class TaskExtensions
                 if (this.State != 0)
                 {
                     // The task races its limit in milliseconds, which the token cuts short.
-                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.Attempts, this.CancellationToken)).WithCancellation(this.CancellationToken);
+                    this.awaiter = Task.WhenAny(this.Task, Task.Delay(this.MillisecondsTimeout, this.CancellationToken)).WithCancellation(this.CancellationToken);
                     if (!this.awaiter.IsDone())
                     {
                         this.State = 0;
@@ -1074,7 +1074,7 @@ public static partial class TaskExtensions
                     }
                 }
                 this.State = -1;
-                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult4() != this.Task);
+                ThrowIfFailed<T0>(this.Task, this.awaiter.GetResult() != this.Task);
             }
             catch (Exception exception)
             {
@@ -1161,7 +1161,7 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void GetResult3()
+        public void GetResult()
         {
             // The task's failure takes precedence. Cancellation is reported only after the task
             // has ended without one.
@@ -1200,7 +1200,7 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public T0 GetResult4()
+        public T0 GetResult()
         {
             T0 result = this.awaiter.GetResult();
             // The token is copied to a local before the check. The copy has the same cancellation
@@ -1245,7 +1245,7 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void GetResult5()
+        public void GetResult()
         {
             this.task.GetResultSync();
             this.cancellationToken.ThrowIfCancellationRequested();
@@ -1289,13 +1289,13 @@ public static partial class TaskExtensions
 
         public bool IsDone()
         {
-            // The task may have ended in a fault or a cancellation. GetResult6 rethrows that
+            // The task may have ended in a fault or a cancellation. GetResult rethrows that
             // outcome.
             return this.task.IsCompleted;
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public void GetResult6()
+        public void GetResult()
         {
             this.task.GetResultSync();
         }

@@ -5,28 +5,28 @@ public static partial class TaskExtensions
 {
     // `await` needs GetAwaiter(), a bool IsCompleted property and GetResult(). These awaitables
     // name them otherwise, so each is awaited through its own members wrapped in a PatternAwaiter.
-    public static PatternAwaiter GetAwaiter(this ThreadPoolAwaitables.CancellableThreadPriorityAwaiter e)
+    public static PatternAwaiter GetAwaiter(this ThreadPoolAwaitables.CancellableThreadPriorityAwaiter awaitable)
     {
-        var awaiter = e.GetAwaiter9();
+        var awaiter = awaitable.GetAwaiter9();
         // The token is checked when the await resumes.
         return new PatternAwaiter(awaiter, awaiter.IsCompleted(), awaiter.ThrowIfCancellationRequested);
     }
 
-    public static PatternAwaiter GetAwaiter(this ThreadPoolAwaitables.QueueYieldAwaiter e)
+    public static PatternAwaiter GetAwaiter(this ThreadPoolAwaitables.QueueYieldAwaiter awaitable)
     {
-        var awaiter = e.GetAwaiter11();
+        var awaiter = awaitable.GetAwaiter11();
         return new PatternAwaiter(awaiter, awaiter.IsCompleted(), awaiter.GetResult);
     }
 
-    public static PatternAwaiter GetAwaiter(this TaskCancelAwaitable e)
+    public static PatternAwaiter GetAwaiter(this TaskCancelAwaitable awaitable)
     {
-        var awaiter = e.GetAwaiter4();
+        var awaiter = awaitable.GetAwaiter4();
         return new PatternAwaiter(awaiter, awaiter.IsDone(), awaiter.GetResult);
     }
 
-    public static PatternAwaiter GetAwaiter(this CancellableTaskAwaitable e)
+    public static PatternAwaiter GetAwaiter(this CancellableTaskAwaitable awaitable)
     {
-        var awaiter = e.GetAwaiter6();
+        var awaiter = awaitable.GetAwaiter6();
         return new PatternAwaiter(awaiter, awaiter.IsDone(), awaiter.GetResult);
     }
 
@@ -36,11 +36,11 @@ public static partial class TaskExtensions
 
         private readonly Action getResult;
 
-        public PatternAwaiter(INotifyCompletion e, bool @as, Action by)
+        public PatternAwaiter(INotifyCompletion awaiter, bool isCompleted, Action getResult)
         {
-            this.awaiter = e;
-            this.IsCompleted = @as;
-            this.getResult = by;
+            this.awaiter = awaiter;
+            this.IsCompleted = isCompleted;
+            this.getResult = getResult;
         }
 
         public bool IsCompleted { get; }
@@ -50,9 +50,9 @@ public static partial class TaskExtensions
             this.getResult();
         }
 
-        public void OnCompleted(Action e)
+        public void OnCompleted(Action continuation)
         {
-            this.awaiter.OnCompleted(e);
+            this.awaiter.OnCompleted(continuation);
         }
     }
 }

@@ -15,23 +15,23 @@ public static partial class TaskExtensions
 
     /// <summary>Synchronously waits for this task to complete.</summary>
     /// <remarks>A failure is rethrown as the first inner exception instead of an AggregateException.</remarks>
-    public static void WaitUnwrapped(this Task e)
+    public static void WaitUnwrapped(this Task task)
     {
         // Wait wraps any failure in an AggregateException. Only the first inner exception is
         // rethrown, so further inner exceptions of a multi-fault task are dropped.
-        try { e.Wait(); return; }
+        try { task.Wait(); return; }
         catch (AggregateException ex) { ExceptionExtensions.Rethrow(ex.InnerException); return; }
     }
 
-    public static Task RunWithRetries<E>(Action e, int @as, CancellationToken by) where E : System.Exception, new()
+    public static Task RunWithRetries<E>(Action action, int millisecondsTimeout, CancellationToken cancellationToken) where E : System.Exception, new()
     {
         // Each Retry*, RunAsync and WhenAllResults method fills a struct state machine the same
         // way. State -1 means not yet started.
         RetryRunMachine<E> machine = default(RetryRunMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
-        machine.Action = e;
-        machine.MillisecondsTimeout = @as;
-        machine.CancellationToken = by;
+        machine.Action = action;
+        machine.MillisecondsTimeout = millisecondsTimeout;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         // Start runs MoveNext synchronously on the calling thread until the first await that is
         // not already complete. Exceptions up to that point land in the returned task, not on the
@@ -42,62 +42,62 @@ public static partial class TaskExtensions
 
     /// <summary>Runs the given method after yielding to the thread pool.</summary>
     /// <returns>The task representing the execution of the method.</returns>
-    /// <param name="e">A method to execute within the task.</param>
-    public static Task RunAsync(Action e, CancellationToken @as)
+    /// <param name="action">A method to execute within the task.</param>
+    public static Task RunAsync(Action action, CancellationToken cancellationToken)
     {
         RunAsyncMachine machine = default(RunAsyncMachine);
         machine.Builder = AsyncTaskMethodBuilder.Create();
-        machine.Action = e;
-        machine.CancellationToken = @as;
+        machine.Action = action;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
-    public static Task RetryResultWithSource<E>(this Task e, int @as, CancellationTokenSource by, CancellationToken @do) where E : System.Exception, new()
+    public static Task RetryResultWithSource<E>(this Task task, int millisecondsTimeout, CancellationTokenSource cancellationSource, CancellationToken cancellationToken) where E : System.Exception, new()
     {
         RetryWithSourceMachine<E> machine = default(RetryWithSourceMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
-        machine.Task = e;
-        machine.MillisecondsTimeout = @as;
-        machine.CancellationSource = by;
-        machine.CancellationToken = @do;
+        machine.Task = task;
+        machine.MillisecondsTimeout = millisecondsTimeout;
+        machine.CancellationSource = cancellationSource;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
-    public static Task<R> RetryResultWithSource<R, E>(this Task<R> e, int @as, CancellationTokenSource by, CancellationToken @do) where E : System.Exception, new()
+    public static Task<R> RetryResultWithSource<R, E>(this Task<R> task, int millisecondsTimeout, CancellationTokenSource cancellationSource, CancellationToken cancellationToken) where E : System.Exception, new()
     {
         RetryResultMachine<R, E> machine = default(RetryResultMachine<R, E>);
         machine.Builder = AsyncTaskMethodBuilder<R>.Create();
-        machine.Task = e;
-        machine.MillisecondsTimeout = @as;
-        machine.CancellationSource = by;
-        machine.CancellationToken = @do;
+        machine.Task = task;
+        machine.MillisecondsTimeout = millisecondsTimeout;
+        machine.CancellationSource = cancellationSource;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
-    public static Task RetryWithToken<E>(this Task e, int @as, CancellationToken by) where E : System.Exception, new()
+    public static Task RetryWithToken<E>(this Task task, int millisecondsTimeout, CancellationToken cancellationToken) where E : System.Exception, new()
     {
         RetryWithTokenMachine<E> machine = default(RetryWithTokenMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
-        machine.Task = e;
-        machine.MillisecondsTimeout = @as;
-        machine.CancellationToken = by;
+        machine.Task = task;
+        machine.MillisecondsTimeout = millisecondsTimeout;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
-    public static Task Retry<E>(this Task e, int @as) where E : System.Exception, new()
+    public static Task Retry<E>(this Task task, int millisecondsTimeout) where E : System.Exception, new()
     {
         RetryMachine<E> machine = default(RetryMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
-        machine.Task = e;
-        machine.MillisecondsTimeout = @as;
+        machine.Task = task;
+        machine.MillisecondsTimeout = millisecondsTimeout;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
@@ -107,128 +107,128 @@ public static partial class TaskExtensions
     /// <returns>The ConfiguredTaskAwaitable object.</returns>
     /// <remarks>Cannot be cancelled.  Should be called with the await keyword.</remarks>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static ConfiguredTaskAwaitable ToConfiguredAwaitable(this Task e)
+    public static ConfiguredTaskAwaitable ToConfiguredAwaitable(this Task task)
     {
-        return e.ConfigureAwait(false);
+        return task.ConfigureAwait(false);
     }
 
     /// <summary>Returns the awaitable for continuing asynchronous execution.</summary>
     /// <returns>Returns the Awaitable object.</returns>
-    /// <param name="e">The Task object to ConfigureAwait with.</param>
+    /// <param name="task">The Task object to ConfigureAwait with.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static ConfiguredTaskAwaitable<R> ToConfiguredAwaitable<R>(this Task<R> e)
+    public static ConfiguredTaskAwaitable<R> ToConfiguredAwaitable<R>(this Task<R> task)
     {
-        return e.ConfigureAwait(false);
+        return task.ConfigureAwait(false);
     }
 
     /// <summary>Returns the awaitable for continuing asynchronous execution.</summary>
     /// <returns>Returns the Awaitable object.</returns>
-    /// <param name="e">The Task object to await with.</param>
-    /// <param name="as">The toleration of the cancellation.</param>
+    /// <param name="task">The Task object to await with.</param>
+    /// <param name="cancellationToken">The toleration of the cancellation.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static CancellableAwaiter WithCancellation(this Task e, CancellationToken @as)
+    public static CancellableAwaiter WithCancellation(this Task task, CancellationToken cancellationToken)
     {
-        return new CancellableAwaiter(e, @as);
+        return new CancellableAwaiter(task, cancellationToken);
     }
 
     /// <summary>Returns the awaitable for continuing asynchronous execution.</summary>
     /// <returns>Returns the Awaitable object.</returns>
-    /// <param name="e">The Task object to await with.</param>
-    /// <param name="as">The toleration of the cancellation.</param>
+    /// <param name="task">The Task object to await with.</param>
+    /// <param name="cancellationToken">The toleration of the cancellation.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static ConfiguredResultAwaitable<R> WithCancellation<R>(this Task<R> e, CancellationToken @as)
+    public static ConfiguredResultAwaitable<R> WithCancellation<R>(this Task<R> task, CancellationToken cancellationToken)
     {
-        return new ConfiguredResultAwaitable<R>(e, @as);
+        return new ConfiguredResultAwaitable<R>(task, cancellationToken);
     }
 
     /// <summary>Returns the awaitable for continuing asynchronous execution.</summary>
     /// <returns>Returns the Awaitable object.</returns>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static TaskAwaitable ToAwaitable(this Task e)
+    public static TaskAwaitable ToAwaitable(this Task task)
     {
-        return new TaskAwaitable(e);
+        return new TaskAwaitable(task);
     }
 
     /// <summary>Returns the new awaiter object for any of the types.</summary>
     /// <returns>Returns the Awaitable object.</returns>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static ResultAwaiter<R> ToAwaitable<R>(this Task<R> e)
+    public static ResultAwaiter<R> ToAwaitable<R>(this Task<R> task)
     {
-        return new ResultAwaiter<R>(e);
+        return new ResultAwaiter<R>(task);
     }
 
     /// <summary>Returns an awaiter object capable of cancellation.</summary>
     /// <returns>A new awaiter which can be cancelled.</returns>
-    /// <param name="e">The target task to await to.</param>
-    /// <param name="as">The cancellation toleration.</param>
+    /// <param name="task">The target task to await to.</param>
+    /// <param name="cancellationToken">The cancellation toleration.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
-    public static CancellableTaskAwaitable AwaitResultWithCancellation(this Task e, CancellationToken @as)
+    public static CancellableTaskAwaitable AwaitResultWithCancellation(this Task task, CancellationToken cancellationToken)
     {
-        return new CancellableTaskAwaitable(e, @as);
+        return new CancellableTaskAwaitable(task, cancellationToken);
     }
 
     /// <summary>Returns an awaiter object capable of cancellation.</summary>
     /// <returns>A new awaiter which can be cancelled.</returns>
-    /// <param name="e">The target task to await to.</param>
-    /// <param name="as">The cancellation toleration.</param>
+    /// <param name="task">The target task to await to.</param>
+    /// <param name="cancellationToken">The cancellation toleration.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
-    public static ResultTaskAwaitable<R> AwaitResultWithCancellation<R>(this Task<R> e, CancellationToken @as)
+    public static ResultTaskAwaitable<R> AwaitResultWithCancellation<R>(this Task<R> task, CancellationToken cancellationToken)
     {
-        return new ResultTaskAwaitable<R>(e, @as);
+        return new ResultTaskAwaitable<R>(task, cancellationToken);
     }
 
     /// <summary>Returns an awaiter object capable of cancellation.</summary>
     /// <returns>A new awaiter which can be cancelled.</returns>
-    /// <param name="e">The target task to await to.</param>
-    /// <param name="as">The cancellation toleration.</param>
+    /// <param name="task">The target task to await to.</param>
+    /// <param name="cancellationToken">The cancellation toleration.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
-    public static TaskCancelAwaitable AwaitResultWithToken(this Task e, CancellationToken @as)
+    public static TaskCancelAwaitable AwaitResultWithToken(this Task task, CancellationToken cancellationToken)
     {
-        return new TaskCancelAwaitable(e, @as);
+        return new TaskCancelAwaitable(task, cancellationToken);
     }
 
     /// <summary>Returns an awaiter object capable of cancellation.</summary>
     /// <returns>A new awaiter which can be cancelled.</returns>
-    /// <param name="e">The target task to await to.</param>
-    /// <param name="as">The cancellation toleration.</param>
+    /// <param name="task">The target task to await to.</param>
+    /// <param name="cancellationToken">The cancellation toleration.</param>
     /// <remarks>Any method with this modifier provides an awaitable object for continuing asynchronous execution.</remarks>
-    public static ResultCancellableAwaiter<R> AwaitResultWithToken<R>(this Task<R> e, CancellationToken @as)
+    public static ResultCancellableAwaiter<R> AwaitResultWithToken<R>(this Task<R> task, CancellationToken cancellationToken)
     {
-        return new ResultCancellableAwaiter<R>(e, @as);
+        return new ResultCancellableAwaiter<R>(task, cancellationToken);
     }
 
     /// <summary>Synchronously waits for result of R from the given task.</summary>
     /// <returns>The value of type R represented within the task. </returns>
     /// <remarks>May block until the task completes.</remarks>
-    public static R GetResultOrThrow<R>(this Task<R> e)
+    public static R GetResultOrThrow<R>(this Task<R> task)
     {
         // GetAwaiter().GetResult() blocks like Wait, but it rethrows the task's original exception
         // rather than an AggregateException.
-        return e.GetAwaiter().GetResult();
+        return task.GetAwaiter().GetResult();
     }
 
     /// <summary>Returns a task that completes when the given task completes or the token is cancelled.</summary>
     /// <returns>The given task if the token cannot be cancelled, otherwise a task completing with whichever finishes first.</returns>
-    /// <param name="e">The task to await for completion.</param>
-    /// <param name="as">The cancellation toleration.</param>
+    /// <param name="task">The task to await for completion.</param>
+    /// <param name="cancellationToken">The cancellation toleration.</param>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task CancelOnToken(this Task e, CancellationToken @as)
+    public static Task CancelOnToken(this Task task, CancellationToken cancellationToken)
     {
         // A token that can never be cancelled has nothing to race against, so the original task is
         // returned untouched and no registration or extra task is made.
-        if (@as.CanBeCanceled)
+        if (cancellationToken.CanBeCanceled)
         {
             // This source only ever ends in the Canceled state, through the registration below. It
             // is never given a result or an exception.
             var completion = new TaskCompletionSource<bool>();
             // Passing false means the callback does not capture the current execution context. If
             // the token is already cancelled, Register runs the callback at once on this thread.
-            CancellationTokenRegistration ds = @as.Register(new Action(() =>
+            CancellationTokenRegistration registration = cancellationToken.Register(new Action(() =>
             {
                 // TrySetCanceled is used rather than SetCanceled so that a second call cannot
                 // throw.
@@ -239,50 +239,50 @@ public static partial class TaskExtensions
             // task. Only the completion is.
             Task any = Task.WhenAny(new Task[]
             {
-                e,
+                task,
                 completion.Task
             });
             // The registration is released once either side wins, so a long-lived token does not
             // keep this source alive. Running synchronously avoids a scheduler hop for a trivial
             // dispose.
-            any.ContinueWith(_ => ds.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
+            any.ContinueWith(_ => registration.Dispose(), TaskContinuationOptions.ExecuteSynchronously);
             return any;
         }
-        else return e;
+        else return task;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<R> WhenAllResults<R>(Task<R>[] e)
+    public static Task<R> WhenAllResults<R>(Task<R>[] tasks)
     {
         WhenAllResultsMachine<R> machine = default(WhenAllResultsMachine<R>);
         machine.Builder = AsyncTaskMethodBuilder<R>.Create();
-        machine.Tasks = e;
+        machine.Tasks = tasks;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<T> RetryResult<T, E>(this Task<T> e, int @as, CancellationToken by) where E : System.Exception, new()
+    public static Task<T> RetryResult<T, E>(this Task<T> task, int millisecondsTimeout, CancellationToken cancellationToken) where E : System.Exception, new()
     {
         RetryResultTaskMachine<T, E> machine = default(RetryResultTaskMachine<T, E>);
         machine.Builder = AsyncTaskMethodBuilder<T>.Create();
-        machine.Task = e;
-        machine.MillisecondsTimeout = @as;
-        machine.CancellationToken = by;
+        machine.Task = task;
+        machine.MillisecondsTimeout = millisecondsTimeout;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task RetryResult<E>(this Task e, int @as, CancellationToken by) where E : System.Exception, new()
+    public static Task RetryResult<E>(this Task task, int millisecondsTimeout, CancellationToken cancellationToken) where E : System.Exception, new()
     {
         RetryTaskMachine<E> machine = default(RetryTaskMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
-        machine.Task = e;
-        machine.MillisecondsTimeout = @as;
-        machine.CancellationToken = by;
+        machine.Task = task;
+        machine.MillisecondsTimeout = millisecondsTimeout;
+        machine.CancellationToken = cancellationToken;
         machine.State = -1;
         machine.Builder.Start(ref machine);
         return machine.Builder.Task;
@@ -290,24 +290,24 @@ public static partial class TaskExtensions
 
     /// <summary>Synchronously waits for this task to complete.</summary>
     /// <remarks>This action may actually block.</remarks>
-    public static void GetResultSync(this Task e)
+    public static void GetResultSync(this Task task)
     {
-        e.GetAwaiter().GetResult();
+        task.GetAwaiter().GetResult();
     }
 
     /// <summary>Synchronously waits for result of R from the given task.</summary>
     /// <returns>The value of type R represented within the task. </returns>
     /// <remarks>May block until the task completes.</remarks>
-    public static R GetResultSync<R>(this Task<R> e)
+    public static R GetResultSync<R>(this Task<R> task)
     {
-        return e.GetAwaiter().GetResult();
+        return task.GetAwaiter().GetResult();
     }
 
     /// <summary>Awaits every task in the sequence, rethrowing a collected failure at the end.</summary>
     /// <remarks>A failure of the last task is thrown directly.</remarks>
-    public static async Task WhenAllEnumerable(this IEnumerable<Task> e, CancellationToken @as)
+    public static async Task WhenAllEnumerable(this IEnumerable<Task> tasks, CancellationToken cancellationToken)
     {
-        using (IEnumerator<Task> by = e.GetEnumerator())
+        using (IEnumerator<Task> by = tasks.GetEnumerator())
         {
             Exception e_ = null;
             // An empty sequence completes at once without touching the token.
@@ -319,7 +319,7 @@ public static partial class TaskExtensions
             {
                 // The cancellation check sits inside the try. A cancellation seen between tasks is
                 // stored like a task failure, and the remaining tasks are still awaited.
-                try { await ds.ToConfiguredAwaitable(); @as.ThrowIfCancellationRequested(); }
+                try { await ds.ToConfiguredAwaitable(); cancellationToken.ThrowIfCancellationRequested(); }
                 catch (Exception hmm) { e_ = hmm; }
                 ds = by.Current;
             }
@@ -328,105 +328,105 @@ public static partial class TaskExtensions
             await ds;
             // The token is checked again so that a cancellation during the last task wins over a
             // stored earlier failure.
-            @as.ThrowIfCancellationRequested();
+            cancellationToken.ThrowIfCancellationRequested();
             if (e_ != null) ExceptionExtensions.Rethrow(e_);
         }
     }
 
     /// <summary>Awaits the first task, checking the token, then the second task.</summary>
-    public static async Task WhenBoth(Task e, Task @as, CancellationToken by)
+    public static async Task WhenBoth(Task first, Task second, CancellationToken cancellationToken)
     {
         // If the first task fails, the second is never awaited, and its own failure goes
         // unobserved here.
-        await e.ToConfiguredAwaitable();
-        by.ThrowIfCancellationRequested();
+        await first.ToConfiguredAwaitable();
+        cancellationToken.ThrowIfCancellationRequested();
         // This await has no ConfigureAwait(false), so it resumes on the caller's captured context,
         // if one exists.
-        await @as;
+        await second;
     }
 
     /// <summary>Awaits the first two tasks, checking the token after each, then the third task.</summary>
-    public static async Task WhenAllThree(Task e, Task @as, Task by, CancellationToken @do)
+    public static async Task WhenAllThree(Task first, Task second, Task third, CancellationToken cancellationToken)
     {
         // The tasks are awaited in order. A failure or a cancellation at any step skips the tasks
         // that follow.
-        await e.ToConfiguredAwaitable();
-        @do.ThrowIfCancellationRequested();
-        await @as.ToConfiguredAwaitable();
-        @do.ThrowIfCancellationRequested();
+        await first.ToConfiguredAwaitable();
+        cancellationToken.ThrowIfCancellationRequested();
+        await second.ToConfiguredAwaitable();
+        cancellationToken.ThrowIfCancellationRequested();
         // The last await resumes on the captured context, unlike the two before it.
-        await by;
+        await third;
     }
 
     /// <summary>Starts every task from the given factories and awaits them all.</summary>
     /// <remarks>A failure to start a task is rethrown after all started tasks complete.</remarks>
-    public static async Task RunSequentially(Func<Task>[] e)
+    public static async Task RunSequentially(Func<Task>[] factories)
     {
-        var ass = new System.Collections.Generic.List<Task>();
+        var tasks = new System.Collections.Generic.List<Task>();
         System.Exception error = null;
         // Every factory is invoked before anything is awaited, so the tasks run concurrently
         // despite the method's name. A throwing factory adds no task, and only the last such
         // exception is kept.
-        for (int i = 0; i < e.Length; ++i) { try { ass.Add(e[i]()); } catch (System.Exception ugh) { error = ugh; } }
+        for (int i = 0; i < factories.Length; ++i) { try { tasks.Add(factories[i]()); } catch (System.Exception ex) { error = ex; } }
         // If awaiting the started tasks throws, that exception propagates, and a stored factory
         // error is never rethrown.
-        await ToConfiguredAwaitable(WhenAllEnumerable(ass, default(CancellationToken)));
+        await ToConfiguredAwaitable(WhenAllEnumerable(tasks, default(CancellationToken)));
         if (error != null) ExceptionExtensions.Rethrow(error);
         return;
     }
 
     /// <summary>Returns a faulted task holding the given exception.</summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<bool> FromException(Exception e)
+    public static Task<bool> FromException(Exception exception)
     {
-        var me
+        var completion
             = new TaskCompletionSource<bool>();
         // TaskCompletionSource rejects a null exception, so a null argument throws here instead of
         // producing a task.
-        me.SetException(e);
-        return me.Task;
+        completion.SetException(exception);
+        return completion.Task;
     }
 
     /// <summary>Returns a faulted task holding the given exception.</summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<_T> FromException<_T>(Exception e)
+    public static Task<_T> FromException<_T>(Exception exception)
     {
-        var wat
+        var completion
             = new TaskCompletionSource<_T>();
-        wat.SetException(e);
-        return wat.Task;
+        completion.SetException(exception);
+        return completion.Task;
     }
 
     /// <summary>Returns the given value as a task.</summary>
     /// <returns>A completed Task object encapsulating the given value.</returns>
-    /// <param name="e">The value, of generic type, to encase into a task.</param>
+    /// <param name="value">The value, of generic type, to encase into a task.</param>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<_T> FromResultValue<_T>(_T e)
+    public static Task<_T> FromResultValue<_T>(_T value)
     {
-        return Task.FromResult(e);
+        return Task.FromResult(value);
     }
 
     /// <summary>Synchronously waits for this task to complete.</summary>
     /// <remarks>This action may actually block.</remarks>
-    public static void GetResultBlocking(this Task e)
+    public static void GetResultBlocking(this Task task)
     {
-        e.GetAwaiter().GetResult();
+        task.GetAwaiter().GetResult();
     }
 
     /// <summary>Synchronously waits for result of R from the given task.</summary>
     /// <returns>The value of type R represented within the task. </returns>
     /// <remarks>May block until the task completes.</remarks>
-    public static R GetResultBlocking<R>(this Task<R> e)
+    public static R GetResultBlocking<R>(this Task<R> task)
     {
-        return e.GetAwaiter().GetResult();
+        return task.GetAwaiter().GetResult();
     }
 
     /// <summary>Rethrows how a task that raced its limit ended.</summary>
     /// <remarks>A passed limit and any failure but a cancellation come out as E.</remarks>
-    private static void ThrowIfFailed<E>(Task e, bool @as) where E : System.Exception, new()
+    private static void ThrowIfFailed<E>(Task task, bool limitPassed) where E : System.Exception, new()
     {
-        if (@as) throw new E();
-        try { e.GetResultSync(); }
+        if (limitPassed) throw new E();
+        try { task.GetResultSync(); }
         catch (Exception ex) when (!(ex is OperationCanceledException)) { throw ex.Rethrow<E>(); }
     }
 
@@ -1182,10 +1182,10 @@ public static partial class TaskExtensions
 
         private CancellationToken cancellationToken;
 
-        public ConfiguredResultAwaitable(Task<T0> e, CancellationToken @as)
+        public ConfiguredResultAwaitable(Task<T0> task, CancellationToken cancellationToken)
         {
-            this.awaiter = ToConfiguredAwaitable(e).GetAwaiter();
-            this.cancellationToken = @as;
+            this.awaiter = ToConfiguredAwaitable(task).GetAwaiter();
+            this.cancellationToken = cancellationToken;
         }
 
         public bool IsDone()

@@ -12,7 +12,7 @@ public sealed partial class App : Application
         base.OnStartup(e);
         // The disposable from this call stays in scope until the settings and main window have
         // loaded or failed.
-        using (ek.amh(this, new Animation.Splash.dje_z7GK52HNZLCNMPZFXJWBPG2EAZK5A_ejd
+        using (SplashHelper.ShowUntilDisposed(this, new Animation.Splash.SplashHostWindow
         {
             Content = new Animation.Splash.SplashWindow(),
             Width = 39d,

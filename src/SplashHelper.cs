@@ -4,12 +4,12 @@ using System.Windows;
 /// <summary>
 /// Splash helper.
 /// </summary>
-public static class ek
+public static class SplashHelper
 {
     /// <summary>
     /// Shows the splash window until the returned object is disposed.
     /// </summary>
-    public static IDisposable amh(Application app, Window splash)
+    public static IDisposable ShowUntilDisposed(Application app, Window splash)
     {
         splash.Show();
         return new SplashCloser(splash);

@@ -5,9 +5,9 @@ namespace Animation.Splash
     /// <summary>
     /// Small borderless window that holds the splash content while the program starts.
     /// </summary>
-    public sealed class dje_z7GK52HNZLCNMPZFXJWBPG2EAZK5A_ejd : Window
+    public sealed class SplashHostWindow : Window
     {
-        public dje_z7GK52HNZLCNMPZFXJWBPG2EAZK5A_ejd()
+        public SplashHostWindow()
         {
             WindowStyle = WindowStyle.None;
             ResizeMode = ResizeMode.NoResize;

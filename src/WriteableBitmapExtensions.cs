@@ -51,7 +51,7 @@ public static class WriteableBitmapExtensions
 		yielder.GetResult();
 
 		var conv = new FormatConvertedBitmap(frozen, fmt, null, 0);
-		var outp = new ev(new WriteableBitmap(conv));
+		var outp = new FrozenBitmap(new WriteableBitmap(conv));
 
 		var switcher = ctx.GetSwitchAwaiter();
 		if (!switcher.IsOnContext())
@@ -60,7 +60,7 @@ public static class WriteableBitmapExtensions
 		}
 		switcher.ThrowIfCancelled();
 
-		return outp.aoi();
+		return outp.CreateWriteableCopy();
 	}
 
 	public static async Task<WriteableBitmap> LoadBitmapAsync(Uri uri)
@@ -78,7 +78,7 @@ public static class WriteableBitmapExtensions
 
 		try
 		{
-			var img = new ev(new WriteableBitmap(new BitmapImage(uri)));
+			var img = new FrozenBitmap(new WriteableBitmap(new BitmapImage(uri)));
 
 			var switcher = ctx.GetSwitchAwaiter();
 			if (!switcher.IsOnContext())
@@ -87,7 +87,7 @@ public static class WriteableBitmapExtensions
 			}
 			switcher.ThrowIfCancelled();
 
-			return img.aoi();
+			return img.CreateWriteableCopy();
 		}
 		catch (IOException)
 		{

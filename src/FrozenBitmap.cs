@@ -4,11 +4,11 @@ using System.Windows.Media.Imaging;
 /// Carries a bitmap made on one thread to another: it is frozen here, so any thread may read it,
 /// and copied on the thread that takes it back.
 /// </summary>
-public sealed class ev
+public sealed class FrozenBitmap
 {
 	private readonly WriteableBitmap bitmap;
 
-	public ev(WriteableBitmap bitmap)
+	public FrozenBitmap(WriteableBitmap bitmap)
 	{
 		bitmap.Freeze();
 		this.bitmap = bitmap;
@@ -17,7 +17,7 @@ public sealed class ev
 	/// <summary>
 	/// A writeable copy owned by the calling thread.
 	/// </summary>
-	public WriteableBitmap aoi()
+	public WriteableBitmap CreateWriteableCopy()
 	{
 		return new WriteableBitmap(this.bitmap);
 	}

@@ -30,12 +30,12 @@ public sealed partial class App : Application
             catch (Exception ex) when (ex is IOException || ex is KeyNotFoundException)
             {
                 MessageBox.Show(StringTable.wa(103528808) + ex.Message);
-                Process.Start(new ProcessStartInfo(GetExecutableDirectory()) { UseShellExecute = true });
+                Process.Start(new ProcessStartInfo(GetSettingsFilePath()) { UseShellExecute = true });
             }
         }
     }
 
-    public static string GetExecutableDirectory()
+    public static string GetSettingsFilePath()
     {
         // Joins the directory of the running assembly with a name taken from the string table.
         return PathUtils.CombinePath(PathUtils.GetDirectoryName(Assembly.GetExecutingAssembly().Location), StringTable.wa(103528876));

@@ -458,7 +458,7 @@ namespace net.obrenor.ParaLine
                 = Visibility.Visible;
 
             System.Diagnostics.Process.Start(
-                new ProcessStartInfo(App.GetExecutableDirectory()) { UseShellExecute= true });
+                new ProcessStartInfo(App.GetSettingsFilePath()) { UseShellExecute= true });
         }
 
         void showSkipped_Click(Object sender, RoutedEventArgs e)

@@ -45,7 +45,7 @@ namespace net.obrenor.ParaLine
 		public IEnumerable<CommandLineTool> cCommandLineTools_e { get => _CommandLineTools_e; private set => _CommandLineTools_e = value; }
 
 		/// <summary>
-		/// Reads the settings file beside the program (the one App.GetExecutableDirectory() opens)
+		/// Reads the settings file beside the program (the one App.GetSettingsFilePath() opens)
 		/// and fills each preset's tables, calling Input.Verifie on its inputs in file order. A
 		/// missing or unreadable file, XML that doesn't fit, or a preset without a usable
 		/// "parallelisationLevel" ends in IOException.

@@ -5,5 +5,5 @@ public static class GeometryHelpers
     /// <summary>
     /// Euclidean distance between two points.
     /// </summary>
-    public static double wx(Point a, Point b) => (a - b).Length;
+    public static double Distance(Point a, Point b) => (a - b).Length;
 }

@@ -46,7 +46,7 @@ public static class SizeExtensions {
       && size.Width == other.Width;
 
    public static double Distance(this Size size, Size other)
-      => GeometryHelpers.wx(
+      => GeometryHelpers.Distance(
          size.ToPoint(),
          other.ToPoint());
 

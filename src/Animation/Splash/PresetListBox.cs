@@ -5,7 +5,7 @@ using System.Windows.Input;
 
 /// <summary>
 /// A list whose user picks go through <see cref="cSelection_s"/> before the selection changes; the
-/// handler may refuse them. <see cref="ccm"/> selects from code without asking it.
+/// handler may refuse them. <see cref="Select"/> selects from code without asking it.
 /// </summary>
 public class PresetListBox : ListBox
 {
@@ -17,9 +17,9 @@ public class PresetListBox : ListBox
         set => SetValue(cSelection_sProperty, value);
     }
 
-    public void ccm(object item) => SelectedItem = item;
+    public void Select(object item) => SelectedItem = item;
 
-    public object cck() => SelectedItem;
+    public object GetSelectedItem() => SelectedItem;
 
     protected override DependencyObject GetContainerForItemOverride() => new Item();
 
@@ -64,6 +64,6 @@ public class PresetListBox : ListBox
 
     public class SelectionHandlerBase : Selectionneur
     {
-        public virtual void Selectionne(PresetListBox w, object? data) => w.ccm(data);
+        public virtual void Selectionne(PresetListBox w, object? data) => w.Select(data);
     }
 }

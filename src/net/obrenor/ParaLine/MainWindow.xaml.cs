@@ -86,7 +86,7 @@ namespace net.obrenor.ParaLine
                 _TargetFolderName.Text
                     = ùparams_p.cRepertoireCible_s;
                      
-                _choixRepertoire_ls.ccm(_CustomFolder_dp);
+                _choixRepertoire_ls.Select(_CustomFolder_dp);
                 _ModeMemeRepertoire_b
                     = false;
             }
@@ -106,7 +106,7 @@ namespace net.obrenor.ParaLine
                         cPreset_pp
                             = P_p;
                             
-                        _presets_lb.ccm(P_p);
+                        _presets_lb.Select(P_p);
                     }
                 }
 
@@ -492,11 +492,11 @@ namespace net.obrenor.ParaLine
                 {
                     base.Selectionne(ùWdgt_w, ùDonnée_o);
 
-                    if(ùWdgt_w.cck() is Preset)
+                    if(ùWdgt_w.GetSelectedItem() is Preset)
                         Fenêtre_f.cPreset_pp
-                            = (Preset) ùWdgt_w.cck();
+                            = (Preset) ùWdgt_w.GetSelectedItem();
                     else Fenêtre_f._ModeMemeRepertoire_b
-                        =  ùWdgt_w.cck() is TextBlock;
+                        =  ùWdgt_w.GetSelectedItem() is TextBlock;
                 }
             }
         }

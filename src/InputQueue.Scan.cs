@@ -34,7 +34,7 @@ public sealed partial class InputQueue
     /// <summary>
     /// Busy while a scan runs, files wait or a worker works: no closing, no preset change.
     /// </summary>
-    public bool avw
+    public bool IsBusy
     {
         get
         {
@@ -42,12 +42,12 @@ public sealed partial class InputQueue
         }
     }
 
-    public void awf(string[] paths)
+    public void AddPaths(string[] paths)
     {
         Scan(paths);
     }
 
-    public void awh()
+    public void Purge()
     {
         Stop();
     }

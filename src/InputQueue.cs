@@ -24,7 +24,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
     /// </summary>
     private int queuedCount;
     private long queuedBytes;
-    public bool IsScanning;
+    public bool ReportedBusy;
     private readonly Dispatcher dispatcher;
     private readonly Worker[] workers;
     private readonly Debouncer debouncer;
@@ -202,9 +202,9 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
             PropertyNotifier.agt(this, StringTable.wa(103530097));
             bool busy = ComputeBusy();
             // busyCallback fires only when the busy state changes, not on every update.
-            if (busy != IsScanning)
+            if (busy != ReportedBusy)
             {
-                IsScanning = busy;
+                ReportedBusy = busy;
                 busyCallback.Invoke(busy);
             }
         }

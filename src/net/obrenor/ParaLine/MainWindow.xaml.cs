@@ -387,7 +387,7 @@ namespace net.obrenor.ParaLine
             if(e.Data.GetDataPresent(DataFormats.FileDrop))
             {
                 if(  (cEntrant_e.cCount_s32<= 0)
-                   &&(! cEntrant_e.avw) )
+                   &&(! cEntrant_e.IsBusy) )
                 {
                     // Relance l'initialisation pour rendre les modifications actives
                     // sans relancer l'application.
@@ -397,7 +397,7 @@ namespace net.obrenor.ParaLine
 
                 try
                 {
-                    cEntrant_e.awf((string[]) e.Data.GetData(DataFormats.FileDrop));
+                    cEntrant_e.AddPaths((string[]) e.Data.GetData(DataFormats.FileDrop));
                 }
                 catch(FileDropException erreur_e)
                 {
@@ -412,7 +412,7 @@ namespace net.obrenor.ParaLine
         {
             if(  (! cEnErreur_b       )
                &&(  cEntrant_e    != null)
-               &&(  cEntrant_e.avw))
+               &&(  cEntrant_e.IsBusy))
             {
                 e.Cancel
                     = true;
@@ -449,7 +449,7 @@ namespace net.obrenor.ParaLine
 
         private void purge_Click(Object sender, RoutedEventArgs e)
         {
-            _bEntrant_e.awh();
+            _bEntrant_e.Purge();
         }
 
         public void _EditXml_Click(Object sender, RoutedEventArgs e)
@@ -486,7 +486,7 @@ namespace net.obrenor.ParaLine
             {
                 MainWindow Fenêtre_f= (MainWindow) Application.Current.MainWindow;
                 
-                if(Fenêtre_f.cEntrant_e.avw)
+                if(Fenêtre_f.cEntrant_e.IsBusy)
                     Fenêtre_f.Message("Travail en cours, impossible pour le moment.");
                 else
                 {

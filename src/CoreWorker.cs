@@ -120,6 +120,6 @@ public sealed class CoreWorker : NotifyPropertyChanged, SourceInfoControl.ISourc
 
     private void Notify(string propertyName)
     {
-        dispatcher.BeginInvoke(new Action(() => PropertyNotifier.agt(this, propertyName)));
+        dispatcher.BeginInvoke(new Action(() => PropertyNotifier.Raise(this, propertyName)));
     }
 }

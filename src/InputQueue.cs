@@ -198,8 +198,8 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
     {
         lock (sync)
         {
-            PropertyNotifier.agt(this, StringTable.wa(103530080));
-            PropertyNotifier.agt(this, StringTable.wa(103530097));
+            PropertyNotifier.Raise(this, StringTable.wa(103530080));
+            PropertyNotifier.Raise(this, StringTable.wa(103530097));
             bool busy = ComputeBusy();
             // busyCallback fires only when the busy state changes, not on every update.
             if (busy != ReportedBusy)

@@ -11,7 +11,7 @@ public static class PropertyNotifier
     /// For a class with a field-like PropertyChanged event, whose delegate the compiler keeps in a
     /// private field of the same name.
     /// </summary>
-    public static void ags(object sender, string propertyName)
+    public static void RaiseViaEventField(object sender, string propertyName)
     {
         PropertyChangedEventHandler handler = (PropertyChangedEventHandler)sender.GetType()
             .GetField("PropertyChanged", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sender);
@@ -21,7 +21,7 @@ public static class PropertyNotifier
     /// <summary>
     /// For NotifyPropertyChanged subclasses.
     /// </summary>
-    public static void agt(object sender, string propertyName)
+    public static void Raise(object sender, string propertyName)
     {
         ((NotifyPropertyChanged)sender).RaisePropertyChanged(propertyName);
     }

@@ -331,7 +331,7 @@ namespace net.obrenor.ParaLine
                 _bEntrant_e
                     = value;
 
-                PropertyNotifier.ags(this, "cEntrant_e");
+                PropertyNotifier.RaiseViaEventField(this, "cEntrant_e");
             }
         }
 
@@ -347,7 +347,7 @@ namespace net.obrenor.ParaLine
                 _bSortant_s
                     = value;
 
-                PropertyNotifier.ags(this, "cSortant_s");
+                PropertyNotifier.RaiseViaEventField(this, "cSortant_s");
             }
         }
 

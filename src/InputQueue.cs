@@ -174,7 +174,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
             // A file found for a cancelled scan is dropped without being counted.
             if (!((CancellationTokenSource)state).IsCancellationRequested)
             {
-                progress.ccb(file.Length);
+                progress.AddFound(file.Length);
                 foreach (Worker worker in workers)
                 {
                     // ProcessAsync marks the worker busy before its first await, so the next file

@@ -18,7 +18,7 @@ public sealed class ProgressTracker
         this.onChanged = onChanged;
     }
 
-    public long cby()
+    public long GetTotalBytes()
     {
         lock (sync)
         {
@@ -26,7 +26,7 @@ public sealed class ProgressTracker
         }
     }
 
-    public long cbz()
+    public long GetDoneBytes()
     {
         lock (sync)
         {
@@ -37,7 +37,7 @@ public sealed class ProgressTracker
     /// <summary>
     /// Zero until some bytes are done.
     /// </summary>
-    public TimeSpan cca()
+    public TimeSpan GetTimeLeft()
     {
         lock (sync)
         {
@@ -52,7 +52,7 @@ public sealed class ProgressTracker
     /// <summary>
     /// The clock starts with the first file found.
     /// </summary>
-    public void ccb(long bytes)
+    public void AddFound(long bytes)
     {
         lock (sync)
         {

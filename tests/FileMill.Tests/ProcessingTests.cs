@@ -16,19 +16,19 @@ namespace FileMill.Tests
             int changes = 0;
             Stopwatch outer = Stopwatch.StartNew();
             ProgressTracker tracker = new ProgressTracker(() => changes++);
-            tracker.ccb(300);
-            tracker.ccb(100);
-            Assert.Equal(400, tracker.cby());
-            Assert.Equal(TimeSpan.Zero, tracker.cca());
+            tracker.AddFound(300);
+            tracker.AddFound(100);
+            Assert.Equal(400, tracker.GetTotalBytes());
+            Assert.Equal(TimeSpan.Zero, tracker.GetTimeLeft());
             Thread.Sleep(60);
             tracker.AddDone(100);
-            TimeSpan estimate = tracker.cca();
+            TimeSpan estimate = tracker.GetTimeLeft();
             // 100 of 400 bytes took the elapsed time, so 300 more take three times as long.
             Assert.InRange(estimate, TimeSpan.FromMilliseconds(3 * 60), 3 * outer.Elapsed);
-            Assert.Equal(100, tracker.cbz());
+            Assert.Equal(100, tracker.GetDoneBytes());
             Assert.Equal(3, changes);
             tracker.AddDone(300);
-            Assert.Equal(TimeSpan.Zero, tracker.cca());
+            Assert.Equal(TimeSpan.Zero, tracker.GetTimeLeft());
         }
     }
 

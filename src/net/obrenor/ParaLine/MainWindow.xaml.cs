@@ -295,10 +295,10 @@ namespace net.obrenor.ParaLine
         void RefreshProgress()
         {
             string progress;
-            long totalLong = _TotalBytes_tb.cby();
+            long totalLong = _TotalBytes_tb.GetTotalBytes();
             if(totalLong > 0)
             {
-                progress = ((byte)Math.Round((100f * _TotalBytes_tb.cbz()) / totalLong)) + " % ";
+                progress = ((byte)Math.Round((100f * _TotalBytes_tb.GetDoneBytes()) / totalLong)) + " % ";
             }
             else
             {
@@ -308,7 +308,7 @@ namespace net.obrenor.ParaLine
 
             _Completed.Text = progress + StringTable.wa(103530378);
             etaText.Text = StringTable.wa(103530394)
-                + ConverterHost<DurationConverter>.ValueConverter.Convert(_TotalBytes_tb.cca(), null, null, null).ToString();
+                + ConverterHost<DurationConverter>.ValueConverter.Convert(_TotalBytes_tb.GetTimeLeft(), null, null, null).ToString();
         }
 
         public DataTemplateSelector cExeTemplateSelector_dts

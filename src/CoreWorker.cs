@@ -44,7 +44,7 @@ public sealed class CoreWorker : NotifyPropertyChanged, SourceInfoControl.ISourc
     /// <summary>
     /// Kills the running command; it then ends with a non-zero exit and is reported skipped.
     /// </summary>
-    public void aor()
+    public void Kill()
     {
         Process running = process;
         try
@@ -57,7 +57,7 @@ public sealed class CoreWorker : NotifyPropertyChanged, SourceInfoControl.ISourc
         }
     }
 
-    public Task aos(TokenTemplate target)
+    public Task RunAsync(TokenTemplate target)
     {
         return Task.Run(() => Run(target));
     }

@@ -293,7 +293,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
             }
             try
             {
-                await TaskExtensions.ToConfiguredAwaitable(core.aos(target));
+                await TaskExtensions.ToConfiguredAwaitable(core.RunAsync(target));
             }
             catch (InvalidOperationException exception)
             {

@@ -469,7 +469,7 @@ namespace net.obrenor.ParaLine
         void Kill_Click(Object sender, RoutedEventArgs e)
         {
             foreach(CoreWorker C_i in _Cores_a)
-                C_i.aor();
+                C_i.Kill();
         }
 
         public PresetListBox.Selectionneur cSelection_s

@@ -2,15 +2,12 @@
 
 using System.Collections.Generic;
 
-using ov = System.Object;
-using Dl = System.Collections.Generic.Dictionary<int,System.TimeSpan>;
-
 /// <summary>
 /// Formats a TimeSpan as a short label with invariant digits, using only the two largest units.
 /// </summary>
 public sealed class DurationConverter : Animation.Splash.ConverterHost<DurationConverter> {
-    public override ov Convert(ov e, System.Type by, ov @do, System.Globalization.CultureInfo @in) {
-      System.TimeSpan value=(System.TimeSpan)e; 
+    public override object Convert(object input, System.Type targetType, object parameter, System.Globalization.CultureInfo culture) {
+      System.TimeSpan value=(System.TimeSpan)input; 
       
       System.Text.StringBuilder builder=new System.Text.StringBuilder();
 

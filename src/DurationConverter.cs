@@ -30,7 +30,7 @@ public sealed class DurationConverter : Animation.Splash.ConverterHost<DurationC
       
       // Under an hour shows minutes and seconds. Example: 5 min 7 s gives 5m 7s; under a minute
       // shows seconds only, and negative spans fall through to this branch too.
-      totalHours=(int)(value.Minutes);
+      totalHours=value.Minutes;
       if  ( totalHours>0 )
       {
         builder.Append(totalHours.ToString(System.Globalization.NumberFormatInfo.InvariantInfo));

@@ -63,7 +63,7 @@ public sealed class CoreWorker : NotifyPropertyChanged, SourceInfoControl.ISourc
     }
 
     /// <summary>
-    /// The command is the rule's label with the folders filled in: its first word is the
+    /// The command is the rule's command with the folders filled in: its first word is the
     /// executable, the rest its arguments, followed by the quoted input and output paths.
     /// </summary>
     private void Run(TokenTemplate target)

@@ -5,15 +5,15 @@ public sealed class FileNamingRule : CloneableNode<FileNamingRule>
 {
     public readonly TokenTemplate.FieldKind Kind;
     public readonly string NamePattern;
-    public readonly string Label;
-    public readonly bool Enabled;
+    public readonly string Command;
+    public readonly bool Overwrite;
 
-    public FileNamingRule(string namePattern, TokenTemplate.FieldKind kind, string label, bool enabled)
+    public FileNamingRule(string namePattern, TokenTemplate.FieldKind kind, string command, bool overwrite)
     {
         NamePattern = namePattern;
         Kind = kind;
-        Label = label;
-        Enabled = enabled;
+        Command = command;
+        Overwrite = overwrite;
     }
 
     public override FileNamingRule Combine(ICombinable<FileNamingRule> Null)
@@ -22,7 +22,7 @@ public sealed class FileNamingRule : CloneableNode<FileNamingRule>
         var _re = Kind;
         var _rf = this;
 
-        return new FileNamingRule(_rd, _re, _rf.Label, Enabled);
+        return new FileNamingRule(_rd, _re, _rf.Command, Overwrite);
     }
 
     public TokenTemplate CreateTarget(FileInfo value, int extension, string skip)
@@ -36,6 +36,6 @@ public sealed class FileNamingRule : CloneableNode<FileNamingRule>
             fullname = value.FullName.Substring(0, value.FullName.Length - extension) + "." + NamePattern;
         // A non-null skip puts the file name into that folder.
         if (skip != null) fullname = PathUtils.Combine(skip, PathUtils.GetFileName(fullname));
-        return new TokenTemplate(value.FullName, value.Length, fullname, Kind, Label, Enabled);
+        return new TokenTemplate(value.FullName, value.Length, fullname, Kind, Command, Overwrite);
     }
 }

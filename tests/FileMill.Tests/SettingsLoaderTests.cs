@@ -60,8 +60,8 @@ namespace FileMill.Tests
             Assert.Null(a.cInputs_a[1].cCommandLineUrl_s);
             Assert.Equal(new[] { ".txt", ".md", ".md" }, a._ActionParExtensionEntrante_a.Select(r => r.Key));
             Assert.Equal(new[] { "out", "out", "html" }, a._ActionParExtensionEntrante_a.Select(r => r.Value.NamePattern));
-            Assert.Equal(new[] { "tool.exe -x", "tool.exe -x", "other -y" }, a._ActionParExtensionEntrante_a.Select(r => r.Value.Label));
-            Assert.Equal(new[] { true, false, false }, a._ActionParExtensionEntrante_a.Select(r => r.Value.Enabled));
+            Assert.Equal(new[] { "tool.exe -x", "tool.exe -x", "other -y" }, a._ActionParExtensionEntrante_a.Select(r => r.Value.Command));
+            Assert.Equal(new[] { true, false, false }, a._ActionParExtensionEntrante_a.Select(r => r.Value.Overwrite));
             Assert.Equal(new[] { 1, 0, 0 }, a._ActionParExtensionEntrante_a.Select(r => (int)r.Value.Kind));
             Assert.Equal(new[] { ".html", ".out" }, a.cExtensionsSortie_sd.Keys);
             Assert.Equal(new[] { ".bak", ".tmp" }, a.cExtensionsExclues_sd.Keys);

@@ -16,13 +16,9 @@ public sealed class FileNamingRule : CloneableNode<FileNamingRule>
         Overwrite = overwrite;
     }
 
-    public override FileNamingRule Combine(ICombinable<FileNamingRule> Null)
+    public override FileNamingRule Combine(ICombinable<FileNamingRule> other)
     {
-        var _rd = NamePattern;
-        var _re = Kind;
-        var _rf = this;
-
-        return new FileNamingRule(_rd, _re, _rf.Command, Overwrite);
+        return new FileNamingRule(NamePattern, Kind, Command, Overwrite);
     }
 
     public TokenTemplate CreateTarget(FileInfo value, int extension, string skip)

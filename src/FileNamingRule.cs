@@ -21,17 +21,17 @@ public sealed class FileNamingRule : CloneableNode<FileNamingRule>
         return new FileNamingRule(NamePattern, Kind, Command, Overwrite);
     }
 
-    public TokenTemplate CreateTarget(FileInfo value, int extension, string skip)
+    public TokenTemplate CreateTarget(FileInfo file, int suffixLength, string folder)
     {
         string fullname;
         // A pattern starting with "." is appended after the full name with the dot dropped;
-        // otherwise the last `extension` characters are cut and "." plus the pattern is added.
+        // otherwise the last `suffixLength` characters are cut and "." plus the pattern is added.
         if (NamePattern.StartsWith("."))
-            fullname = value.FullName + NamePattern.Substring(1);
+            fullname = file.FullName + NamePattern.Substring(1);
         else
-            fullname = value.FullName.Substring(0, value.FullName.Length - extension) + "." + NamePattern;
-        // A non-null skip puts the file name into that folder.
-        if (skip != null) fullname = PathUtils.Combine(skip, PathUtils.GetFileName(fullname));
-        return new TokenTemplate(value.FullName, value.Length, fullname, Kind, Command, Overwrite);
+            fullname = file.FullName.Substring(0, file.FullName.Length - suffixLength) + "." + NamePattern;
+        // A non-null folder puts the file name into that folder.
+        if (folder != null) fullname = PathUtils.Combine(folder, PathUtils.GetFileName(fullname));
+        return new TokenTemplate(file.FullName, file.Length, fullname, Kind, Command, Overwrite);
     }
 }

@@ -68,18 +68,18 @@ public sealed class CoreWorker : NotifyPropertyChanged, SourceInfoControl.ISourc
     /// </summary>
     private void Run(TokenTemplate target)
     {
-        file = target.Name;
+        file = target.SourcePath;
         line = string.Empty;
         Notify(nameof(cFichier_s));
         Notify(nameof(cLigne_s));
-        if (!target.IsEnabled && File.Exists(target.Label))
+        if (!target.Overwrite && File.Exists(target.TargetPath))
         {
             tracker.ReportSkipped(target, "existe déjà");
             return;
         }
-        string command = target.Render(Path.GetDirectoryName(target.Name), Path.GetDirectoryName(target.Label));
+        string command = target.Render(Path.GetDirectoryName(target.SourcePath), Path.GetDirectoryName(target.TargetPath));
         string executable = command.Split(' ')[0];
-        ProcessStartInfo start = new ProcessStartInfo(executable, command.Substring(executable.Length) + " \"" + target.Name + "\" \"" + target.Label + "\"")
+        ProcessStartInfo start = new ProcessStartInfo(executable, command.Substring(executable.Length) + " \"" + target.SourcePath + "\" \"" + target.TargetPath + "\"")
         {
             CreateNoWindow = true,
             UseShellExecute = false,

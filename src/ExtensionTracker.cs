@@ -23,13 +23,13 @@ public sealed class ExtensionTracker
 
     public void ReportDone(TokenTemplate target)
     {
-        progress.AddDone(target.Id);
+        progress.AddDone(target.SourceLength);
     }
 
     public void ReportSkipped(TokenTemplate target, string why)
     {
-        progress.AddDone(target.Id);
-        dispatcher.BeginInvoke(new Action(() => skipped.Add(target.Name + " : " + why)));
+        progress.AddDone(target.SourceLength);
+        dispatcher.BeginInvoke(new Action(() => skipped.Add(target.SourcePath + " : " + why)));
     }
 
     /// <summary>

@@ -1,22 +1,22 @@
 public sealed partial class TokenTemplate
 {
-    public readonly string Name;
-    public readonly long Id;
-    public readonly string Label;
+    public readonly string SourcePath;
+    public readonly long SourceLength;
+    public readonly string TargetPath;
     public readonly FieldKind Kind;
     public long Offset;
-    private readonly string configurationXml;
-    public readonly bool IsEnabled;
+    private readonly string command;
+    public readonly bool Overwrite;
     public FieldOptions Options;
 
-    public TokenTemplate(string name, long id, string label, FieldKind kind, string configurationXml, bool active)
+    public TokenTemplate(string sourcePath, long sourceLength, string targetPath, FieldKind kind, string command, bool overwrite)
     {
-        Name = name;
-        Id = id;
-        Label = label;
+        SourcePath = sourcePath;
+        SourceLength = sourceLength;
+        TargetPath = targetPath;
         Kind = kind;
-        this.configurationXml = configurationXml;
-        IsEnabled = active;
+        this.command = command;
+        Overwrite = overwrite;
     }
 
     /// <summary>
@@ -24,6 +24,6 @@ public sealed partial class TokenTemplate
     /// it, and a null stored text throws.
     /// </summary>
     public string Render(string oldDir, string newDir) =>
-        configurationXml.Replace(@"</FromFolder>", @"NEW" + oldDir + @"NEW</FromFolder>")
+        command.Replace(@"</FromFolder>", @"NEW" + oldDir + @"NEW</FromFolder>")
             .Replace(@"</ToFolder>", @"NEW" + newDir + @"NEW</ToFolder>");
 }

@@ -57,19 +57,19 @@ namespace FileMill.Tests
                 // Cut suffix: the key's length is cut and "." plus the output extension added.
                 Assert.Equal(".txt", rules[0].Key);
                 TokenTemplate target = rules[0].Value.CreateTarget(text, rules[0].Key.Length, null);
-                Assert.Equal(text.FullName, target.Name);
-                Assert.Equal(3, target.Id);
-                Assert.Equal(Path.Combine(folder, "a.b.md"), target.Label);
+                Assert.Equal(text.FullName, target.SourcePath);
+                Assert.Equal(3, target.SourceLength);
+                Assert.Equal(Path.Combine(folder, "a.b.md"), target.TargetPath);
                 Assert.Equal(TokenTemplate.FieldKind.Utf8, target.Kind);
-                Assert.False(target.IsEnabled);
+                Assert.False(target.Overwrite);
                 Assert.Equal("tool -q", target.Render(folder, folder));
 
                 // Dot pattern, inherited command, into a target folder.
                 string output = Path.Combine(folder, "out");
                 target = rules[1].Value.CreateTarget(log, rules[1].Key.Length, output);
-                Assert.Equal(Path.Combine(output, "c.logbak"), target.Label);
+                Assert.Equal(Path.Combine(output, "c.logbak"), target.TargetPath);
                 Assert.Equal(TokenTemplate.FieldKind.Oem8Bits, target.Kind);
-                Assert.True(target.IsEnabled);
+                Assert.True(target.Overwrite);
                 Assert.Equal("tool -q", target.Render(folder, output));
             }
             finally

@@ -84,7 +84,7 @@ public sealed class CoreWorker : NotifyPropertyChanged, SourceInfoControl.ISourc
             CreateNoWindow = true,
             UseShellExecute = false,
             RedirectStandardOutput = true,
-            StandardOutputEncoding = target.Kind == TokenTemplate.FieldKind.Oem8Bits
+            StandardOutputEncoding = target.Kind == TokenTemplate.ConsoleEncoding.Oem8Bits
                 ? Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage)
                 : Encoding.UTF8
         };

@@ -3,12 +3,12 @@ using System.IO;
 
 public sealed class FileNamingRule : CloneableNode<FileNamingRule>
 {
-    public readonly TokenTemplate.FieldKind Kind;
+    public readonly TokenTemplate.ConsoleEncoding Kind;
     public readonly string NamePattern;
     public readonly string Command;
     public readonly bool Overwrite;
 
-    public FileNamingRule(string namePattern, TokenTemplate.FieldKind kind, string command, bool overwrite)
+    public FileNamingRule(string namePattern, TokenTemplate.ConsoleEncoding kind, string command, bool overwrite)
     {
         NamePattern = namePattern;
         Kind = kind;

@@ -4,7 +4,7 @@ public sealed partial class TokenTemplate
     /// How the command's console output is read: the rule's console8bits gives Oem8Bits (the
     /// console's OEM code page), otherwise Utf8.
     /// </summary>
-    public enum FieldKind
+    public enum ConsoleEncoding
     {
         Utf8,
         Oem8Bits

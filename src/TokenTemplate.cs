@@ -3,13 +3,13 @@ public sealed partial class TokenTemplate
     public readonly string SourcePath;
     public readonly long SourceLength;
     public readonly string TargetPath;
-    public readonly FieldKind Kind;
+    public readonly ConsoleEncoding Kind;
     public long Offset;
     private readonly string command;
     public readonly bool Overwrite;
     public FieldOptions Options;
 
-    public TokenTemplate(string sourcePath, long sourceLength, string targetPath, FieldKind kind, string command, bool overwrite)
+    public TokenTemplate(string sourcePath, long sourceLength, string targetPath, ConsoleEncoding kind, string command, bool overwrite)
     {
         SourcePath = sourcePath;
         SourceLength = sourceLength;

@@ -60,7 +60,7 @@ namespace FileMill.Tests
                 Assert.Equal(text.FullName, target.SourcePath);
                 Assert.Equal(3, target.SourceLength);
                 Assert.Equal(Path.Combine(folder, "a.b.md"), target.TargetPath);
-                Assert.Equal(TokenTemplate.FieldKind.Utf8, target.Kind);
+                Assert.Equal(TokenTemplate.ConsoleEncoding.Utf8, target.Kind);
                 Assert.False(target.Overwrite);
                 Assert.Equal("tool -q", target.Render(folder, folder));
 
@@ -68,7 +68,7 @@ namespace FileMill.Tests
                 string output = Path.Combine(folder, "out");
                 target = rules[1].Value.CreateTarget(log, rules[1].Key.Length, output);
                 Assert.Equal(Path.Combine(output, "c.logbak"), target.TargetPath);
-                Assert.Equal(TokenTemplate.FieldKind.Oem8Bits, target.Kind);
+                Assert.Equal(TokenTemplate.ConsoleEncoding.Oem8Bits, target.Kind);
                 Assert.True(target.Overwrite);
                 Assert.Equal("tool -q", target.Render(folder, output));
             }

@@ -31,18 +31,18 @@ public class ScaledContentControl : ContentControl
     protected override void OnContentChanged(object oldContent, object newContent)
     {
         base.OnContentChanged(oldContent, newContent);
-        FrameworkElement frameworkElement = (FrameworkElement)oldContent;
-        if (frameworkElement != null)
+        FrameworkElement oldElement = (FrameworkElement)oldContent;
+        if (oldElement != null)
         {
-            frameworkElement.SizeChanged -= new SizeChangedEventHandler(this.OnContentSizeChanged);
-            frameworkElement.RenderTransform = null;
+            oldElement.SizeChanged -= new SizeChangedEventHandler(this.OnContentSizeChanged);
+            oldElement.RenderTransform = null;
         }
-        FrameworkElement frameworkElement2 = (FrameworkElement)newContent;
+        FrameworkElement newElement = (FrameworkElement)newContent;
         // New content must be a non-null FrameworkElement. The shared transform moves from the old
         // content to the new one.
-        frameworkElement2.RenderTransform = this.scale;
-        frameworkElement2.SizeChanged += new SizeChangedEventHandler(this.OnContentSizeChanged);
-        this.OnContentSizeChanged(new System.Windows.Size(frameworkElement2.ActualWidth, frameworkElement2.ActualHeight));
+        newElement.RenderTransform = this.scale;
+        newElement.SizeChanged += new SizeChangedEventHandler(this.OnContentSizeChanged);
+        this.OnContentSizeChanged(new System.Windows.Size(newElement.ActualWidth, newElement.ActualHeight));
     }
 
     private void OnContentSizeChanged(object sender, SizeChangedEventArgs args)

@@ -12,7 +12,7 @@ public sealed class IndexedPanel : Panel
     /// Any change to the index invalidates measure, which in turn triggers a new arrange, so the
     /// newly chosen child is shown.
     /// </summary>
-    public static readonly DependencyProperty indexProperty = DependencyProperty.Register(nameof(index), typeof(int), typeof(IndexedPanel), new PropertyMetadata(static (server, _) => ((UIElement) server).InvalidateMeasure()));
+    public static readonly DependencyProperty indexProperty = DependencyProperty.Register(nameof(index), typeof(int), typeof(IndexedPanel), new PropertyMetadata(static (panel, _) => ((UIElement) panel).InvalidateMeasure()));
 
     /// <summary>
     /// Must lie between 0 and Children.Count - 1 whenever layout runs. An empty panel or an

@@ -18,13 +18,13 @@ public static class WindowExtensions {
 
       // Runs for exceptions from any thread; the handler runs on the window's dispatcher, and this
       // thread waits for it, since the process ends when this event returns.
-      AppDomain.CurrentDomain.UnhandledException += (sender, src) =>
+      AppDomain.CurrentDomain.UnhandledException += (sender, args) =>
          window.Dispatcher.Invoke(() => handler(
-            (Exception)src.ExceptionObject));
+            (Exception)args.ExceptionObject));
       // catches UI thread exceptions, which are then handled and don't end the program
-      Application.Current.DispatcherUnhandledException += (sender, src) => {
-         handler(src.Exception);
-         src.Handled = true;
+      Application.Current.DispatcherUnhandledException += (sender, args) => {
+         handler(args.Exception);
+         args.Handled = true;
       };
    }
 }

@@ -16,27 +16,27 @@ namespace net.obrenor.Sys
 		{
 			add
 			{
-				PropertyChangedEventHandler propertyChangedEventHandler = _PropertyChanged;
-				PropertyChangedEventHandler propertyChangedEventHandler2;
+				PropertyChangedEventHandler current = _PropertyChanged;
+				PropertyChangedEventHandler snapshot;
 				do
 				{
-					propertyChangedEventHandler2 = propertyChangedEventHandler;
-					PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Combine(propertyChangedEventHandler2, value);
-					propertyChangedEventHandler = Interlocked.CompareExchange(ref _PropertyChanged, value2, propertyChangedEventHandler2);
+					snapshot = current;
+					PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Combine(snapshot, value);
+					current = Interlocked.CompareExchange(ref _PropertyChanged, updated, snapshot);
 				}
-				while (propertyChangedEventHandler != propertyChangedEventHandler2);
+				while (current != snapshot);
 			}
 			remove
 			{
-				PropertyChangedEventHandler propertyChangedEventHandler = _PropertyChanged;
-				PropertyChangedEventHandler propertyChangedEventHandler2;
+				PropertyChangedEventHandler current = _PropertyChanged;
+				PropertyChangedEventHandler snapshot;
 				do
 				{
-					propertyChangedEventHandler2 = propertyChangedEventHandler;
-					PropertyChangedEventHandler value2 = (PropertyChangedEventHandler)Delegate.Remove(propertyChangedEventHandler2, value);
-					propertyChangedEventHandler = Interlocked.CompareExchange(ref _PropertyChanged, value2, propertyChangedEventHandler2);
+					snapshot = current;
+					PropertyChangedEventHandler updated = (PropertyChangedEventHandler)Delegate.Remove(snapshot, value);
+					current = Interlocked.CompareExchange(ref _PropertyChanged, updated, snapshot);
 				}
-				while (propertyChangedEventHandler != propertyChangedEventHandler2);
+				while (current != snapshot);
 			}
 		}
 

@@ -22,7 +22,7 @@ public static class VisualExtensions
 		}
 	}
 
-	public static void FindDescendantOfType<C>(this DependencyObject source, Action<C> visitor)
+	public static void ForEachDescendantOfType<C>(this DependencyObject source, Action<C> visitor)
 	{
 		var count = VisualTreeHelper.GetChildrenCount(source);
 		for (var index = 0; index < count; index++)
@@ -35,7 +35,7 @@ public static class VisualExtensions
 				visitor(match);
 				continue;
 			}
-			child.FindDescendantOfType(visitor);
+			child.ForEachDescendantOfType(visitor);
 		}
 	}
 

@@ -101,8 +101,8 @@ public static class WriteableBitmapExtensions
 		}
 	}
 
-	public static Task<WriteableBitmap> LoadBitmapAsync(string p) =>
-		LoadBitmapAsync(new Uri(p, UriKind.RelativeOrAbsolute));
+	public static Task<WriteableBitmap> LoadBitmapAsync(string path) =>
+		LoadBitmapAsync(new Uri(path, UriKind.RelativeOrAbsolute));
 
 	static Task WhenPosted(INotifyCompletion awaiter)
 	{

@@ -307,29 +307,29 @@ public static partial class TaskExtensions
     /// <remarks>A failure of the last task is thrown directly.</remarks>
     public static async Task WhenAllEnumerable(this IEnumerable<Task> tasks, CancellationToken cancellationToken)
     {
-        using (IEnumerator<Task> by = tasks.GetEnumerator())
+        using (IEnumerator<Task> enumerator = tasks.GetEnumerator())
         {
-            Exception e_ = null;
+            Exception failure = null;
             // An empty sequence completes at once without touching the token.
-            if (!by.MoveNext()) return;
+            if (!enumerator.MoveNext()) return;
             // The previous task is held back one step, so the loop can tell which task is the last
             // one.
-            Task ds = by.Current;
-            while (by.MoveNext())
+            Task pending = enumerator.Current;
+            while (enumerator.MoveNext())
             {
                 // The cancellation check sits inside the try. A cancellation seen between tasks is
                 // stored like a task failure, and the remaining tasks are still awaited.
-                try { await ds.ToConfiguredAwaitable(); cancellationToken.ThrowIfCancellationRequested(); }
-                catch (Exception hmm) { e_ = hmm; }
-                ds = by.Current;
+                try { await pending.ToConfiguredAwaitable(); cancellationToken.ThrowIfCancellationRequested(); }
+                catch (Exception ex) { failure = ex; }
+                pending = enumerator.Current;
             }
             // The last task is awaited outside the try. Its failure escapes directly, and any
             // stored earlier failure is then lost.
-            await ds;
+            await pending;
             // The token is checked again so that a cancellation during the last task wins over a
             // stored earlier failure.
             cancellationToken.ThrowIfCancellationRequested();
-            if (e_ != null) ExceptionExtensions.Rethrow(e_);
+            if (failure != null) ExceptionExtensions.Rethrow(failure);
         }
     }
 
@@ -389,10 +389,10 @@ public static partial class TaskExtensions
 
     /// <summary>Returns a faulted task holding the given exception.</summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<_T> FromException<_T>(Exception exception)
+    public static Task<T> FromException<T>(Exception exception)
     {
         var completion
-            = new TaskCompletionSource<_T>();
+            = new TaskCompletionSource<T>();
         completion.SetException(exception);
         return completion.Task;
     }
@@ -401,7 +401,7 @@ public static partial class TaskExtensions
     /// <returns>A completed Task object encapsulating the given value.</returns>
     /// <param name="value">The value, of generic type, to encase into a task.</param>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<_T> FromResultValue<_T>(_T value)
+    public static Task<T> FromResultValue<T>(T value)
     {
         return Task.FromResult(value);
     }

@@ -3,21 +3,21 @@ using System.Collections.Generic;
 
 
 public static class CollectionExtensions{
-#region p3 T4 mutators
+#region mutators
 	
-	public static void AddRange<_T> (this ICollection<_T> collection, IEnumerator<_T> items)
+	public static void AddRange<T> (this ICollection<T> collection, IEnumerator<T> items)
 	{
 	while(items.MoveNext())
 	{
 	collection.Add(items.Current);
 	}
 	}
-	public static Ka[]  ToKeysSortedByValue<Ka,Va>(this ICollection<KeyValuePair<Ka,Va>> collection)where Va:System.IComparable
+	public static TKey[]  ToKeysSortedByValue<TKey,TValue>(this ICollection<KeyValuePair<TKey,TValue>> collection)where TValue:System.IComparable
 	{
 	// Pairs each value with its key and sorts by value, so keys come out ordered by their values;
 	// the order of equal values is not kept stable.
 	var len=collection.Count;
-	var n0=new SortableEntry<Va,Ka>[len];
+	var entries=new SortableEntry<TValue,TKey>[len];
 	int i=0;
 
 	{
@@ -27,24 +27,24 @@ public static class CollectionExtensions{
 	while((++i)<len)
 	{
 	x.MoveNext();
-	var cer=x.Current;
-	n0[i]=new SortableEntry<Va,Ka>(cer.Value,cer.Key);
+	var entry=x.Current;
+	entries[i]=new SortableEntry<TValue,TKey>(entry.Value,entry.Key);
 	
 	}}
 	
-	System.Array.Sort(n0);
+	System.Array.Sort(entries);
 	
-	var ret=new Ka[len];
+	var ret=new TKey[len];
 	i=-1;
 	while((++i<len))
 	{
-	ret[i]=n0[i].Value;
+	ret[i]=entries[i].Value;
 	}
 	
 	return ret;
 	}
 	
-	public static void AddRange<_T> (this ICollection<_T> collection, IEnumerable<_T> items)
+	public static void AddRange<T> (this ICollection<T> collection, IEnumerable<T> items)
 	{
 	AddRange((collection),items.GetEnumerator());
 	}
@@ -62,25 +62,25 @@ public static class CollectionExtensions{
 	Value=(value);
 	}
 	
-	#region p3 cinterfaces
-	public int CompareTo(SortableEntry<T0,T1> am)
+	#region interfaces
+	public int CompareTo(SortableEntry<T0,T1> other)
 	{
 	var x=SortKey;
-	return x.CompareTo(am.SortKey);
+	return x.CompareTo(other.SortKey);
 	}
 	#endregion
 	}
-	#region m<o> projector
+	#region projector
 	/// <summary>
 	/// Fills the array by enumeration; the collection's Count must match what it yields.
 	/// </summary>
-	public static _T[]  CloneEach<_T>(this ICollection<_T> ul)where _T:ICombinable<_T>
+	public static T[]  CloneEach<T>(this ICollection<T> collection)where T:ICombinable<T>
 	{
-	var len=ul.Count;
-	var ret=new _T[len];
+	var len=collection.Count;
+	var ret=new T[len];
 	int i=0;
 
-	foreach(var item in ul)
+	foreach(var item in collection)
 	{
 	ret[i++]= item.Combine(null);
 	}
@@ -90,16 +90,16 @@ public static class CollectionExtensions{
 	
 	#region comparator
 	
-	public static bool ContentEquals<_t>(this ICollection<_t> ul, ICollection<_t> um) 
+	public static bool ContentEquals<T>(this ICollection<T> collection, ICollection<T> other) 
 	{
-	var len=ul.Count;
-	if(um.Count!=len)return false;
+	var len=collection.Count;
+	if(other.Count!=len)return false;
 
-	var e0=ul.GetEnumerator();
-	var e1=um.GetEnumerator();
+	var e0=collection.GetEnumerator();
+	var e1=other.GetEnumerator();
 
 	// Compares items pairwise in enumeration order, so for unordered collections the result
-	// follows their enumeration order; a null item in ul throws.
+	// follows their enumeration order; a null item in collection throws.
 	while((len--)>0)
 	{
 	e0.MoveNext();
@@ -111,12 +111,12 @@ public static class CollectionExtensions{
 	
 	#endregion
 	
-	#region p3 copy items into aray segment
-	public static _T[] ToArray<_T>(this ICollection<_T> ul)
+	#region copy items into array
+	public static T[] ToArray<T>(this ICollection<T> collection)
 	{
-	var len=ul.Count;
-	var ret=new _T[len];
-	ul.CopyTo(ret, 0);
+	var len=collection.Count;
+	var ret=new T[len];
+	collection.CopyTo(ret, 0);
 	
 	return ret;
 	}

@@ -1,10 +1,10 @@
 public static class ListExtensions {
-   public static ItemCollection<_T> CloneItems<_T>(ItemCollection<_T> items)
-   where _T : ICombinable<_T> {
-      ItemCollection<_T> result = new ItemCollection<_T>();
+   public static ItemCollection<T> CloneItems<T>(ItemCollection<T> items)
+   where T : ICombinable<T> {
+      ItemCollection<T> result = new ItemCollection<T>();
       // Each item is copied through Combine with null, so the result holds new items rather than
       // shared ones.
-      foreach (_T item in items) {
+      foreach (T item in items) {
          result.Add(item.Combine(null));
       }
       return result;

@@ -10,17 +10,17 @@ public sealed class OrderedMap<T0, T1> : SortedDictionary<T0, T1>, IEnumerable<T
     /// </summary>
     public T0 KeyAt(int Index)
     {
-        var _mi = base.GetEnumerator();
-        while (_mi.MoveNext() && Index-- != 0);
-        return _mi.Current.Key;
+        var enumerator = base.GetEnumerator();
+        while (enumerator.MoveNext() && Index-- != 0);
+        return enumerator.Current.Key;
     }
 
     public T1 ValueAt(int Index)
     {
         {
-            var _mo = base.GetEnumerator();
-            while (_mo.MoveNext() && Index-- != 0);
-            return _mo.Current.Value;
+            var enumerator = base.GetEnumerator();
+            while (enumerator.MoveNext() && Index-- != 0);
+            return enumerator.Current.Value;
         }
     }
 

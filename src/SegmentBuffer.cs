@@ -53,8 +53,8 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   
   public unsafe void WriteFrom<Ex>(NativeBuffer<T0> source) where Ex:System.Exception,new() {
     var len=source.Count;
-    Segment<T0> qs=Take<Ex>(len);
-    fixed(T0 *pt=&qs.RefCurrent())
+    Segment<T0> segment=Take<Ex>(len);
+    fixed(T0 *pt=&segment.RefCurrent())
     {
       // The destination size is given as long.MaxValue, so the only bound is the earlier Take,
       // which throws Ex when too few items remain.
@@ -79,10 +79,10 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   }
   
   public unsafe void Pull(NativeBuffer<T0> source) {
-    var _sz=source.Count;
-    Segment<T0> obj=Reserve(_sz);
+    var count=source.Count;
+    Segment<T0> segment=Reserve(count);
 
-    fixed(T0 *pt=&obj.RefCurrent())
+    fixed(T0 *pt=&segment.RefCurrent())
     {
       source.CopyTo(pt);
     }
@@ -142,9 +142,7 @@ public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
   /// <returns></returns>
   public Segment<T0> Take<Ex>(int count) where Ex:System.Exception,new(){
     var result=Peek<Ex>(count);
-    var _sz=Position + count;
-    
-    Position = _sz;
+    Position += count;
     
     return  result;}
     

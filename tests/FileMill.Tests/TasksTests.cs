@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FileMill.Tests
 {
-    public class Library2TasksTests
+    public class TasksTests
     {
         static Task<int> Never => new TaskCompletionSource<int>().Task;
 

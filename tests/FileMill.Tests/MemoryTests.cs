@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FileMill.Tests
 {
-    public unsafe class Library1MemoryTests
+    public unsafe class MemoryTests
     {
         sealed class Fixed : IBinaryOperator<double>
         {

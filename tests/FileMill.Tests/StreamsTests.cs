@@ -6,7 +6,7 @@ using Xunit;
 
 namespace FileMill.Tests;
 
-public sealed class Library2StreamsTests : IDisposable
+public sealed class StreamsTests : IDisposable
 {
     private readonly string root = Directory.CreateTempSubdirectory("filemill-7b-").FullName;
     private readonly CancellationToken none = CancellationToken.None;

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace FileMill.Tests
 {
-    public unsafe class Library1NumbersTests
+    public unsafe class NumbersTests
     {
         private delegate void PointerWriter(ref byte* cursor);
 

@@ -25,7 +25,7 @@ public static partial class TaskExtensions
 
     public static Task RunWithRetries<E>(Action action, int millisecondsTimeout, CancellationToken cancellationToken) where E : System.Exception, new()
     {
-        // Each Retry*, RunAsync and WhenAllResults method fills a struct state machine the same
+        // Each Retry*, RunAsync and WhenAnyResult method fills a struct state machine the same
         // way. State -1 means not yet started.
         RetryRunMachine<E> machine = default(RetryRunMachine<E>);
         machine.Builder = AsyncTaskMethodBuilder.Create();
@@ -252,9 +252,9 @@ public static partial class TaskExtensions
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static Task<R> WhenAllResults<R>(Task<R>[] tasks)
+    public static Task<R> WhenAnyResult<R>(Task<R>[] tasks)
     {
-        WhenAllResultsMachine<R> machine = default(WhenAllResultsMachine<R>);
+        WhenAnyResultMachine<R> machine = default(WhenAnyResultMachine<R>);
         machine.Builder = AsyncTaskMethodBuilder<R>.Create();
         machine.Tasks = tasks;
         machine.State = -1;
@@ -360,12 +360,12 @@ public static partial class TaskExtensions
 
     /// <summary>Starts every task from the given factories and awaits them all.</summary>
     /// <remarks>A failure to start a task is rethrown after all started tasks complete.</remarks>
-    public static async Task RunSequentially(Func<Task>[] factories)
+    public static async Task StartAndAwaitAll(Func<Task>[] factories)
     {
         var tasks = new System.Collections.Generic.List<Task>();
         System.Exception error = null;
-        // Every factory is invoked before anything is awaited, so the tasks run concurrently
-        // despite the method's name. A throwing factory adds no task, and only the last such
+        // Every factory is invoked before anything is awaited, so the tasks run concurrently.
+        // A throwing factory adds no task, and only the last such
         // exception is kept.
         for (int i = 0; i < factories.Length; ++i) { try { tasks.Add(factories[i]()); } catch (System.Exception ex) { error = ex; } }
         // If awaiting the started tasks throws, that exception propagates, and a stored factory
@@ -613,7 +613,7 @@ public static partial class TaskExtensions
     }
 
     [StructLayout(LayoutKind.Auto)]
-    private partial struct WhenAllResultsMachine<T0> : IAsyncStateMachine
+    private partial struct WhenAnyResultMachine<T0> : IAsyncStateMachine
     {
         public int State;
         public AsyncTaskMethodBuilder<T0> Builder;

@@ -78,9 +78,9 @@ namespace FileMill.Tests
         }
 
         [Fact]
-        public async Task WhenAllResults_GivesTheFirstResult()
+        public async Task WhenAnyResult_GivesTheFirstResult()
         {
-            Assert.Equal(5, await TaskExtensions.WhenAllResults(new[] { Never, Task.FromResult(5) }));
+            Assert.Equal(5, await TaskExtensions.WhenAnyResult(new[] { Never, Task.FromResult(5) }));
         }
 
         [Fact]

@@ -1,7 +1,7 @@
 /// <summary>
 /// Reads and writes frames of unmanaged items through a moving Position over a segment.
 /// </summary>
-public sealed class SegmentBuffer<[Unmanaged] T0> where T0:unmanaged {
+public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] T0> where T0:unmanaged {
   /// <summary>read position
   ///</summary>
   public int Position;

@@ -500,15 +500,15 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected override void QueueTask(Task e)
+        protected override void QueueTask(Task task)
         {
             // The state argument false is ignored by the callback. TryExecuteTask returns false
             // without running a task that another thread has already started or finished.
-            ThreadPool.QueueUserWorkItem(state => TryExecuteTask(e), false);
+            ThreadPool.QueueUserWorkItem(state => TryExecuteTask(task), false);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected override bool TryExecuteTaskInline(Task e, bool @as)
+        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
         {
             // Inlining on a non-pool thread such as a UI thread could run the continuation there,
             // so it is refused.
@@ -516,7 +516,7 @@ public static partial class TaskExtensions
             {
                 return false;
             }
-            TryExecuteTask(e);
+            TryExecuteTask(task);
             return true;
         }
     }
@@ -543,13 +543,13 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected override void QueueTask(Task e)
+        protected override void QueueTask(Task task)
         {
-            ThreadPool.QueueUserWorkItem(state => TryExecuteTask(e), false);
+            ThreadPool.QueueUserWorkItem(state => TryExecuteTask(task), false);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected override bool TryExecuteTaskInline(Task e, bool @as)
+        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
         {
             // Returning false makes the framework queue the task through QueueTask.
             return false;
@@ -974,10 +974,10 @@ public static partial class TaskExtensions
 
         private CancellationToken cancellationToken;
 
-        public ResultCancellableAwaiter(Task<T0> e, CancellationToken @as = default(CancellationToken))
+        public ResultCancellableAwaiter(Task<T0> task, CancellationToken cancellationToken = default(CancellationToken))
         {
-            this.task = e;
-            this.cancellationToken = @as;
+            this.task = task;
+            this.cancellationToken = cancellationToken;
         }
 
         /// <summary>
@@ -1014,11 +1014,11 @@ public static partial class TaskExtensions
 
         private CancellationToken cancellationToken;
 
-        public CancellableAwaiter(Task e, CancellationToken @as = default(CancellationToken))
+        public CancellableAwaiter(Task task, CancellationToken cancellationToken = default(CancellationToken))
         {
             // Awaiting does not resume on the caller's synchronization context.
-            this.awaiter = ToConfiguredAwaitable(e).GetAwaiter();
-            this.cancellationToken = @as;
+            this.awaiter = ToConfiguredAwaitable(task).GetAwaiter();
+            this.cancellationToken = cancellationToken;
         }
 
         public bool IsDone()
@@ -1115,16 +1115,16 @@ public static partial class TaskExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected override void QueueTask(Task e)
+        protected override void QueueTask(Task task)
         {
             // There is no queue, so "queueing" executes the task synchronously right here.
-            base.TryExecuteTask(e);
+            base.TryExecuteTask(task);
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        protected override bool TryExecuteTaskInline(Task e, bool @as)
+        protected override bool TryExecuteTaskInline(Task task, bool taskWasPreviouslyQueued)
         {
-            TryExecuteTask(e);
+            TryExecuteTask(task);
             return true;
         }
     }
@@ -1135,10 +1135,10 @@ public static partial class TaskExtensions
 
         private CancellationToken cancellationToken;
 
-        public TaskCancelAwaitable(Task e, CancellationToken @as = default(CancellationToken))
+        public TaskCancelAwaitable(Task task, CancellationToken cancellationToken = default(CancellationToken))
         {
-            this.task = e;
-            this.cancellationToken = @as;
+            this.task = task;
+            this.cancellationToken = cancellationToken;
         }
 
         /// <summary>
@@ -1223,10 +1223,10 @@ public static partial class TaskExtensions
 
         private CancellationToken cancellationToken;
 
-        public CancellableTaskAwaitable(Task e, CancellationToken @as = default(CancellationToken))
+        public CancellableTaskAwaitable(Task task, CancellationToken cancellationToken = default(CancellationToken))
         {
-            this.task = e;
-            this.cancellationToken = @as;
+            this.task = task;
+            this.cancellationToken = cancellationToken;
         }
 
         /// <summary>
@@ -1315,10 +1315,10 @@ public static partial class TaskExtensions
 
         private CancellationToken cancellationToken;
 
-        public ResultTaskAwaitable(Task<T0> e, CancellationToken @as = default(CancellationToken))
+        public ResultTaskAwaitable(Task<T0> task, CancellationToken cancellationToken = default(CancellationToken))
         {
-            this.task = e;
-            this.cancellationToken = @as;
+            this.task = task;
+            this.cancellationToken = cancellationToken;
         }
 
         /// <summary>

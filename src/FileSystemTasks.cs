@@ -82,6 +82,8 @@ public static class FileSystemTasks {
          token.ThrowIfCancellationRequested();
          return directories;
       } catch (Exception ex) {
+         // As in the core methods, a cancelled listing never reports E.
+         token.ThrowIfCancellationRequested();
          throw ExceptionExtensions.Rethrow<E>(ex);
       }
    }
@@ -94,6 +96,7 @@ public static class FileSystemTasks {
          token.ThrowIfCancellationRequested();
          return files;
       } catch (Exception ex) {
+         token.ThrowIfCancellationRequested();
          throw ExceptionExtensions.Rethrow<E>(ex);
       }
    }
@@ -107,6 +110,7 @@ public static class FileSystemTasks {
          token.ThrowIfCancellationRequested();
          return files;
       } catch (Exception ex) {
+         token.ThrowIfCancellationRequested();
          throw ExceptionExtensions.Rethrow<E>(ex);
       }
    }

@@ -343,7 +343,10 @@ public abstract partial class AsyncWriteStreamBase
 
         public override void EndWrite(IAsyncResult asyncResult)
         {
-            ((WriteAsyncResult)asyncResult).WaitForWrite();
+            var result = (WriteAsyncResult)asyncResult;
+            // The wait handle is released once the write has ended, as EndRead does.
+            using (result.completionEvent)
+                result.WaitForWrite();
         }
 
         public override void WriteByte(byte value)

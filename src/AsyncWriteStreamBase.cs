@@ -41,6 +41,8 @@ public abstract partial class AsyncWriteStreamBase
             await TaskExtensions.ToConfiguredAwaitable(WriteSegmentCoreAsync(new ArraySegment<byte>(_firstWrittenBuffer, 0, _firstWrittenBuffer.Length), cancellation));
 
         _firstWrittenBuffer = new byte[count];
+        // The handed-out buffer is emitted by the next flush, so it marks the stream dirty.
+        _hasWritten = true;
         return new ArraySegment<byte>(_firstWrittenBuffer, 0, count);
     }
 
@@ -122,7 +124,7 @@ public abstract partial class AsyncWriteStreamBase
             // write completes.
             _position += size;
 
-            await WriteSegmentCoreAsync(buffer, cancellation);
+            await TaskExtensions.ToConfiguredAwaitable(WriteSegmentCoreAsync(buffer, cancellation));
         }
     }
 

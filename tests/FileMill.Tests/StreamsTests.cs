@@ -154,6 +154,38 @@ public sealed class StreamsTests : IDisposable
         Assert.IsType<InvalidOperationException>(Assert.Throws<IOException>(() => failed.EndWrite(early)).InnerException);
     }
 
+    sealed class SinkWriter(Func<Task> write) : AsyncWriteStreamBase
+    {
+        public readonly MemoryStream Sink = new MemoryStream();
+        public Task<ArraySegment<byte>> GetBufferAsync(int count) => GetWriteBufferCoreAsync(count, default);
+        protected override Task FlushCoreAsync(CancellationToken cancellation) => Task.CompletedTask;
+        protected override async Task WriteSegmentCoreAsync(ArraySegment<byte> buffer, CancellationToken cancellation) { await write().ConfigureAwait(false); Sink.Write(buffer); }
+    }
+
+    // A context that only queues what is posted to it, as a busy UI thread does.
+    sealed class QueueingContext : SynchronizationContext
+    {
+        public override void Post(SendOrPostCallback callback, object state) { }
+    }
+
+    [Fact]
+    public async Task Writes_BlockingWriteOnAContextThread_AndAHandedOutBuffer_ReachTheSink()
+    {
+        var writer = new SinkWriter(() => Task.Delay(10));
+        var thread = new Thread(() =>
+        {
+            SynchronizationContext.SetSynchronizationContext(new QueueingContext());
+            writer.AsStream().Write(new byte[] { 7, 8 }, 0, 2);
+        }) { IsBackground = true };
+        thread.Start();
+        Assert.True(thread.Join(TimeSpan.FromSeconds(10)));
+
+        ArraySegment<byte> held = await writer.GetBufferAsync(1);
+        held[0] = 9;
+        await writer.FlushAndCloseAsync(none);
+        Assert.Equal(new byte[] { 7, 8, 9 }, writer.Sink.ToArray());
+    }
+
     [Fact]
     public void ExceptionWrapStream_CountsBytes_AndTurnsFailuresIntoTException()
     {

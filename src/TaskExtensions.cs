@@ -234,14 +234,14 @@ public static partial class TaskExtensions
                 // throw.
                 completion.TrySetCanceled();
             }), false);
-            // WhenAny completes as soon as either task ends and never faults itself. A failure or
-            // cancellation of the given task is therefore not surfaced by awaiting the returned
-            // task. Only the completion is.
+            // WhenAny completes as soon as either task ends and never faults itself, so it is
+            // unwrapped: the returned task ends as whichever ended first, with its failure or
+            // cancellation.
             Task any = Task.WhenAny(new Task[]
             {
                 task,
                 completion.Task
-            });
+            }).Unwrap();
             // The registration is released once either side wins, so a long-lived token does not
             // keep this source alive. Running synchronously avoids a scheduler hop for a trivial
             // dispose.
@@ -664,11 +664,15 @@ public static partial class TaskExtensions
 
         /// <summary>
         /// This is async void, so nothing can await it, and an exception from Cancel is raised on
-        /// the captured context. It ends only once the token's task completes. Until then, the
-        /// token's cancellation is forwarded to the source.
+        /// the captured context. It ends only once the token's task completes, or at once for a
+        /// token that can never be cancelled. Until then, the token's cancellation is forwarded to
+        /// the source.
         /// </summary>
         internal async void Execute()
         {
+            // A token that can never be cancelled has nothing to forward, and waiting on it would
+            // hold a pool wait for good.
+            if (!CancellationToken.CanBeCanceled) return;
             await CancellationTokenExtensions.AsTask(CancellationToken).ToConfiguredAwaitable();
             CancellationSource.Cancel();
         }
@@ -1272,6 +1276,8 @@ public static partial class TaskExtensions
         /// </summary>
         internal async void Execute()
         {
+            // As in RetryOperation.Execute, a token that can never be cancelled is not waited on.
+            if (!CancellationToken.CanBeCanceled) return;
             await CancellationTokenExtensions.AsTask(CancellationToken).ToConfiguredAwaitable();
             CancellationSource.Cancel();
         }

@@ -84,6 +84,16 @@ namespace FileMill.Tests
         }
 
         [Fact]
+        public async Task CancelOnToken_EndsAsWhicheverEndedFirst()
+        {
+            using var source = new CancellationTokenSource();
+            await Assert.ThrowsAsync<IOException>(() => Task.FromException(new IOException()).CancelOnToken(source.Token));
+            Task waiting = Never.CancelOnToken(source.Token);
+            source.Cancel();
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => waiting);
+        }
+
+        [Fact]
         public async Task WhenAllEnumerable_FailureOrder()
         {
             Task Fail(string m) => Task.FromException(new IOException(m));

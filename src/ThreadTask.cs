@@ -18,9 +18,9 @@ public class ThreadTask
 
     static ThreadTask()
     {
-        var ev = new ThreadTask();
-        ev.SetCompleted(null);
-        CompletedTask = ev;
+        var completed = new ThreadTask();
+        completed.SetCompleted(null);
+        CompletedTask = completed;
     }
 
     /// <summary>
@@ -54,9 +54,9 @@ public class ThreadTask
         }
         // Every action after the first goes to the pool at the caller's priority, so the caller
         // does useful work instead of just blocking.
-        var i = n - 1;
-        var tasks = new ThreadTask[i];
-        for (var j = 0; j < i; j++)
+        var poolCount = n - 1;
+        var tasks = new ThreadTask[poolCount];
+        for (var j = 0; j < poolCount; j++)
         {
             tasks[j] = Start(Thread.CurrentThread.Priority, actions.ItemAt(j + 1));
         }
@@ -93,7 +93,6 @@ public class ThreadTask
         var res = new { priority, action, task = new ThreadTask() };
         ThreadPool.QueueUserWorkItem(_ =>
         {
-            Exception e = null;
             // Pool threads are shared, so the original priority is saved and restored after the
             // action.
             var previousPriority = Thread.CurrentThread.Priority;
@@ -105,8 +104,7 @@ public class ThreadTask
             }
             catch (Exception ex)
             {
-                e = ex;
-                res.task.SetCompleted(e);
+                res.task.SetCompleted(ex);
             }
             Thread.CurrentThread.Priority = previousPriority;
         });

@@ -22,7 +22,7 @@ public static class ThreadPoolAwaitables
 		ConfigureMaxThreads(false);
 	}
 
-	public static bool IsThreadPoolBusy()
+	public static bool IsThreadPoolLimited()
 	{
 		ThreadPool.GetMaxThreads(out var workerThreads, out var completionPortThreads);
 		// Returns false only when both pool limits are at least 1000. With the startup call asking
@@ -71,9 +71,7 @@ public static class ThreadPoolAwaitables
 	public static CancellableThreadPriorityAwaiter GetPriorityYieldWith(ThreadPriority threadPriority)
 	{
 		// No cancellation for this variant; only the priority changes.
-		CancellationToken token = CancellationToken.None;
-
-		return new CancellableThreadPriorityAwaiter(token, threadPriority);
+		return new CancellableThreadPriorityAwaiter(CancellationToken.None, threadPriority);
 	}
 
 	public static ThreadIdYieldAwaiter GetThreadIdYield(int threadId)
@@ -247,11 +245,9 @@ public static class ThreadPoolAwaitables
 
 			internal void Run(object state)
 			{
-				Thread currentThread = Thread.CurrentThread;
-
 				// Sets the priority on whichever pool thread picks up the work, before the
 				// continuation runs on it.
-				currentThread.Priority = Priority;
+				Thread.CurrentThread.Priority = Priority;
 
 				Continuation();
 			}

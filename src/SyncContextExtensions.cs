@@ -150,8 +150,7 @@ public static class SyncContextExtensions
 		/// </summary>
 		public bool IsOnContext()
 		{
-			var curCtx = SynchronizationContext.Current;
-			return curCtx == ctx;
+			return SynchronizationContext.Current == ctx;
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -16,7 +16,7 @@ public static class UiThread
     public static void ApplyContext(System.Threading.SynchronizationContext context)
     {
         // The context is only set when it differs from the current one.
-        if ((object)context != (object)System.Threading.SynchronizationContext.Current)
+        if (context != System.Threading.SynchronizationContext.Current)
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(context);
         }

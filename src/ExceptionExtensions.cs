@@ -84,11 +84,11 @@ public static IList<Exception> GetInnerExceptions(this System.Exception e)
 if(e is AggregateException){
 return ((AggregateException)e).InnerExceptions;
 }else{
-var ei = e.InnerException;
-if(ei == null){
+var inner = e.InnerException;
+if(inner == null){
 return new Exception[0];
 }else{
-return new Exception[]{ei};
+return new Exception[]{inner};
 }
 }
 }

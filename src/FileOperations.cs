@@ -42,9 +42,9 @@ public static partial class FileOperations
 		await ThreadPoolAwaitables.GetPriorityYield(ct);
 		try
 		{
-			var it = new FileInfo(path);
+			var info = new FileInfo(path);
 			ct.ThrowIfCancellationRequested();
-			return it;
+			return info;
 		}
 		catch (Exception e)
 		{

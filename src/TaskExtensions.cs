@@ -904,9 +904,9 @@ public static partial class TaskExtensions
         private Task<T0> task;
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public ResultAwaiter(Task<T0> e)
+        public ResultAwaiter(Task<T0> task)
         {
-            this.task = e;
+            this.task = task;
         }
 
         public bool CheckCompleted()
@@ -1288,9 +1288,9 @@ public static partial class TaskExtensions
         private Task task;
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public TaskAwaitable(Task e)
+        public TaskAwaitable(Task task)
         {
-            this.task = e;
+            this.task = task;
         }
 
         public bool IsDone()

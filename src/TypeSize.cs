@@ -5,9 +5,9 @@ using System.Runtime.InteropServices;
 /// Sizes are computed once per type: Size is the managed in-memory size, MarshalSize the unmanaged
 /// marshalled size, which can differ.
 /// </summary>
-public static class TypeSize<T0>
+public static class TypeSize<T>
 {
-    public static readonly int Size = Unsafe.SizeOf<T0>();
+    public static readonly int Size = Unsafe.SizeOf<T>();
     public static readonly long SizeLong = Size;
-    public static readonly int MarshalSize = Marshal.SizeOf<T0>();
+    public static readonly int MarshalSize = Marshal.SizeOf<T>();
 }

@@ -257,7 +257,7 @@ public struct BinaryFloat
 		E = new BinaryFloat(SignKind.Positive, 12535862302449814171uL, -62);
 		Log2E = new BinaryFloat(SignKind.Positive, 13306513097844322304uL, -63);
 		MaxUInt32 = new BinaryFloat(uint.MaxValue);
-		MaxInt32 = new BinaryFloat(2147483647u);
+		MaxInt32 = new BinaryFloat((uint)int.MaxValue);
 		One = new BinaryFloat(1u);
 		Two = new BinaryFloat(2u);
 		Three = new BinaryFloat(3u);
@@ -1407,7 +1407,7 @@ public struct BinaryFloat
 	[MethodImpl(MethodImplOptions.AggressiveInlining)]
 	public static explicit operator BinaryFloat(short value)
 	{
-		return new BinaryFloat((int)value);
+		return new BinaryFloat(value);
 	}
 
 	public string ToDebugString()
@@ -1419,7 +1419,7 @@ public struct BinaryFloat
 		}
 		// Only the top 16 mantissa bits are shown in binary, followed by "...*2^" and the raw
 		// exponent.
-		stringBuilder.Append(Convert.ToString((int)(ushort)(mantissa >> 48), 2));
+		stringBuilder.Append(Convert.ToString((ushort)(mantissa >> 48), 2));
 		stringBuilder.Append('.');
 		stringBuilder.Append('.');
 		stringBuilder.Append('.');

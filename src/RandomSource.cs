@@ -75,7 +75,7 @@ public sealed partial class RandomSource : IBinaryOperator<ulong>, IBinaryOperat
     public double Aggregate(double min, double max)
     {
         // Dividing by uint.MaxValue makes both ends reachable: 0 gives min, 4294967295 gives max.
-        return min + (max - min) * NextUInt() / 4.294967295e+09;
+        return min + (max - min) * NextUInt() / uint.MaxValue;
     }
 
     public BinaryFloat Aggregate(BinaryFloat min, BinaryFloat max)
@@ -85,7 +85,7 @@ public sealed partial class RandomSource : IBinaryOperator<ulong>, IBinaryOperat
 
     public float Aggregate(float min, float max)
     {
-        return min + (max - min) * (float)NextUInt() / 4.2949673e+09f;
+        return min + (max - min) * NextUInt() / uint.MaxValue;
     }
 
     /// <summary>

@@ -7,7 +7,6 @@ public sealed class PowerOfTwoCalculator : GrowthPolicyBase
 	/// </summary>
 	protected override BinaryFloat Compute(double exponent)
 	{
-	    double @base = 2.0;
-	    return BinaryFloat.FromDouble(Math.Pow(@base, exponent));
+	    return BinaryFloat.FromDouble(Math.Pow(2.0, exponent));
 	}
 }

@@ -43,7 +43,7 @@ public static class RadixCodec {
         {
             ptr = destination;
             destination = ptr + 1;
-            *ptr = (byte)((uint)b | 128u);
+            *ptr = (byte)(b | 128u);
         }
         else
         {
@@ -56,7 +56,7 @@ public static class RadixCodec {
             {
                 ptr = destination;
                 destination = ptr + 1;
-                *ptr = (byte)((uint)b | 128u);
+                *ptr = (byte)(b | 128u);
             }
             else
             {
@@ -69,7 +69,7 @@ public static class RadixCodec {
                 {
                     ptr = destination;
                     destination = ptr + 1;
-                    *ptr = (byte)((uint)b | 128u);
+                    *ptr = (byte)(b | 128u);
                 }
                 else
                 {
@@ -328,7 +328,7 @@ public static class RadixCodec {
                 {
                     throw new FormatException();
                 }
-                sbyte b = RadixCodec.Base64Lookup[(int)c];
+                sbyte b = RadixCodec.Base64Lookup[c];
                 if (b >= 0)
                 {
                     result = (result << 6) + (uint)b;

@@ -1,15 +1,15 @@
 /// <summary>
 /// Reads and writes frames of unmanaged items through a moving Position over a segment.
 /// </summary>
-public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] T0> where T0:unmanaged {
+public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] T> where T:unmanaged {
   /// <summary>read position
   ///</summary>
   public int Position;
   
 	
-  public CallbackList<T0> buffer = new CallbackList<T0>();
-  public SegmentBuffer(Segment<T0> segment) {
-    buffer=new CallbackList<T0>(){Window=segment};
+  public CallbackList<T> buffer = new CallbackList<T>();
+  public SegmentBuffer(Segment<T> segment) {
+    buffer=new CallbackList<T>(){Window=segment};
     Position = 0; 
   }
   public SegmentBuffer(){
@@ -44,21 +44,21 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   }
     
     
-  public unsafe void WriteFromPointer<Ex>(Segment<T0> source) where Ex:System.Exception,new(){
-    fixed(T0 *pt=&source.RefCurrent())
+  public unsafe void WriteFromSegment<Ex>(Segment<T> source) where Ex:System.Exception,new(){
+    fixed(T *pt=&source.RefCurrent())
     {
-      WriteFrom<Ex>(new NativeBuffer<T0> (pt,source.Count()));
+      WriteFrom<Ex>(new NativeBuffer<T> (pt,source.Count()));
     }
   }
   
-  public unsafe void WriteFrom<Ex>(NativeBuffer<T0> source) where Ex:System.Exception,new() {
+  public unsafe void WriteFrom<Ex>(NativeBuffer<T> source) where Ex:System.Exception,new() {
     var len=source.Count;
-    Segment<T0> segment=Take<Ex>(len);
-    fixed(T0 *pt=&segment.RefCurrent())
+    Segment<T> segment=Take<Ex>(len);
+    fixed(T *pt=&segment.RefCurrent())
     {
       // The destination size is given as long.MaxValue, so the only bound is the earlier Take,
       // which throws Ex when too few items remain.
-      System.Buffer.MemoryCopy(source.Start, pt, long.MaxValue, (long)(len * TypeSize<T0>.Size));
+      System.Buffer.MemoryCopy(source.Start, pt, long.MaxValue, len * TypeSize<T>.Size);
     }
     return ;}
     
@@ -74,15 +74,15 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
     }
   }
   
-  public void Skip(int count) {
+  public void EnsureRoom(int count) {
     buffer.EnsureLength(   Position + count)    ;
   }
   
-  public unsafe void Pull(NativeBuffer<T0> source) {
+  public unsafe void Pull(NativeBuffer<T> source) {
     var count=source.Count;
-    Segment<T0> segment=Reserve(count);
+    Segment<T> segment=Reserve(count);
 
-    fixed(T0 *pt=&segment.RefCurrent())
+    fixed(T *pt=&segment.RefCurrent())
     {
       source.CopyTo(pt);
     }
@@ -92,42 +92,38 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   /// Advances first, which may grow the buffer, then returns the count-item window that began at the
   /// old Position.
   /// </summary>
-  public Segment<T0> Reserve(int count) {
+  public Segment<T> Reserve(int count) {
     var pos=Position;
     Advance(count);
     
-    CallbackList<T0>  buf=buffer;
-
-    var result=buf.Window;
+    var result=buffer.Window;
     result.Start+=pos;
     result.End=result.Start + count;
     return result;
   }
 
-  public Segment<T0> Claim(int count) {
+  public Segment<T> Claim(int count) {
     var pos=Position;
     
-    Skip(count);
+    EnsureRoom(count);
     
-    CallbackList<T0> buf=buffer;
-
-    var result=buf.Window;
+    var result=buffer.Window;
     result.Start+=pos;
     result.End=result.Start + count;
     return result;}
   
-  public Segment<T0> TakeUpTo<Ex>(int count) where Ex:System.Exception,new(){
+  public Segment<T> TakeUpTo<Ex>(int count) where Ex:System.Exception,new(){
 
     var left=GetRemaining();
 
     // Clamps the request to what remains. Example: 10 remaining, asking for 25, takes 10.
     return  this.Take<Ex>(  count>left?left : count );}
     
-  public Segment<T0> TakeAvailable(){
+  public Segment<T> TakeAvailable(){
     return this.Take<System.Exception>(GetRemaining());
   }
   
-  public Segment<T0> PeekUpTo<Ex>(int count) where Ex:System.Exception,new(){
+  public Segment<T> PeekUpTo<Ex>(int count) where Ex:System.Exception,new(){
     var left=GetRemaining();
     
     return  Peek<Ex>(count>left?left : count );
@@ -140,7 +136,7 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   /// <param name="count">length of expected frame</param>
   /// <typeparam name="Ex">exception to raise</typeparam>
   /// <returns></returns>
-  public Segment<T0> Take<Ex>(int count) where Ex:System.Exception,new(){
+  public Segment<T> Take<Ex>(int count) where Ex:System.Exception,new(){
     var result=Peek<Ex>(count);
     Position += count;
     
@@ -151,7 +147,7 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   /// Throws Ex when fewer than count items remain and leaves Position unchanged; Take then advances by
   /// count.
   /// </summary>
-  public Segment<T0> Peek<Ex>(int count) where Ex:System.Exception,new(){
+  public Segment<T> Peek<Ex>(int count) where Ex:System.Exception,new(){
     if(GetRemaining()<count){throw new Ex();}
 
     
@@ -164,7 +160,7 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   /// <summary>
   /// Advances before writing, so the item lands at the old Position.
   /// </summary>
-  public void Push(T0 item){  Advance(1);  buffer.SetItemAt(Position-1, item);}
+  public void Push(T item){  Advance(1);  buffer.SetItemAt(Position-1, item);}
 
   
   
@@ -174,7 +170,7 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   ///</summary>
   /// <typeparam name="E"></typeparam>
   /// <returns></returns>
-  public T0 ReadItem<E>()  where E:System.Exception,new(){
+  public T ReadItem<E>()  where E:System.Exception,new(){
     
     if(Position>=buffer.Count()) {
       throw new E();
@@ -183,7 +179,7 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
     return buffer.ItemAt(Position++);}
 
   
-  public Segment<T0> TakeCopy<Ex>(int count)  where Ex:System.Exception,new(){
+  public Segment<T> TakeCopy<Ex>(int count)  where Ex:System.Exception,new(){
     return this.Take<Ex>(count).Combine(null)   ;
   }
   
@@ -192,7 +188,7 @@ public sealed class SegmentBuffer<[System.Runtime.CompilerServices.IsUnmanaged] 
   ///</summary>
   /// <typeparam name="Ex"></typeparam>
   /// <returns></returns>
-  public Segment<T0> TakeRemaining<Ex>()  where Ex:System.Exception,new(){
+  public Segment<T> TakeRemaining<Ex>()  where Ex:System.Exception,new(){
     // Takes everything after Position, which may be nothing, and returns it through Combine(null).
     return this.Take<Ex>(  this.buffer.Count() - this.Position).Combine(null);
   }

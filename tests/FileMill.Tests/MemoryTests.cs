@@ -82,7 +82,7 @@ namespace FileMill.Tests
             fixed (byte* p = src) b.WriteFrom<InvalidDataException>(new NativeBuffer<byte>(p, 3));
             Assert.Equal(new byte[] { 1, 2, 3, 0 }, b.buffer.Window.Items);
             Assert.Equal(3, b.Position);
-            Assert.Throws<InvalidDataException>(() => b.WriteFromPointer<InvalidDataException>(new Segment<byte>(src)));
+            Assert.Throws<InvalidDataException>(() => b.WriteFromSegment<InvalidDataException>(new Segment<byte>(src)));
         }
 
         [Fact]

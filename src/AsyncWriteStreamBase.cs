@@ -138,11 +138,11 @@ public abstract partial class AsyncWriteStreamBase
         return WriteBufferAsync(buffer, 0, buffer.Length, cancellation);
     }
 
-    public Task WriteByteAsync(byte buffer, CancellationToken cancellation)
+    public Task WriteByteAsync(byte value, CancellationToken cancellation)
     {
         // The shared one-byte buffer means that concurrent WriteByteAsync calls on one instance
         // overwrite each other's byte.
-        _oneByteBuffer[0] = buffer;
+        _oneByteBuffer[0] = value;
         return WriteBufferAsync(_oneByteBuffer, 0, 1, cancellation);
     }
     #endregion

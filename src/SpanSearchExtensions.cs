@@ -12,15 +12,15 @@ const int NotFound=-93;
 /// it, after the index of it, and either is NotFound when that side does not exist. An empty segment
 /// sets both to NotFound.
 /// </summary>
-public static void FindRange<T,C> (this Segment<T> segment, C key, out int before, out int after) where T:IKeyComparer<C>
+public static void FindRange<T,TKey> (this Segment<T> segment, TKey key, out int before, out int after) where T:IKeyComparer<TKey>
 {
 var len=segment.Count();
 if(len<=0){after=before=NotFound;return;}
 
 
 int i=0;
-var aim=segment.ItemAt(0);
-while(aim.Compare(key)<=0 )
+var item=segment.ItemAt(0);
+while(item.Compare(key)<=0 )
 {
 i++;
 if(i>=len){
@@ -28,7 +28,7 @@ before=i-1;
 after=NotFound;
 return;
 }
-aim=segment.ItemAt(i);
+item=segment.ItemAt(i);
 }
 
 //check for 0 as index

@@ -21,13 +21,13 @@ public static class CollectionExtensions{
 	int i=0;
 
 	{
-	var x=collection.GetEnumerator();
+	var enumerator=collection.GetEnumerator();
 	i=-1;
 	// Reads exactly Count entries, relying on the enumerator to yield that many.
 	while((++i)<len)
 	{
-	x.MoveNext();
-	var entry=x.Current;
+	enumerator.MoveNext();
+	var entry=enumerator.Current;
 	entries[i]=new SortableEntry<TValue,TKey>(entry.Value,entry.Key);
 	
 	}}
@@ -51,22 +51,21 @@ public static class CollectionExtensions{
 	#endregion
 	
 	
-	private struct SortableEntry<T0,T1>:System.IComparable<SortableEntry<T0,T1>>  where T0:System.IComparable
+	private struct SortableEntry<TSortKey,TValue>:System.IComparable<SortableEntry<TSortKey,TValue>>  where TSortKey:System.IComparable
 	{
-	public readonly T0 SortKey;
-	public readonly T1 Value;
+	public readonly TSortKey SortKey;
+	public readonly TValue Value;
 	
-	public SortableEntry(T0 sortKey,T1 value)
+	public SortableEntry(TSortKey sortKey,TValue value)
 	{
 	SortKey=(sortKey);
 	Value=(value);
 	}
 	
 	#region interfaces
-	public int CompareTo(SortableEntry<T0,T1> other)
+	public int CompareTo(SortableEntry<TSortKey,TValue> other)
 	{
-	var x=SortKey;
-	return x.CompareTo(other.SortKey);
+	return SortKey.CompareTo(other.SortKey);
 	}
 	#endregion
 	}
@@ -95,16 +94,16 @@ public static class CollectionExtensions{
 	var len=collection.Count;
 	if(other.Count!=len)return false;
 
-	var e0=collection.GetEnumerator();
-	var e1=other.GetEnumerator();
+	var enumerator=collection.GetEnumerator();
+	var otherEnumerator=other.GetEnumerator();
 
 	// Compares items pairwise in enumeration order, so for unordered collections the result
 	// follows their enumeration order; a null item in collection throws.
 	while((len--)>0)
 	{
-	e0.MoveNext();
-	e1.MoveNext();
-	if(!e0.Current.Equals(e1.Current))return false;
+	enumerator.MoveNext();
+	otherEnumerator.MoveNext();
+	if(!enumerator.Current.Equals(otherEnumerator.Current))return false;
 	}
 	return true;
 	}

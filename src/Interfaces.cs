@@ -71,9 +71,9 @@ public interface IAsyncProcessor
     Task ExecuteAsync(CancellationToken cancellationToken);
 }
 
-public interface IConverter<T0, T1>
+public interface IConverter<TInput, TOutput>
 {
-    T1 Convert(T0 input);
+    TOutput Convert(TInput input);
 }
 
 /// <summary>

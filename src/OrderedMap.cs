@@ -2,20 +2,20 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-public sealed class OrderedMap<T0, T1> : SortedDictionary<T0, T1>, IEnumerable<T0> where T0 : IComparable<T0>
+public sealed class OrderedMap<TKey, TValue> : SortedDictionary<TKey, TValue>, IEnumerable<TKey> where TKey : IComparable<TKey>
 {
     /// <summary>
     /// Walks the sorted keys, taking O(n) per call; an index past the end yields the last entry, or
     /// the default on an empty map.
     /// </summary>
-    public T0 KeyAt(int Index)
+    public TKey KeyAt(int Index)
     {
         var enumerator = base.GetEnumerator();
         while (enumerator.MoveNext() && Index-- != 0);
         return enumerator.Current.Key;
     }
 
-    public T1 ValueAt(int Index)
+    public TValue ValueAt(int Index)
     {
         {
             var enumerator = base.GetEnumerator();
@@ -27,7 +27,7 @@ public sealed class OrderedMap<T0, T1> : SortedDictionary<T0, T1>, IEnumerable<T
     /// <summary>
     /// A missing key is added with the default value; an existing value is kept.
     /// </summary>
-    public void EnsureKey(T0 Key) {if (!ContainsKey(Key)) this[Key] = default(T1);}
+    public void EnsureKey(TKey Key) {if (!ContainsKey(Key)) this[Key] = default(TValue);}
 
-    public new IEnumerator<T0> GetEnumerator() => (IEnumerator<T0>) Keys.GetEnumerator();
+    public new IEnumerator<TKey> GetEnumerator() => Keys.GetEnumerator();
 }

@@ -64,20 +64,20 @@ return (this_.Count == this_.Array.Length);}
 /// </summary>
 public static System.Byte[] Concat(IEnumerable<System.ArraySegment<System.Byte>> segments)
 {
-	int sz=0;
-	foreach(var se in segments){
-		sz+=(se.Count);
+	int totalLength=0;
+	foreach(var segment in segments){
+		totalLength+=(segment.Count);
 	}
 
-	var sb=new Byte[sz];
+	var result=new Byte[totalLength];
 	
 	int pos=0;
-	foreach(var se in segments){
-		se.CopyTo(sb, pos);
-		pos+=(se.Count);
+	foreach(var segment in segments){
+		segment.CopyTo(result, pos);
+		pos+=(segment.Count);
 	}
 
-return sb;
+return result;
 }
 
 

@@ -39,10 +39,9 @@ public int CopyFrom(in NativeBuffer<T> source)
 
 public int CopyFrom(in Segment<T> source)
 {
-	Segment<T> segment = source;
 	// The segment stays pinned only inside this statement, so the copy has to finish here.
 	fixed (T* ptr = &source.RefCurrent())
-		return CopyFrom(new NativeBuffer<T>(ptr, segment.Count()));
+		return CopyFrom(new NativeBuffer<T>(ptr, source.Count()));
 }
 
 
@@ -170,16 +169,13 @@ public ref T RefCurrent() => ref *Start;
 public readonly long ByteLength()
 {
 	// The distance in bytes, not in elements.
-	var num = (ulong)End;
-	ulong num2 = (ulong)Start;
-	var num3 = num-num2;
-	return (long)num3;
+	return (long)((ulong)End - (ulong)Start);
 }
 
 public void SetByteLength(long length)
 {
 	// length is in bytes and is not checked against a multiple of sizeof(T).
-	End = (T*)((long)(ulong)Start+length);
+	End = (T*)((long)Start+length);
 }
 
 [CompilerServices.MethodImpl(CompilerServices.MethodImplOptions.AggressiveInlining)]
@@ -194,9 +190,7 @@ public NativeBuffer<S> Cast<S> () where S: unmanaged
 [CompilerServices.MethodImpl(CompilerServices.MethodImplOptions.AggressiveInlining)]
 public NativeBuffer<byte> AsBytes ()
 {
-	var  start = Start;
-	T*   end = End;
-	return new NativeBuffer<byte>((byte*)start, (byte*)end);
+	return new NativeBuffer<byte>((byte*)Start, (byte*)End);
 }
 
 [CompilerServices.MethodImpl(CompilerServices.MethodImplOptions.AggressiveInlining)]

@@ -78,10 +78,10 @@ namespace net.obrenor.ParaLine
 					foreach (Input ùInput_i in ùPreset_p.cInputs_a)
 					{
 						ùInput_i.Verifie(ref ùDerniereInput_s, ref ùDerniereCommande_s, ref ùDerniereOutput_s);
-						// The key is compared with lower-cased file names; the rule's Kind carries
-						// console8bits (1) or not (0).
+						// The key is compared with lower-cased file names; console8bits gives the
+						// rule's Kind Oem8Bits, otherwise Utf8.
 						ùActions_l.Add(new KeyValuePair<string, FileNamingRule>(ùInput_i.cPointExtension_s.ToLowerInvariant(),
-							new FileNamingRule(ùInput_i.cOutputExtension_s, (TokenTemplate.ConsoleEncoding)(ùInput_i.cCommandLine8bits_b ? 1 : 0), ùInput_i.cCommande_s, ùInput_i.cOverwrite_b)));
+							new FileNamingRule(ùInput_i.cOutputExtension_s, ùInput_i.cCommandLine8bits_b ? TokenTemplate.ConsoleEncoding.Oem8Bits : TokenTemplate.ConsoleEncoding.Utf8, ùInput_i.cCommande_s, ùInput_i.cOverwrite_b)));
 						ùPreset_p.cExtensionsSortie_sd[ùInput_i.cPointOutputExtension_s.ToLowerInvariant()] = true;
 						if (ùInput_i.cCommandLineUrl_s != null)
 							ùPreset_p.cUrlParExePath_sd[ùInput_i.cExePath_s] = ùInput_i.cCommandLineUrl_s;

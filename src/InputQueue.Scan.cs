@@ -19,7 +19,7 @@ public sealed partial class InputQueue
         this.destination = destination;
         this.dispatcher = dispatcher;
         Patterns = preset._ActionParExtensionEntrante_a;
-        ignoredNames = preset.cExtensionsExclues_sd;
+        excludedExtensions = preset.cExtensionsExclues_sd;
         sync = new object();
         pending = new Queue<FileInfo>();
         pendingPaths = new Queue<string>();

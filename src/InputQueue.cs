@@ -29,7 +29,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
     private readonly Worker[] workers;
     private readonly Debouncer debouncer;
     private CancellationTokenSource cancellation;
-    private readonly SortedDictionary<string, bool> ignoredNames;
+    private readonly SortedDictionary<string, bool> excludedExtensions;
     private readonly object sync;
     private readonly Queue<FileInfo> pending;
     private readonly Queue<string> pendingPaths;
@@ -154,7 +154,7 @@ public sealed partial class InputQueue : NotifyPropertyChanged, IDisposable
         {
             // Names are lowercased, so the suffix keys must be lowercase to match.
             string name = file.Name.ToLowerInvariant();
-            if (ignoredNames.ContainsKey(PathUtils.GetExtension(name)))
+            if (excludedExtensions.ContainsKey(PathUtils.GetExtension(name)))
             {
                 return;
             }

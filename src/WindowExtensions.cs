@@ -4,8 +4,7 @@ using System.Windows.Threading;
 
 public static class WindowExtensions {
    public static bool IsOpen(this Window window) {
-      WindowCollection windows = Application.Current.Windows;
-      return EnumerableExtensions.ContainsValue(windows, window);
+      return EnumerableExtensions.ContainsValue(Application.Current.Windows, window);
    }
 
    public static void HandleUnhandledExceptions(this Window window, Action<Exception> handler) {

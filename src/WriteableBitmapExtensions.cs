@@ -14,13 +14,13 @@ public static class WriteableBitmapExtensions
 	/// </summary>
 	public static Task SaveAsJpegAsync(this WriteableBitmap src, AsyncWriteStreamBase file, byte quality)
 	{
-		var bmpE = new JpegBitmapEncoder
+		var encoder = new JpegBitmapEncoder
 		{
 			QualityLevel = quality,
 		};
-		bmpE.Frames.Add(BitmapFrame.Create(src));
+		encoder.Frames.Add(BitmapFrame.Create(src));
 
-		bmpE.Save(file.AsStream());
+		encoder.Save(file.AsStream());
 		return TaskExtensions.TrueTask;
 	}
 
@@ -51,7 +51,7 @@ public static class WriteableBitmapExtensions
 		yielder.GetResult();
 
 		var conv = new FormatConvertedBitmap(frozen, fmt, null, 0);
-		var outp = new FrozenBitmap(new WriteableBitmap(conv));
+		var converted = new FrozenBitmap(new WriteableBitmap(conv));
 
 		var switcher = ctx.GetSwitchAwaiter();
 		if (!switcher.IsOnContext())
@@ -60,7 +60,7 @@ public static class WriteableBitmapExtensions
 		}
 		switcher.ThrowIfCancelled();
 
-		return outp.CreateWriteableCopy();
+		return converted.CreateWriteableCopy();
 	}
 
 	public static async Task<WriteableBitmap> LoadBitmapAsync(Uri uri)

@@ -23,7 +23,7 @@ public sealed partial class TokenTemplate
     /// The folder text goes before each closing tag with NEW on both sides. Every closing tag gets
     /// it, and a null stored text throws.
     /// </summary>
-    public string Render(string oldDir, string newDir) =>
-        command.Replace(@"</FromFolder>", @"NEW" + oldDir + @"NEW</FromFolder>")
-            .Replace(@"</ToFolder>", @"NEW" + newDir + @"NEW</ToFolder>");
+    public string Render(string fromFolder, string toFolder) =>
+        command.Replace(@"</FromFolder>", @"NEW" + fromFolder + @"NEW</FromFolder>")
+            .Replace(@"</ToFolder>", @"NEW" + toFolder + @"NEW</ToFolder>");
 }

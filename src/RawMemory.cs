@@ -126,25 +126,25 @@ public void FillRandom()
 
 public bool ContentEquals <S>(in NativeBuffer<S> other) where S: unmanaged
 {
-	ulong* ptr;
-	ulong* ptr2;
+	ulong* words;
+	ulong* otherWords;
 	// Only byte lengths are compared, so buffers of different element types can match when their
 	// bytes are equal.
 	long numBytes = ByteLength();
 	if (numBytes!= other.ByteLength()) return false;
 	// Zero-length buffers are always equal.
 	if (numBytes<=0) return true;
-	ptr = (ulong*)Start;
-	ptr2 = (ulong*)other.Start;
+	words = (ulong*)Start;
+	otherWords = (ulong*)other.Start;
 	// The last position where a full 8-byte read still fits; the byte loop below compares whatever
 	// is left.
-	var ptr3 = (ulong*)((byte*)End - 8);
-	while (ptr <= ptr3)
-		if ((*ptr++)!=(*ptr2++)) return false;
-	var ptr4 = (byte*)ptr;
-	var ptr5 = (byte*)ptr2;
-	while (ptr4 < (byte*)End)
-		if ((*ptr4++)!=(*ptr5++)) return false;
+	var lastWord = (ulong*)((byte*)End - 8);
+	while (words <= lastWord)
+		if ((*words++)!=(*otherWords++)) return false;
+	var bytes = (byte*)words;
+	var otherBytes = (byte*)otherWords;
+	while (bytes < (byte*)End)
+		if ((*bytes++)!=(*otherBytes++)) return false;
 	return true;
 }
 
@@ -242,14 +242,14 @@ public void CopyWithStride(NativeBuffer<T> source, int stride)
 	// buffer must hold that many blocks.
 	long remains = element * (source.Count / stride - 1);
 
-	long duplicate    = (long)Start;
-	long last         = duplicate + remains;
-	long alias        = (long)source.Start + remains;
-	while(duplicate<=last)
+	long targetAddress = (long)Start;
+	long last          = targetAddress + remains;
+	long sourceAddress = (long)source.Start + remains;
+	while(targetAddress<=last)
 	{
-		System.Buffer.MemoryCopy((void*)alias,(void*)duplicate,toDataBlock,toDataBlock);
-		duplicate +=toDataBlock;
-		alias -= toDataBlock;
+		System.Buffer.MemoryCopy((void*)sourceAddress,(void*)targetAddress,toDataBlock,toDataBlock);
+		targetAddress +=toDataBlock;
+		sourceAddress -= toDataBlock;
 	}
 }
 
@@ -261,22 +261,22 @@ public void ReverseBlocks(int blockLength)
 	blockLength *= sizeof(T);
 	remains *= blockLength;
 	
-	long duplicate = (long)Start;
-	long alias = (long)Start + remains;
+	long front = (long)Start;
+	long back = (long)Start + remains;
 	long toDataBlock = blockLength;
 	
 	// One block of scratch space holds a block during each three-step swap.
 	Segment<byte> temp = new Segment<byte>(blockLength);
 	fixed (byte* freeMem = &temp.RefCurrent())
 	{
-		while(duplicate<alias)
+		while(front<back)
 		{
-			System.Buffer.MemoryCopy((void*)duplicate,freeMem, toDataBlock,toDataBlock);
-			System.Buffer.MemoryCopy((void*)alias,(void*)duplicate,toDataBlock,toDataBlock);
-			System.Buffer.MemoryCopy(freeMem,    (void*)alias,   toDataBlock,  toDataBlock);
+			System.Buffer.MemoryCopy((void*)front,freeMem, toDataBlock,toDataBlock);
+			System.Buffer.MemoryCopy((void*)back,(void*)front,toDataBlock,toDataBlock);
+			System.Buffer.MemoryCopy(freeMem,    (void*)back,   toDataBlock,  toDataBlock);
 			
-			duplicate   +=toDataBlock;
-			alias       -= toDataBlock;
+			front +=toDataBlock;
+			back  -= toDataBlock;
 		}
 	}
 }
